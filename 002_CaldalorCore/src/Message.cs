@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Kinvey.Core;
 namespace Caldalor.Core
 {
@@ -114,5 +115,40 @@ namespace Caldalor.Core
         /// </summary>
         [JsonProperty("deleted_by_recipient")]
         public bool DeletedByRecipient { get; set; }
+
+        /// <summary>
+        /// The messages between the signed-in person and the other person, either way, that the
+        /// signed-in person has not deleted, newest first
+        /// </summary>
+        public static async Task<IEnumerable<Message>> FetchMyMessages(string otherPersonId)
+        {
+            var me = new KinveyReference<Person>() { Id = KinveyFactory.GetUserService().CurrentUser.Id };
+            var other = new KinveyReference<Person>() { Id = otherPersonId };
+            var query = new KinveyQuery<Message>();
+            var messages = await All(ConstraintJoins.Or(new[] {
+                ConstraintJoins.And(new[] {
+                    query.Constrain(m => m.From, me),
+                    query.Constrain(m => m.To, other),
+                    query.Constrain(m => m.DeletedBySender, Is.NotEqualTo(true)) }),
+                ConstraintJoins.And(new[] {
+                    query.Constrain(m => m.From, other),
+                    query.Constrain(m => m.To, me),
+                    query.Constrain(m => m.DeletedByRecipient, Is.NotEqualTo(true)) })
+            }));
+            return messages.OrderByDescending(m => m.When).ToList();
+        }
+
+        /// <summary>
+        /// Deletes the message for the given person only: the sender's or the recipient's flag is
+        /// set and the message is updated, so the other side keeps it
+        /// </summary>
+        public async Task<string> Delete(string personId)
+        {
+            if (From != null && From.Id == personId)
+                DeletedBySender = true;
+            if (To != null && To.Id == personId)
+                DeletedByRecipient = true;
+            return await Update();
+        }
     }
 }
