@@ -20,6 +20,7 @@ using Java.IO;
 
 namespace Caldalor.Droid
 {
+    [Application]
     public class ApplicationState : Android.App.Application
     {
         #region Fields
@@ -256,21 +257,21 @@ namespace Caldalor.Droid
                 if (Person.eventTypeFilter.Count == 0)
                     Person.eventTypeFilter = new Dictionary<EventType, bool>()
                     {
-                        { EventType.AfterWork, false },
-                        { EventType.Article, false },
+                        { EventType.Nightlife, false },
+                        { EventType.PerformingArts, false },
                         { EventType.Art, false },
-                        { EventType.Business, false },
-                        { EventType.Class, false },
                         { EventType.Dining, false },
-                        { EventType.Lecture, false },
-                        { EventType.Meetup, false },
+                        { EventType.Educational, false },
+                        { EventType.Literary, false },
+                        { EventType.Volunteer, false },
                         { EventType.Networking, false },
-                        { EventType.Party, false },
-                        { EventType.Sports, false },
-                        { EventType.Study, false },
-                        { EventType.Travel, false },
-                        { EventType.Volunteering, false },
-                        { EventType.None, false }
+                        { EventType.FamilyFriendly, false },
+                        { EventType.Rally, false },
+                        { EventType.Athletics, false },
+                        { EventType.Outdoors, false },
+                        { EventType.Pets, false },
+                        { EventType.Festival, false },
+                        { EventType.Other, false }
                     };
 				Person.Profile = prof;
 				// The profile and filter are saved to the backend before push registration, so a
@@ -334,18 +335,18 @@ namespace Caldalor.Droid
         {
             TweetQuestions = new ProfileQuestionType[]
             {
-                 ProfileQuestionType.IfNotThisThenWhat,
-                ProfileQuestionType.IAmNot,
-                ProfileQuestionType.CircleOfFriends,
-                ProfileQuestionType.DogOrCat,
-                ProfileQuestionType.Food,
-                ProfileQuestionType.Favorites,
-                ProfileQuestionType.BookMovie,
-                ProfileQuestionType.Printer,
-                ProfileQuestionType.Memorable,
-                ProfileQuestionType.Scars,
-                ProfileQuestionType.GoTo,
-                ProfileQuestionType.IfCrushedButFriends
+                 ProfileQuestionType.MyLife,
+                ProfileQuestionType.InTenYears,
+                ProfileQuestionType.LiveWithout,
+                ProfileQuestionType.GoodAt,
+                ProfileQuestionType.BadAt,
+                ProfileQuestionType.Hobbies,
+                ProfileQuestionType.IdealType,
+                ProfileQuestionType.GirlfriendLike,
+                ProfileQuestionType.IdealDay,
+                ProfileQuestionType.NoticeMeFor,
+                ProfileQuestionType.JuicyFact,
+                ProfileQuestionType.FavoriteSpots
             };
         }
 

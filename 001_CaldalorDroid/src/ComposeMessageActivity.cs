@@ -244,7 +244,7 @@ namespace Caldalor.Droid
         /// </summary>
         private async Task<bool> SendToAttendees()
         {
-            List<Attendee> attendees = await ((ApplicationState)this.Application).EventChosen.LoadAttendees();
+            List<Attendee> attendees = await ((ApplicationState)this.Application).EventChosen.Attendees();
             foreach (var attendee in attendees)
             {
                 Message message = new Message();

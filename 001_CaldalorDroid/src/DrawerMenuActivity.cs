@@ -87,7 +87,7 @@ namespace Caldalor.Droid
             ActionBar.SetDisplayHomeAsUpEnabled(true);
             ActionBar.SetHomeButtonEnabled(true);
 
-            ActionBar.SetBackgroundDrawable((BitmapDrawable)((ApplicationState)Application).ActionBarBackground);
+            ActionBar.SetBackgroundDrawable(((ApplicationState)Application).ActionBarBackground);
             ActionBar.Title = "";
             ActionBar.SetLogo(Resource.Drawable.dot_disabled);
 

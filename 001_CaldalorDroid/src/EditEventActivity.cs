@@ -20,6 +20,7 @@ using Java.IO;
 using System.Threading;
 using System.IO;
 using Android.Util;
+using Android.Provider;
 using System.Runtime.CompilerServices;
 
 namespace Caldalor.Droid
@@ -145,14 +146,14 @@ namespace Caldalor.Droid
 					{
 						try
 						{
-							await DataService.UnlinkPersonFromEvent(Attendee.Value, ((ApplicationState)Application).EventChosen);
+							await Attendee.Destroy();
 						}
 						catch
 						{
 						}
 					}	
 
-					((ApplicationState)Application).EventChosen.Visible = false;
+					((ApplicationState)Application).EventChosen.Archive();
 					// If this update throws, the overlay is dismissed and an error toast is shown,
 					// but attendees already unlinked above stay unlinked.
 					await ((ApplicationState)Application).EventChosen.Update();

@@ -45,40 +45,40 @@ namespace Caldalor.Droid
 		/// </summary>
 		readonly int[] TypeGlyphsOff = new int[]
 		{
-			Resource.Drawable.SportsWhiteOff, 
-			Resource.Drawable.FoodWhiteOff, 
-			Resource.Drawable.ArtsWhiteOff, 
-			Resource.Drawable.ClubbingWhiteOff, 
-			Resource.Drawable.DateWhiteOff, 
-			Resource.Drawable.FairAndFestivalsWhiteOff, 
-			Resource.Drawable.LocalActivitiesWhiteOff, 
-			Resource.Drawable.FamilyWhiteOff, 
-			Resource.Drawable.MovieWhiteOff, 
-			Resource.Drawable.MusicWhiteOff, 
-			Resource.Drawable.NightWhiteOff, 
-			Resource.Drawable.ShoppingWhiteOff, 
-			Resource.Drawable.VolunteerWhiteOff,
-			Resource.Drawable.GroupWhiteOff,
-			Resource.Drawable.OtherWhiteOff
+			Resource.Drawable.gy_nightlife, 
+			Resource.Drawable.gy_music, 
+			Resource.Drawable.gy_art, 
+			Resource.Drawable.gy_dining, 
+			Resource.Drawable.gy_educational, 
+			Resource.Drawable.gy_literary, 
+			Resource.Drawable.gy_volunteer, 
+			Resource.Drawable.gy_networking, 
+			Resource.Drawable.gy_family, 
+			Resource.Drawable.gy_rally, 
+			Resource.Drawable.gy_athletics, 
+			Resource.Drawable.gy_outdoors, 
+			Resource.Drawable.gy_petfriendly,
+			Resource.Drawable.gy_festival,
+			Resource.Drawable.gy_other
 		};
 			
 		readonly int[] TypeGlyphsOn = new int[]
 		{
-			Resource.Drawable.SportsWhiteOn, 
-			Resource.Drawable.FoodWhiteOn, 
-			Resource.Drawable.ArtsWhiteOn, 
-			Resource.Drawable.ClubbingWhiteOn, 
-			Resource.Drawable.DateWhiteOn, 
-			Resource.Drawable.FairAndFestivalsWhiteOn, 
-			Resource.Drawable.LocalActivitiesWhiteOn, 
-			Resource.Drawable.FamilyWhiteOn, 
-			Resource.Drawable.MovieWhiteOn, 
-			Resource.Drawable.MusicWhiteOn, 
-			Resource.Drawable.NightWhiteOn, 
-			Resource.Drawable.ShoppingWhiteOn, 
-			Resource.Drawable.VolunteerWhiteOn,
-			Resource.Drawable.GroupWhiteOn,
-			Resource.Drawable.OtherWhiteOn
+			Resource.Drawable.gn_nightlife, 
+			Resource.Drawable.gn_music, 
+			Resource.Drawable.gn_art, 
+			Resource.Drawable.gn_dining, 
+			Resource.Drawable.gn_educational, 
+			Resource.Drawable.gn_literary, 
+			Resource.Drawable.gn_volunteer, 
+			Resource.Drawable.gn_networking, 
+			Resource.Drawable.gn_family, 
+			Resource.Drawable.gn_rally, 
+			Resource.Drawable.gn_athletics, 
+			Resource.Drawable.gn_outdoors, 
+			Resource.Drawable.gn_petfriendly,
+			Resource.Drawable.gn_festival,
+			Resource.Drawable.gn_other
 		};
 
 		protected override void OnCreate(Bundle savedInstanceState)

@@ -116,8 +116,8 @@ namespace Caldalor.Droid
 							thumbbytes = stream.ToArray ();
 						}
 
-						newPP = await fs.Upload("png", KinveyFileAccess.Public, bytes);
-						newThumb = await fs.Upload("png", KinveyFileAccess.Public, bytes);
+						newPP = await fs.Upload("png", KinveyFileAccess.PUBLIC, bytes);
+						newThumb = await fs.Upload("png", KinveyFileAccess.PUBLIC, bytes);
 
 						// Only the first slot's bytes are kept. They are uploaded again below as
 						// the main picture and the thumbnail.
@@ -126,7 +126,7 @@ namespace Caldalor.Droid
 							defThumbData = thumbbytes;
 						}
 
-						newPP = await fs.Upload("png", KinveyFileAccess.Public, bytes);
+						newPP = await fs.Upload("png", KinveyFileAccess.PUBLIC, bytes);
 						((ApplicationState)this.Application).Person.ProfilePictures [c] = new KinveyFileReference{ Id = newPP };
 						c++;
 					}
@@ -135,8 +135,8 @@ namespace Caldalor.Droid
 
 				// If the first slot is empty, the main picture and the thumbnail are both cleared.
 				if (defPPdata != null && defThumbData != null) {
-					newPP = await fs.Upload ("png", KinveyFileAccess.Public, defPPdata);
-					newThumb = await fs.Upload ("png", KinveyFileAccess.Public, defThumbData);
+					newPP = await fs.Upload ("png", KinveyFileAccess.PUBLIC, defPPdata);
+					newThumb = await fs.Upload ("png", KinveyFileAccess.PUBLIC, defThumbData);
 					((ApplicationState)this.Application).Person.Picture = new KinveyFileReference{ Id = newPP };
 					((ApplicationState)this.Application).Person.PictureThumb = new KinveyFileReference{ Id = newThumb };
 				} else {

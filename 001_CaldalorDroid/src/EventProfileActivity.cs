@@ -288,11 +288,10 @@ namespace Caldalor.Droid
                     List<Attendee> AttendeeRecords = new List<Attendee>();
                     AttendeeRecords.Add(new Attendee
                     {
-                        Parent = ((ApplicationState)Application).EventChosen,
-                        Person = ((ApplicationState)Application).Me,
-                        ConfirmStatus = Attendee.ApproveStatus.Confirmed.ToString()
+                        Event = new KinveyReference<Event>(((ApplicationState)Application).EventChosen),
+                        Person = new KinveyReference<Person>(((ApplicationState)Application).Person)
                     });
-                    await ((ApplicationState)Application).EventChosen.Attendees();
+                    await AttendeeRecords[0].Save();
                     ((ApplicationState)Application).EventIDRolodex.Add(((ApplicationState)Application).EventChosen.Id);
                     Toast.MakeText(this, Resources.GetString(Resource.String.Added_to_Event_Agenda), ToastLength.Short).Show();
                 }
@@ -306,7 +305,7 @@ namespace Caldalor.Droid
                 try
                 {
                     ((ApplicationState)Application).EventIDRolodex.Remove(((ApplicationState)Application).EventChosen.Id);
-                    await ((ApplicationState)Application).CurrentUsersAttendeeRecord.Destroy();
+                    await (await ((ApplicationState)Application).EventChosen.Attendees()).First(a => a.Person.Id == ((ApplicationState)Application).Person.Id).Destroy();
                     Toast.MakeText(this, Resources.GetString(Resource.String.Removed_from_Event_Agenda), ToastLength.Short).Show();
                     // After leaving, the list is redrawn from a fresh fetch so the removed
                     // attendee disappears and the count is recomputed.

@@ -251,7 +251,7 @@ namespace Caldalor.Droid {
 
 		/// <summary>
 		/// The id is removed locally first, then every Attendee record matching both this event and
-		/// this person is deleted through the attendeeDelete endpoint.
+		/// this person is deleted.
 		/// </summary>
 		private async void RemoveEvent(string id)
 		{
@@ -259,11 +259,11 @@ namespace Caldalor.Droid {
 				// ID TRACKER
 				((ApplicationState) context.ApplicationContext).EventIDRolodex.Remove(id);
 				// UPDATE ATTENDEES
-				var query = DataStore<Attendee>.Collection().Query(q => q.EqualTo("eventID", id).And().EqualTo("personID", ((ApplicationState) context.ApplicationContext).Person.Id));
-				IEnumerable<Attendee> attendees = await ((Kinvey.Client)((ApplicationState)context.ApplicationContext).Person.DataStore.Client).CustomEndpoints()
-					.CallList<Attendee>("attendeeDelete", new { query = query });
+				var query = new KinveyQuery<Attendee>();
+				IEnumerable<Attendee> attendees = await Attendee.All(ConstraintJoins.And(new[] { query.Constrain(a => a.Event, new KinveyReference<Event> { Id = id }),
+					query.Constrain(a => a.Person, new KinveyReference<Person> { Id = ((ApplicationState) context.ApplicationContext).Person.Id }) }));
 				foreach(var attendee in attendees) {
-					await attendee.Delete();
+					await attendee.Destroy();
 				}
 			} catch {
 				Toast.MakeText(context, context.Resources.GetString(Resource.String.error_message), ToastLength.Long).Show();

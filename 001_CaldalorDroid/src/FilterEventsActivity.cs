@@ -25,19 +25,19 @@ namespace Caldalor.Droid
         /// TypeGlyphsOn, so one position picks the type, its "off" image and its "on" image. The
         /// arrays must keep the same length and order as EventTypes.
         /// </summary>
-        private readonly int[] TypeGlyphsOff = new[] { Resource.Drawable.deejay_off, Resource.Drawable.dive_off, Resource.Drawable.drinks_off,
-            Resource.Drawable.drumnbass_off, Resource.Drawable.fetish_off, Resource.Drawable.gangbang_off, Resource.Drawable.ganjamafia_off, 2130837671,
-            Resource.Drawable.party_off, Resource.Drawable.playshop_off, Resource.Drawable.score_off, Resource.Drawable.strip_off, Resource.Drawable.swap_off,
-            Resource.Drawable.swimmingpool_off, Resource.Drawable.trance_off };
+        private readonly int[] TypeGlyphsOff = new[] { Resource.Drawable.gy_nightlife, Resource.Drawable.gy_music, Resource.Drawable.gy_art,
+            Resource.Drawable.gy_dining, Resource.Drawable.gy_educational, Resource.Drawable.gy_literary, Resource.Drawable.gy_volunteer, 2130837671,
+            Resource.Drawable.gy_family, Resource.Drawable.gy_rally, Resource.Drawable.gy_athletics, Resource.Drawable.gy_outdoors, Resource.Drawable.gy_petfriendly,
+            Resource.Drawable.gy_festival, Resource.Drawable.gy_other };
 
         /// <summary>
         /// Counterpart of TypeGlyphsOff: the image at each position is shown once that event type
         /// is selected.
         /// </summary>
-        private readonly int[] TypeGlyphsOn = new[] { Resource.Drawable.deejay_on, Resource.Drawable.dive_on, Resource.Drawable.drinks_on,
-            Resource.Drawable.drumnbass_on, Resource.Drawable.fetish_on, Resource.Drawable.gangbang_on, Resource.Drawable.ganjamafia_on, 2130837654,
-            Resource.Drawable.party_on, Resource.Drawable.playshop_on, Resource.Drawable.score_on, Resource.Drawable.strip_on, Resource.Drawable.swap_on,
-            Resource.Drawable.swimmingpool_on, Resource.Drawable.trance_on };
+        private readonly int[] TypeGlyphsOn = new[] { Resource.Drawable.gn_nightlife, Resource.Drawable.gn_music, Resource.Drawable.gn_art,
+            Resource.Drawable.gn_dining, Resource.Drawable.gn_educational, Resource.Drawable.gn_literary, Resource.Drawable.gn_volunteer, 2130837654,
+            Resource.Drawable.gn_family, Resource.Drawable.gn_rally, Resource.Drawable.gn_athletics, Resource.Drawable.gn_outdoors, Resource.Drawable.gn_petfriendly,
+            Resource.Drawable.gn_festival, Resource.Drawable.gn_other };
 
         private ToggleButton UpcomingToggle, PopularityToggle;
         private SeekBar DistanceSlider;

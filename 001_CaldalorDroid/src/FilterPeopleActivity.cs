@@ -290,49 +290,49 @@ namespace Caldalor.Droid
             switch (e.Which)
             {
                 case 0:
-                    IdentityChosen[SexualPreference.Sapiosexual] = val;
+                    IdentityChosen[SexualPreference.Lesbian] = val;
                     break;
                 case 1:
-                    IdentityChosen[SexualPreference.Androsexual] = val;
+                    IdentityChosen[SexualPreference.Bisexual] = val;
                     break;
                 case 2:
-                    IdentityChosen[SexualPreference.Skoliosexual] = val;
+                    IdentityChosen[SexualPreference.Trans] = val;
                     break;
                 case 3:
-                    IdentityChosen[SexualPreference.Demisexual] = val;
+                    IdentityChosen[SexualPreference.Transman] = val;
                     break;
                 case 4:
-                    IdentityChosen[SexualPreference.DataSexual] = val;
+                    IdentityChosen[SexualPreference.Transwoman] = val;
                     break;
                 case 5:
-                    IdentityChosen[SexualPreference.Autosexual] = val;
+                    IdentityChosen[SexualPreference.Queer] = val;
                     break;
                 case 6:
-                    IdentityChosen[SexualPreference.Heterosexual] = val;
+                    IdentityChosen[SexualPreference.Questioning] = val;
                     break;
                 case 7:
-                    IdentityChosen[SexualPreference.Homosexual] = val;
+                    IdentityChosen[SexualPreference.Intersex] = val;
                     break;
                 case 8:
-                    IdentityChosen[SexualPreference.Polysexual] = val;
+                    IdentityChosen[SexualPreference.GenderQueer] = val;
                     break;
                 case 9:
-                    IdentityChosen[SexualPreference.Biosexual] = val;
+                    IdentityChosen[SexualPreference.Pansexual] = val;
                     break;
                 case 10:
-                    IdentityChosen[SexualPreference.Chromosexual] = val;
+                    IdentityChosen[SexualPreference.Asexual] = val;
                     break;
                 case 11:
-                    IdentityChosen[SexualPreference.Ceterosexual] = val;
+                    IdentityChosen[SexualPreference.Polyamorous] = val;
                     break;
                 case 12:
-                    IdentityChosen[SexualPreference.Panchromantic] = val;
+                    IdentityChosen[SexualPreference.Other] = val;
                     break;
                 case 13:
-                    IdentityChosen[SexualPreference.Biphillic] = val;
+                    IdentityChosen[SexualPreference.NoAnswer] = val;
                     break;
                 case 14:
-                    IdentityChosen[SexualPreference.Monosexual] = val;
+                    IdentityChosen[SexualPreference.NoPreference] = val;
                     break;
             }
         }
@@ -369,16 +369,16 @@ namespace Caldalor.Droid
             switch (e.Which)
             {
                 case 0:
-                    LookingForChosen[lookingForOpt.Dating] = val;
+                    LookingForChosen[lookingForOpt.Friendship] = val;
                     break;
                 case 1:
-                    LookingForChosen[lookingForOpt.Friends] = val;
+                    LookingForChosen[lookingForOpt.Dating] = val;
                     break;
                 case 2:
-                    LookingForChosen[lookingForOpt.Casual] = val;
+                    LookingForChosen[lookingForOpt.doubleDating] = val;
                     break;
                 case 3:
-                    LookingForChosen[lookingForOpt.Networking] = val;
+                    LookingForChosen[lookingForOpt.hookups] = val;
                     break;
             }
         }

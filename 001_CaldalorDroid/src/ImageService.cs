@@ -79,42 +79,42 @@ namespace Caldalor.Droid
 		public static int GetWhiteEventGlyph(EventType eT)
 		{
 			switch (eT) {
-			case EventType.Breakfast:
-				return Resource.Drawable.WhiteBreakfast;
-			case EventType.Brunch:
-				return Resource.Drawable.WhiteBrunch;
+			case EventType.Nightlife:
+				return Resource.Drawable.w_nightlife;
+			case EventType.PerformingArts:
+				return Resource.Drawable.w_music;
 
-			case EventType.Coffee:
-				return Resource.Drawable.WhiteCoffee;
+			case EventType.Art:
+				return Resource.Drawable.w_art;
 
-			case EventType.Concert:
-				return Resource.Drawable.WhiteConcert;
+			case EventType.Dining:
+				return Resource.Drawable.w_dining;
 
-			case EventType.Drinks:
-				return Resource.Drawable.WhiteDrink;
-			case EventType.Exibit:
-				return Resource.Drawable.WhiteExibit;
+			case EventType.Educational:
+				return Resource.Drawable.w_educational;
+			case EventType.Literary:
+				return Resource.Drawable.w_literary;
 
-			case EventType.Gym:
-				return Resource.Drawable.WhiteGym;
-			case EventType.Movie:
-				return Resource.Drawable.WhiteMovie;
+			case EventType.Volunteer:
+				return Resource.Drawable.w_volunteer;
+			case EventType.Networking:
+				return Resource.Drawable.w_networking;
+			case EventType.FamilyFriendly:
+				return Resource.Drawable.w_family;
+			case EventType.Rally:
+				return Resource.Drawable.w_rally;
+			case EventType.Athletics:
+				return Resource.Drawable.w_athletics;
+			case EventType.Outdoors:
+				return Resource.Drawable.w_outdoors;
+			case EventType.Pets:
+				return Resource.Drawable.w_petfriendly;
+			case EventType.Festival:
+				return Resource.Drawable.w_festival;
 			case EventType.Other:
-				return Resource.Drawable.WhiteOthers;
-			case EventType.Shopping:
-				return Resource.Drawable.WhiteShopping;
-			case EventType.Theater:
-				return Resource.Drawable.WhiteTheater;
-			case EventType.Dinner:
-				return Resource.Drawable.WhiteDinner;
-			case EventType.Lunch:
-				return Resource.Drawable.WhiteLunch;
-			case EventType.Diner:
-				return Resource.Drawable.WhiteDiner;
-			case EventType.Venue:
-				return Resource.Drawable.WhiteVenue;
+				return Resource.Drawable.w_other;
 			default:
-				return Resource.Drawable.WhiteOthers;
+				return Resource.Drawable.w_other;
 
 			}
 		}
@@ -125,42 +125,42 @@ namespace Caldalor.Droid
 		public static int GetGrayEventGlyph(EventType ET)
 		{
 			switch (ET) {
-			case EventType.Breakfast:
-				return Resource.Drawable.GrayBreakfast;
-			case EventType.Brunch:
-				return Resource.Drawable.GrayBrunch;
+			case EventType.Nightlife:
+				return Resource.Drawable.gy_nightlife;
+			case EventType.PerformingArts:
+				return Resource.Drawable.gy_music;
 
-			case EventType.Coffee:
-				return Resource.Drawable.GrayCoffee;
+			case EventType.Art:
+				return Resource.Drawable.gy_art;
 
-			case EventType.Concert:
-				return Resource.Drawable.GrayConcert;
+			case EventType.Dining:
+				return Resource.Drawable.gy_dining;
 
-			case EventType.Drinks:
-				return Resource.Drawable.GrayDrink;
-			case EventType.Exibit:
-				return Resource.Drawable.GrayExibit;
+			case EventType.Educational:
+				return Resource.Drawable.gy_educational;
+			case EventType.Literary:
+				return Resource.Drawable.gy_literary;
 
-			case EventType.Gym:
-				return Resource.Drawable.GrayGym;
-			case EventType.Movie:
-				return Resource.Drawable.GrayMovie;
+			case EventType.Volunteer:
+				return Resource.Drawable.gy_volunteer;
+			case EventType.Networking:
+				return Resource.Drawable.gy_networking;
+			case EventType.FamilyFriendly:
+				return Resource.Drawable.gy_family;
+			case EventType.Rally:
+				return Resource.Drawable.gy_rally;
+			case EventType.Athletics:
+				return Resource.Drawable.gy_athletics;
+			case EventType.Outdoors:
+				return Resource.Drawable.gy_outdoors;
+			case EventType.Pets:
+				return Resource.Drawable.gy_petfriendly;
+			case EventType.Festival:
+				return Resource.Drawable.gy_festival;
 			case EventType.Other:
-				return Resource.Drawable.GrayOther;
-			case EventType.Shopping:
-				return Resource.Drawable.GrayShopping;
-			case EventType.Theater:
-				return Resource.Drawable.GrayTheater;
-			case EventType.Dinner:
-				return Resource.Drawable.GrayDinner;
-			case EventType.Lunch:
-				return Resource.Drawable.GrayLunch;
-			case EventType.Diner:
-				return Resource. Drawable.GrayDiner;
-			case EventType.Venue:
-				return Resource.Drawable.GrayVenue;
+				return Resource.Drawable.gy_other;
 			default:
-				return Resource.Drawable.GrayOther;
+				return Resource.Drawable.gy_other;
 
 			}
 		}

@@ -14,8 +14,8 @@ using Android.Graphics;
 using Caldalor.Core;
 using Android.Support.V4.Widget;
 using UrlImageViewHelper;
-using Square.Picasso;
-using Kinvey;
+using Squareup.Picasso;
+using Kinvey.Core;
 
 namespace Caldalor.Droid
 {
@@ -117,7 +117,7 @@ namespace Caldalor.Droid
 
 			LoadingOverlay.Dismiss();
 			Toast.MakeText(this, this.Resources.GetString(Resource.String.PhotoDeleted), ToastLength.Long).Show();
-			this.NavigateUp(true);
+			AndroidService.NavigateUp(this, true);
 		}
 	}
 }

@@ -90,7 +90,7 @@ namespace Caldalor.Droid
 			Dictionary<int,Message> myMessages = null;
 			// Runs only after the fetch task completes; the continuation builds the map, so
 			// DrawMessages below never sees null unless the fetch throws.
-			await Message.FetchMyMessages(((ApplicationState)Application).PersonChosen.ObjectId).ContinueWith (msgs => {
+			await Message.FetchMyMessages(((ApplicationState)Application).PersonChosen.Id).ContinueWith (msgs => {
 				Console.WriteLine ("QUERY END");
 				myMessages = new Dictionary<int,Message> ();
 				var index = 0;

@@ -137,7 +137,7 @@ namespace Caldalor.Droid
 
 				// Deletes the message at the last touched position; the list is not refreshed
 				// here.
-				var result = await MessagesDict[Position].Delete(((ApplicationState)context.ApplicationContext).Person.ObjectId);
+				var result = await MessagesDict[Position].Delete(((ApplicationState)context.ApplicationContext).Person.Id);
 				
 			});
 

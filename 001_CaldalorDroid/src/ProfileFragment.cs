@@ -143,7 +143,7 @@ namespace Caldalor.Droid
 			TweetQuestion.SetText (((ApplicationState)this.Activity.Application).TweetQuestions [0].Description ());
 
 
-			TweetAnswer.SetText (((ApplicationState)this.Activity.Application).Person.Profile.GetValueOrDefault (ProfileQuestionType.Location));
+			TweetAnswer.SetText (((ApplicationState)this.Activity.Application).Person.Profile.GetValueOrDefault (ProfileQuestionType.MyLife));
 			TweetQuestion.AnimationCacheEnabled = true;
 			TweetAnswer.AnimationCacheEnabled = true;
 			// The prompt answer fields stay disabled until edit mode is turned on.
@@ -158,11 +158,11 @@ namespace Caldalor.Droid
 
 			// The short answers are shown lowercased. The raw EditText text is what gets written
 			// back on save.
-			BuyMeA.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.Buy)).ToLower();
-			TalkToMeAbout.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.Talk)).ToLower() ;
-			NeverMention.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.Ignore)).ToLower();
-			MakeSureYouHave.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.Have)).ToLower() ;
-			IceBreaker.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.Who)).ToLower();
+			BuyMeA.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.BuyMe)).ToLower();
+			TalkToMeAbout.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.TalkAbout)).ToLower() ;
+			NeverMention.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.NeverSay)).ToLower();
+			MakeSureYouHave.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.HaveThis)).ToLower() ;
+			IceBreaker.Text = (((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe.GetValueOrDefault(WhenYouSeeMeType.IceBreaker)).ToLower();
 
 			if (EditModeOn) {
 				BtnEdit.SetImageResource (Resource.Drawable.BtnEditOn);
@@ -315,7 +315,7 @@ namespace Caldalor.Droid
 				Day.Text = eventItem.When.Day.ToString ();
 				// The month abbreviation is always in en-GB form, whatever the device locale is.
 				Month.Text = eventItem.When.ToString("MMM", new CultureInfo ("en-GB"));
-				EventIcon.SetImageResource (eventItem.EventType.GetWhiteEventGlyph ());
+				EventIcon.SetImageResource (ImageService.GetWhiteEventGlyph (eventItem.EventType));
 
 				Event eventClick = eventItem;
 				v.Touch += (object o, View.TouchEventArgs e) => {
@@ -386,11 +386,11 @@ namespace Caldalor.Droid
 
 				this.TweetAnswer1.Enabled = false;
 				this.TweetAnswer2.Enabled = false;
-				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.Buy] = BuyMeA.Text;
-				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.Have] = MakeSureYouHave.Text;
-				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.Who] = IceBreaker.Text;
-				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.Ignore] = NeverMention.Text;
-				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.Talk] = TalkToMeAbout.Text;
+				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.BuyMe] = BuyMeA.Text;
+				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.HaveThis] = MakeSureYouHave.Text;
+				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.IceBreaker] = IceBreaker.Text;
+				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.NeverSay] = NeverMention.Text;
+				((ApplicationState)this.Activity.Application).Person.WhenYouSeeMe [WhenYouSeeMeType.TalkAbout] = TalkToMeAbout.Text;
 				// This writes the answer currently on screen into Person.Profile before saving.
 				// Otherwise an edited prompt answer would not be included in the update.
 				HandleEditorAction (null, null);
@@ -524,14 +524,14 @@ namespace Caldalor.Droid
 
 		void OpenIdentityOptions() {
 
-			// The array is sized by the full dictionary, but the Undecided entry is skipped when
+			// The array is sized by the full dictionary, but the NoPreference entry is skipped when
 			// filling it. Its last slot therefore stays false. The dictionary's enumeration order,
-			// minus Undecided, must line up with sexuality_options_array. Otherwise the wrong
+			// minus NoPreference, must line up with sexuality_options_array. Otherwise the wrong
 			// boxes show as ticked.
 			var checkedArray = new bool[IdentityChosen.Count];
 			var i = 0;
 			foreach(var ipair in ((ApplicationState)this.Activity.Application).Person.SexualPreference) {
-				if (ipair.Key != SexualPreference.Undecided) {
+				if (ipair.Key != SexualPreference.NoPreference) {
 					checkedArray[i++] = ipair.Value;
 				}
 			}
@@ -573,47 +573,47 @@ namespace Caldalor.Droid
 			// Each case index must match the item's position in sexuality_options_array.
 			// Reordering either side swaps the preferences that get saved.
 			switch (e.Which) {
-			case 0: // gay male
-				IdentityChosen[SexualPreference.GayM] = chosen;
+			case 0:
+				IdentityChosen[SexualPreference.Lesbian] = chosen;
 				break;
-			case 1://lesbian female
-				IdentityChosen[SexualPreference.LesbianF] = chosen;
+			case 1:
+				IdentityChosen[SexualPreference.Bisexual] = chosen;
 				break;
-			case 2: //straight male
-				IdentityChosen[SexualPreference.StraightM] = chosen;
+			case 2:
+				IdentityChosen[SexualPreference.Trans] = chosen;
 				break;
-			case 3: //straight female
-				IdentityChosen[SexualPreference.StraightF] = chosen;
+			case 3:
+				IdentityChosen[SexualPreference.Transman] = chosen;
 				break;
-			case 4: //bi male
-				IdentityChosen[SexualPreference.BiM] = chosen;
+			case 4:
+				IdentityChosen[SexualPreference.Transwoman] = chosen;
 				break;
-			case 5: //bi female
-				IdentityChosen[SexualPreference.BiF] = chosen;
+			case 5:
+				IdentityChosen[SexualPreference.Queer] = chosen;
 				break;
 			case 6:
-				IdentityChosen[SexualPreference.Centaur] = chosen;
+				IdentityChosen[SexualPreference.Questioning] = chosen;
 				break;
 			case 7:
+				IdentityChosen[SexualPreference.Intersex] = chosen;
+				break;
+			case 8:
 				IdentityChosen[SexualPreference.GenderQueer] = chosen;
 				break;
-			case 8: //gay f
-				IdentityChosen[SexualPreference.GayF] = chosen;
+			case 9:
+				IdentityChosen[SexualPreference.Pansexual] = chosen;
 				break;
-			case 9: //les m
-				IdentityChosen[SexualPreference.LesbianM] = chosen;
+			case 10:
+				IdentityChosen[SexualPreference.Asexual] = chosen;
 				break;
-			case 10: //t m
-				IdentityChosen[SexualPreference.TransM] = chosen;
+			case 11:
+				IdentityChosen[SexualPreference.Polyamorous] = chosen;
 				break;
-			case 11://t f
-				IdentityChosen[SexualPreference.TransF] = chosen;
+			case 12:
+				IdentityChosen[SexualPreference.Other] = chosen;
 				break;
-			case 12: // het gay
-				IdentityChosen[SexualPreference.GayH] = chosen;
-				break;
-			case 13: //het lesbian
-				IdentityChosen[SexualPreference.LesbianH] = chosen;
+			case 13:
+				IdentityChosen[SexualPreference.NoAnswer] = chosen;
 				break;
 			default:
 				break;
@@ -663,16 +663,16 @@ namespace Caldalor.Droid
 			// The indices match the positions in looking_for_options_array.
 			switch (e.Which) {
 			case 0:
-				LookingForChosen[lookingForOpt.Dates] = chosen;
+				LookingForChosen[lookingForOpt.Friendship] = chosen;
 				break;
 			case 1:
-				LookingForChosen[lookingForOpt.News] = chosen;
+				LookingForChosen[lookingForOpt.Dating] = chosen;
 				break;
 			case 2:
-				LookingForChosen[lookingForOpt.Sex] = chosen;
+				LookingForChosen[lookingForOpt.doubleDating] = chosen;
 				break;
 			case 3:
-				LookingForChosen[lookingForOpt.Friends] = chosen;
+				LookingForChosen[lookingForOpt.hookups] = chosen;
 				break;
 			default:
 				break;
@@ -714,7 +714,7 @@ namespace Caldalor.Droid
 				RelationshipStatusChosen = Core.RelationshipStatus.Relationship;
 				break;
 			case 3:
-				RelationshipStatusChosen = Core.RelationshipStatus.Open;
+				RelationshipStatusChosen = Core.RelationshipStatus.Complicated;
 				break;
 			case 4:
 				RelationshipStatusChosen = Core.RelationshipStatus.Poly;

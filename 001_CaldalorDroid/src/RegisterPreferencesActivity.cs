@@ -29,9 +29,9 @@ namespace Caldalor.Droid
 		Dictionary<lookingForOpt, Boolean> LookingForDict;
 		Dictionary<SexualPreference, Boolean> IdentityDict;
 		/// <summary>
-		/// Starts as Monogamous to match item 0, which the relationship dialog preselects.
+		/// Starts as Single to match item 0, which the relationship dialog preselects.
 		/// </summary>
-		RelationshipStatus RelationshipStatusChosen = RelationshipStatus.Monogamous;
+		RelationshipStatus RelationshipStatusChosen = RelationshipStatus.Single;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -72,7 +72,7 @@ namespace Caldalor.Droid
 			var backButton = FindViewById<Button> (Resource.Id.btnBack);
 			backButton.Click += (sender, e) =>
 			{
-				this.NavigateUp(false);
+				AndroidService.NavigateUp(this, false);
 			};
         }
 
@@ -214,19 +214,19 @@ namespace Caldalor.Droid
 			switch (e.Which)
 			{
 				case 0:
-					RelationshipStatusChosen = RelationshipStatus.Monogamous;
+					RelationshipStatusChosen = RelationshipStatus.Single;
 				break;
 				case 1:
-					RelationshipStatusChosen = RelationshipStatus.Polygamous;
+					RelationshipStatusChosen = RelationshipStatus.Relationship;
 				break;
 				case 2:
-					RelationshipStatusChosen = RelationshipStatus.Open;
+					RelationshipStatusChosen = RelationshipStatus.Complicated;
 				break;
 				case 3:
-					RelationshipStatusChosen = RelationshipStatus.Celibate;
+					RelationshipStatusChosen = RelationshipStatus.Poly;
 				break;
 				case 4:
-					RelationshipStatusChosen = RelationshipStatus.NotSure;
+					RelationshipStatusChosen = RelationshipStatus.NoAnswer;
 				break;
 			}
 		}	
@@ -257,59 +257,59 @@ namespace Caldalor.Droid
 			switch(e.Which)
 			{
 				case 0:
-					this.IdentityDict[SexualPreference.LGBT_Enthusiast] = value;
-				break;
-
-				case 1:
-					this.IdentityDict[SexualPreference.Gay] = value;
-				break;
-
-				case 2:
 					this.IdentityDict[SexualPreference.Lesbian] = value;
 				break;
 
-				case 3:
+				case 1:
+					this.IdentityDict[SexualPreference.Bisexual] = value;
+				break;
+
+				case 2:
 					this.IdentityDict[SexualPreference.Trans] = value;
 				break;
 
+				case 3:
+					this.IdentityDict[SexualPreference.Transman] = value;
+				break;
+
 				case 4:
-					this.IdentityDict[SexualPreference.Bi] = value;
+					this.IdentityDict[SexualPreference.Transwoman] = value;
 				break;
 
 				case 5:
-					this.IdentityDict[SexualPreference.Straight] = value;
+					this.IdentityDict[SexualPreference.Queer] = value;
 				break;
 
 				case 6:
-					this.IdentityDict[SexualPreference.Bimacho] = value;
+					this.IdentityDict[SexualPreference.Questioning] = value;
 				break;
 
 				case 7:
-					this.IdentityDict[SexualPreference.Bihound] = value;
+					this.IdentityDict[SexualPreference.Intersex] = value;
 				break;
 
 				case 8:
-					this.IdentityDict[SexualPreference.Cub] = value;
+					this.IdentityDict[SexualPreference.GenderQueer] = value;
 				break;
 
 				case 9:
-					this.IdentityDict[SexualPreference.Twink] = value;
+					this.IdentityDict[SexualPreference.Pansexual] = value;
 				break;
 
 				case 10:
-					this.IdentityDict[SexualPreference.Otter] = value;
+					this.IdentityDict[SexualPreference.Asexual] = value;
 				break;
 
 				case 11:
-					this.IdentityDict[SexualPreference.Muscle] = value;
+					this.IdentityDict[SexualPreference.Polyamorous] = value;
 				break;
 
 				case 12:
-					this.IdentityDict[SexualPreference.Bear] = value;
+					this.IdentityDict[SexualPreference.Other] = value;
 				break;
 
 				case 13:
-					this.IdentityDict[SexualPreference.Daddy] = value;
+					this.IdentityDict[SexualPreference.NoAnswer] = value;
 				break;
 			}
 		}
@@ -395,13 +395,13 @@ namespace Caldalor.Droid
 				break;
 				
 				case "Double Dating": 
-					LookingForDict[lookingForOpt.Double_Dating] = !LookingForDict[lookingForOpt.Double_Dating];
-					selected = LookingForDict[lookingForOpt.Double_Dating];
+					LookingForDict[lookingForOpt.doubleDating] = !LookingForDict[lookingForOpt.doubleDating];
+					selected = LookingForDict[lookingForOpt.doubleDating];
 					break;
 				
 				case "Hookups": 
-					LookingForDict[lookingForOpt.Hook_Ups] = !LookingForDict[lookingForOpt.Hook_Ups];
-					selected = LookingForDict[lookingForOpt.Hook_Ups];
+					LookingForDict[lookingForOpt.hookups] = !LookingForDict[lookingForOpt.hookups];
+					selected = LookingForDict[lookingForOpt.hookups];
 					break;
 				default: break;
 			}

@@ -72,6 +72,21 @@ namespace Caldalor.Droid {
 			// aapt resource value: 0x7f04000c
 			public const int SlideOutRight = 2130968588;
 			
+			// aapt resource value: 0x7f04000d
+			public const int FadeOut = 2130968589;
+			
+			// aapt resource value: 0x7f04000e
+			public const int slideInLeft = 2130968590;
+			
+			// aapt resource value: 0x7f04000f
+			public const int slideInRight = 2130968591;
+			
+			// aapt resource value: 0x7f040010
+			public const int slideOutLeft = 2130968592;
+			
+			// aapt resource value: 0x7f040011
+			public const int slideOutRight = 2130968593;
+			
 			static Animation() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -117,6 +132,48 @@ namespace Caldalor.Droid {
 			
 			// aapt resource value: 0x7f0c0001
 			public const int SettingsMenuArray = 2131492865;
+			
+			// aapt resource value: 0x7f0c000c
+			public const int eventCost = 2131492876;
+			
+			// aapt resource value: 0x7f0c000d
+			public const int Identity = 2131492877;
+			
+			// aapt resource value: 0x7f0c000e
+			public const int IdentityMulti = 2131492878;
+			
+			// aapt resource value: 0x7f0c000f
+			public const int looking_for_options_array = 2131492879;
+			
+			// aapt resource value: 0x7f0c0010
+			public const int LookingFor = 2131492880;
+			
+			// aapt resource value: 0x7f0c0011
+			public const int LookingForMulti = 2131492881;
+			
+			// aapt resource value: 0x7f0c0012
+			public const int menuItems = 2131492882;
+			
+			// aapt resource value: 0x7f0c0013
+			public const int Relationship = 2131492883;
+			
+			// aapt resource value: 0x7f0c0014
+			public const int relationship_status_array = 2131492884;
+			
+			// aapt resource value: 0x7f0c0015
+			public const int safety_list = 2131492885;
+			
+			// aapt resource value: 0x7f0c0016
+			public const int select_image_options = 2131492886;
+			
+			// aapt resource value: 0x7f0c0017
+			public const int settings_list = 2131492887;
+			
+			// aapt resource value: 0x7f0c0018
+			public const int sexuality_options_array = 2131492888;
+			
+			// aapt resource value: 0x7f0c0019
+			public const int TakePhotoOptions = 2131492889;
 			
 			static Array() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -723,6 +780,39 @@ namespace Caldalor.Droid {
 			
 			// aapt resource value: 0x7f06001e
 			public const int wmyellow = 2131099678;
+			
+			// aapt resource value: 0x7f060027
+			public const int Blue = 2131099687;
+			
+			// aapt resource value: 0x7f060028
+			public const int EventBackgroundProfileRed = 2131099688;
+			
+			// aapt resource value: 0x7f060029
+			public const int EventBackgroundProflieGreen = 2131099689;
+			
+			// aapt resource value: 0x7f06002a
+			public const int EventBackgroundProflieYellow = 2131099690;
+			
+			// aapt resource value: 0x7f06002b
+			public const int MediumLightGreen = 2131099691;
+			
+			// aapt resource value: 0x7f06002c
+			public const int MediumPaleBlue = 2131099692;
+			
+			// aapt resource value: 0x7f06002d
+			public const int orange_main = 2131099693;
+			
+			// aapt resource value: 0x7f06002e
+			public const int white = 2131099694;
+			
+			// aapt resource value: 0x7f06002f
+			public const int whiteThree = 2131099695;
+			
+			// aapt resource value: 0x7f060030
+			public const int WitheTransparentLight = 2131099696;
+			
+			// aapt resource value: 0x7f060031
+			public const int YellowOrange = 2131099697;
 			
 			static Color() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1568,6 +1658,138 @@ namespace Caldalor.Droid {
 			
 			// aapt resource value: 0x7f0200fd
 			public const int white_circle_transparent = 2130837757;
+			
+			// aapt resource value: 0x7f0200fe
+			public const int addphoto = 2130837758;
+			
+			// aapt resource value: 0x7f0200ff
+			public const int avatar_male_placeholder = 2130837759;
+			
+			// aapt resource value: 0x7f020100
+			public const int BtnEdit = 2130837760;
+			
+			// aapt resource value: 0x7f020101
+			public const int BtnEditOn = 2130837761;
+			
+			// aapt resource value: 0x7f020102
+			public const int bubblebluemirror = 2130837762;
+			
+			// aapt resource value: 0x7f020103
+			public const int bubblepink = 2130837763;
+			
+			// aapt resource value: 0x7f020104
+			public const int cb_no_tick = 2130837764;
+			
+			// aapt resource value: 0x7f020105
+			public const int cb_tick = 2130837765;
+			
+			// aapt resource value: 0x7f020106
+			public const int check = 2130837766;
+			
+			// aapt resource value: 0x7f020107
+			public const int check_empty = 2130837767;
+			
+			// aapt resource value: 0x7f020108
+			public const int check_full = 2130837768;
+			
+			// aapt resource value: 0x7f020109
+			public const int check_off = 2130837769;
+			
+			// aapt resource value: 0x7f02010a
+			public const int check_on = 2130837770;
+			
+			// aapt resource value: 0x7f02010b
+			public const int Color = 2130837771;
+			
+			// aapt resource value: 0x7f02010c
+			public const int Colorado2 = 2130837772;
+			
+			// aapt resource value: 0x7f02010d
+			public const int ColorWhite = 2130837773;
+			
+			// aapt resource value: 0x7f02010e
+			public const int community_modsquad = 2130837774;
+			
+			// aapt resource value: 0x7f02010f
+			public const int done_button = 2130837775;
+			
+			// aapt resource value: 0x7f020110
+			public const int dot_disabled = 2130837776;
+			
+			// aapt resource value: 0x7f020111
+			public const int dot_enabled = 2130837777;
+			
+			// aapt resource value: 0x7f020112
+			public const int DotActive = 2130837778;
+			
+			// aapt resource value: 0x7f020113
+			public const int DotInactive = 2130837779;
+			
+			// aapt resource value: 0x7f020114
+			public const int drawer_shadow = 2130837780;
+			
+			// aapt resource value: 0x7f020115
+			public const int edit_dates_button = 2130837781;
+			
+			// aapt resource value: 0x7f020116
+			public const int EventsBtn = 2130837782;
+			
+			// aapt resource value: 0x7f020117
+			public const int ExampleMale = 2130837783;
+			
+			// aapt resource value: 0x7f020118
+			public const int Heart = 2130837784;
+			
+			// aapt resource value: 0x7f020119
+			public const int HeartEmpty = 2130837785;
+			
+			// aapt resource value: 0x7f02011a
+			public const int HighlightedCircle = 2130837786;
+			
+			// aapt resource value: 0x7f02011b
+			public const int HighlightedCirclePortal = 2130837787;
+			
+			// aapt resource value: 0x7f02011c
+			public const int holo_blue_check = 2130837788;
+			
+			// aapt resource value: 0x7f02011d
+			public const int holo_blue_uncheck = 2130837789;
+			
+			// aapt resource value: 0x7f02011e
+			public const int ic_action_accept = 2130837790;
+			
+			// aapt resource value: 0x7f02011f
+			public const int ic_person_dark = 2130837791;
+			
+			// aapt resource value: 0x7f020120
+			public const int LowlightedCircle = 2130837792;
+			
+			// aapt resource value: 0x7f020121
+			public const int LowlightedCirclePortal = 2130837793;
+			
+			// aapt resource value: 0x7f020122
+			public const int man = 2130837794;
+			
+			// aapt resource value: 0x7f020123
+			public const int menu_button_256 = 2130837795;
+			
+			// aapt resource value: 0x7f020124
+			public const int new_event = 2130837796;
+			
+			// aapt resource value: 0x7f020125
+			public const int noun_project_22469 = 2130837797;
+			
+			// aapt resource value: 0x7f020126
+			public const int noun_project_34165 = 2130837798;
+			
+			// aapt resource value: 0x7f020127
+			public const int placeholder = 2130837799;
+			
+			// aapt resource value: 0x7f020128
+			public const int system_default_avatar = 2130837800;
+			
+			// aapt resource value: 0x7f020129
+			public const int tocheck = 2130837801;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -3223,6 +3445,852 @@ namespace Caldalor.Droid {
 			// aapt resource value: 0x7f0b0013
 			public const int wrap_content = 2131427347;
 			
+			// aapt resource value: 0x7f0b0224
+			public const int about_text = 2131427876;
+			
+			// aapt resource value: 0x7f0b0225
+			public const int accountemail = 2131427877;
+			
+			// aapt resource value: 0x7f0b0226
+			public const int accountpassword = 2131427878;
+			
+			// aapt resource value: 0x7f0b0227
+			public const int Action_Agenda = 2131427879;
+			
+			// aapt resource value: 0x7f0b0228
+			public const int action_agendaEvent = 2131427880;
+			
+			// aapt resource value: 0x7f0b0229
+			public const int Action_Create = 2131427881;
+			
+			// aapt resource value: 0x7f0b022a
+			public const int action_eventAgenda = 2131427882;
+			
+			// aapt resource value: 0x7f0b022b
+			public const int action_eventCreate = 2131427883;
+			
+			// aapt resource value: 0x7f0b022c
+			public const int action_eventFilter = 2131427884;
+			
+			// aapt resource value: 0x7f0b022d
+			public const int Action_EventPage = 2131427885;
+			
+			// aapt resource value: 0x7f0b022e
+			public const int action_eventToggle = 2131427886;
+			
+			// aapt resource value: 0x7f0b022f
+			public const int Action_Favorites = 2131427887;
+			
+			// aapt resource value: 0x7f0b0230
+			public const int action_favoritesPeople = 2131427888;
+			
+			// aapt resource value: 0x7f0b0231
+			public const int Action_Filter = 2131427889;
+			
+			// aapt resource value: 0x7f0b0232
+			public const int action_messageSend = 2131427890;
+			
+			// aapt resource value: 0x7f0b0233
+			public const int action_peopleFavorites = 2131427891;
+			
+			// aapt resource value: 0x7f0b0234
+			public const int action_peopleFilter = 2131427892;
+			
+			// aapt resource value: 0x7f0b0235
+			public const int Action_PeoplePage = 2131427893;
+			
+			// aapt resource value: 0x7f0b0236
+			public const int action_peopleToggle = 2131427894;
+			
+			// aapt resource value: 0x7f0b0237
+			public const int Action_Return = 2131427895;
+			
+			// aapt resource value: 0x7f0b0238
+			public const int Action_ReturnEvent = 2131427896;
+			
+			// aapt resource value: 0x7f0b0239
+			public const int Action_Send = 2131427897;
+			
+			// aapt resource value: 0x7f0b023a
+			public const int actionSendMessage = 2131427898;
+			
+			// aapt resource value: 0x7f0b023b
+			public const int actionsPanel = 2131427899;
+			
+			// aapt resource value: 0x7f0b023c
+			public const int ActualMessage = 2131427900;
+			
+			// aapt resource value: 0x7f0b023d
+			public const int addressText = 2131427901;
+			
+			// aapt resource value: 0x7f0b023e
+			public const int AgeLabel = 2131427902;
+			
+			// aapt resource value: 0x7f0b023f
+			public const int agenda_event_action = 2131427903;
+			
+			// aapt resource value: 0x7f0b0240
+			public const int agenda_event_menu = 2131427904;
+			
+			// aapt resource value: 0x7f0b0241
+			public const int AgeSlider = 2131427905;
+			
+			// aapt resource value: 0x7f0b0242
+			public const int ageswitch = 2131427906;
+			
+			// aapt resource value: 0x7f0b0243
+			public const int AllUsers = 2131427907;
+			
+			// aapt resource value: 0x7f0b0244
+			public const int AttendingContainer = 2131427908;
+			
+			// aapt resource value: 0x7f0b0245
+			public const int attendingContainer = 2131427909;
+			
+			// aapt resource value: 0x7f0b0246
+			public const int attendingCount = 2131427910;
+			
+			// aapt resource value: 0x7f0b0247
+			public const int AttendingCount = 2131427911;
+			
+			// aapt resource value: 0x7f0b0248
+			public const int attendingIndicator = 2131427912;
+			
+			// aapt resource value: 0x7f0b0249
+			public const int back_button = 2131427913;
+			
+			// aapt resource value: 0x7f0b024a
+			public const int backButton = 2131427914;
+			
+			// aapt resource value: 0x7f0b024b
+			public const int btnBack = 2131427915;
+			
+			// aapt resource value: 0x7f0b024c
+			public const int BtnEdit = 2131427916;
+			
+			// aapt resource value: 0x7f0b024d
+			public const int BtnLocation = 2131427917;
+			
+			// aapt resource value: 0x7f0b024e
+			public const int btnNext = 2131427918;
+			
+			// aapt resource value: 0x7f0b024f
+			public const int BtnPicture = 2131427919;
+			
+			// aapt resource value: 0x7f0b0250
+			public const int cellCheck = 2131427920;
+			
+			// aapt resource value: 0x7f0b0251
+			public const int cellContent = 2131427921;
+			
+			// aapt resource value: 0x7f0b0252
+			public const int chatPhotoContainer = 2131427922;
+			
+			// aapt resource value: 0x7f0b0253
+			public const int contactdeveloper = 2131427923;
+			
+			// aapt resource value: 0x7f0b0254
+			public const int containerLayout = 2131427924;
+			
+			// aapt resource value: 0x7f0b0255
+			public const int containerLayout2 = 2131427925;
+			
+			// aapt resource value: 0x7f0b0256
+			public const int ContentContainer = 2131427926;
+			
+			// aapt resource value: 0x7f0b0257
+			public const int continue_button = 2131427927;
+			
+			// aapt resource value: 0x7f0b0258
+			public const int ContinueButton = 2131427928;
+			
+			// aapt resource value: 0x7f0b0259
+			public const int costET = 2131427929;
+			
+			// aapt resource value: 0x7f0b025a
+			public const int costRangeMax = 2131427930;
+			
+			// aapt resource value: 0x7f0b025b
+			public const int costRangeMin = 2131427931;
+			
+			// aapt resource value: 0x7f0b025c
+			public const int costRangeSave = 2131427932;
+			
+			// aapt resource value: 0x7f0b025d
+			public const int costSelected = 2131427933;
+			
+			// aapt resource value: 0x7f0b025e
+			public const int costText = 2131427934;
+			
+			// aapt resource value: 0x7f0b025f
+			public const int createEventItemViewEvents = 2131427935;
+			
+			// aapt resource value: 0x7f0b0260
+			public const int DateAndTimeContainer = 2131427936;
+			
+			// aapt resource value: 0x7f0b0261
+			public const int datePicker = 2131427937;
+			
+			// aapt resource value: 0x7f0b0262
+			public const int dateSubmit = 2131427938;
+			
+			// aapt resource value: 0x7f0b0263
+			public const int day = 2131427939;
+			
+			// aapt resource value: 0x7f0b0264
+			public const int Day = 2131427940;
+			
+			// aapt resource value: 0x7f0b0265
+			public const int DayLabel = 2131427941;
+			
+			// aapt resource value: 0x7f0b0266
+			public const int DeleteEventButton = 2131427942;
+			
+			// aapt resource value: 0x7f0b0267
+			public const int DeleteMessageButton = 2131427943;
+			
+			// aapt resource value: 0x7f0b0268
+			public const int DescriptionTB = 2131427944;
+			
+			// aapt resource value: 0x7f0b0269
+			public const int directions = 2131427945;
+			
+			// aapt resource value: 0x7f0b026a
+			public const int DirectionsGlyph = 2131427946;
+			
+			// aapt resource value: 0x7f0b026b
+			public const int DistanceLabel = 2131427947;
+			
+			// aapt resource value: 0x7f0b026c
+			public const int DistanceSlider = 2131427948;
+			
+			// aapt resource value: 0x7f0b026d
+			public const int DuringSex = 2131427949;
+			
+			// aapt resource value: 0x7f0b026e
+			public const int edit_name_birthday = 2131427950;
+			
+			// aapt resource value: 0x7f0b026f
+			public const int EditButton = 2131427951;
+			
+			// aapt resource value: 0x7f0b0270
+			public const int email = 2131427952;
+			
+			// aapt resource value: 0x7f0b0271
+			public const int EndInput = 2131427953;
+			
+			// aapt resource value: 0x7f0b0272
+			public const int EndLayout = 2131427954;
+			
+			// aapt resource value: 0x7f0b0273
+			public const int event_agenda_action = 2131427955;
+			
+			// aapt resource value: 0x7f0b0274
+			public const int event_agenda_menu = 2131427956;
+			
+			// aapt resource value: 0x7f0b0275
+			public const int event_create_action = 2131427957;
+			
+			// aapt resource value: 0x7f0b0276
+			public const int event_create_menu = 2131427958;
+			
+			// aapt resource value: 0x7f0b0277
+			public const int event_description = 2131427959;
+			
+			// aapt resource value: 0x7f0b0278
+			public const int event_filter_menu = 2131427960;
+			
+			// aapt resource value: 0x7f0b0279
+			public const int event_filters = 2131427961;
+			
+			// aapt resource value: 0x7f0b027a
+			public const int event_list_attending_icon = 2131427962;
+			
+			// aapt resource value: 0x7f0b027b
+			public const int event_list_attending_relative_layout = 2131427963;
+			
+			// aapt resource value: 0x7f0b027c
+			public const int event_list_attending_text = 2131427964;
+			
+			// aapt resource value: 0x7f0b027d
+			public const int event_list_item_address = 2131427965;
+			
+			// aapt resource value: 0x7f0b027e
+			public const int event_list_item_attendees = 2131427966;
+			
+			// aapt resource value: 0x7f0b027f
+			public const int event_list_item_day = 2131427967;
+			
+			// aapt resource value: 0x7f0b0280
+			public const int event_list_item_day_of_week = 2131427968;
+			
+			// aapt resource value: 0x7f0b0281
+			public const int event_list_item_glyph = 2131427969;
+			
+			// aapt resource value: 0x7f0b0282
+			public const int event_list_item_layout_id = 2131427970;
+			
+			// aapt resource value: 0x7f0b0283
+			public const int event_list_item_month = 2131427971;
+			
+			// aapt resource value: 0x7f0b0284
+			public const int event_list_item_time = 2131427972;
+			
+			// aapt resource value: 0x7f0b0285
+			public const int event_list_item_title = 2131427973;
+			
+			// aapt resource value: 0x7f0b0286
+			public const int event_name = 2131427974;
+			
+			// aapt resource value: 0x7f0b0287
+			public const int event_progress = 2131427975;
+			
+			// aapt resource value: 0x7f0b0288
+			public const int event_toggle_menu = 2131427976;
+			
+			// aapt resource value: 0x7f0b0289
+			public const int EventAgeRestrictionLabel = 2131427977;
+			
+			// aapt resource value: 0x7f0b028a
+			public const int EventCostLabel = 2131427978;
+			
+			// aapt resource value: 0x7f0b028b
+			public const int EventDescription = 2131427979;
+			
+			// aapt resource value: 0x7f0b028c
+			public const int eventFilterItemSelectType = 2131427980;
+			
+			// aapt resource value: 0x7f0b028d
+			public const int eventGoodiesSave = 2131427981;
+			
+			// aapt resource value: 0x7f0b028e
+			public const int eventGoodiesWebsite = 2131427982;
+			
+			// aapt resource value: 0x7f0b028f
+			public const int EventIcon = 2131427983;
+			
+			// aapt resource value: 0x7f0b0290
+			public const int EventLocation = 2131427984;
+			
+			// aapt resource value: 0x7f0b0291
+			public const int eventNameDescriptionInput = 2131427985;
+			
+			// aapt resource value: 0x7f0b0292
+			public const int eventNameNameInput = 2131427986;
+			
+			// aapt resource value: 0x7f0b0293
+			public const int eventNameSave = 2131427987;
+			
+			// aapt resource value: 0x7f0b0294
+			public const int EventPopularityToggle = 2131427988;
+			
+			// aapt resource value: 0x7f0b0295
+			public const int events_filter_action = 2131427989;
+			
+			// aapt resource value: 0x7f0b0296
+			public const int events_toggle = 2131427990;
+			
+			// aapt resource value: 0x7f0b0297
+			public const int EventsContainer = 2131427991;
+			
+			// aapt resource value: 0x7f0b0298
+			public const int EventShowMoreButton = 2131427992;
+			
+			// aapt resource value: 0x7f0b0299
+			public const int EventStartDate = 2131427993;
+			
+			// aapt resource value: 0x7f0b029a
+			public const int EventStartTime = 2131427994;
+			
+			// aapt resource value: 0x7f0b029b
+			public const int eventTitle = 2131427995;
+			
+			// aapt resource value: 0x7f0b029c
+			public const int EventTitle = 2131427996;
+			
+			// aapt resource value: 0x7f0b029d
+			public const int eventTypeCostContainer = 2131427997;
+			
+			// aapt resource value: 0x7f0b029e
+			public const int eventTypeCostInput = 2131427998;
+			
+			// aapt resource value: 0x7f0b029f
+			public const int eventTypeGrid = 2131427999;
+			
+			// aapt resource value: 0x7f0b02a0
+			public const int EventTypeImage = 2131428000;
+			
+			// aapt resource value: 0x7f0b02a1
+			public const int eventTypeSave = 2131428001;
+			
+			// aapt resource value: 0x7f0b02a2
+			public const int EventTypesGridView = 2131428002;
+			
+			// aapt resource value: 0x7f0b02a3
+			public const int EventTypeSwitcher = 2131428003;
+			
+			// aapt resource value: 0x7f0b02a4
+			public const int eventTypeTypeInput = 2131428004;
+			
+			// aapt resource value: 0x7f0b02a5
+			public const int EventUpcomingToggle = 2131428005;
+			
+			// aapt resource value: 0x7f0b02a6
+			public const int EventWebsiteLabel = 2131428006;
+			
+			// aapt resource value: 0x7f0b02a7
+			public const int favorites_people_action = 2131428007;
+			
+			// aapt resource value: 0x7f0b02a8
+			public const int favorites_people_menu = 2131428008;
+			
+			// aapt resource value: 0x7f0b02a9
+			public const int flag_reason = 2131428009;
+			
+			// aapt resource value: 0x7f0b02aa
+			public const int flpSpinner = 2131428010;
+			
+			// aapt resource value: 0x7f0b02ab
+			public const int FromMessage = 2131428011;
+			
+			// aapt resource value: 0x7f0b02ac
+			public const int GoBackButton = 2131428012;
+			
+			// aapt resource value: 0x7f0b02ad
+			public const int goToAgendaItemAgenda = 2131428013;
+			
+			// aapt resource value: 0x7f0b02ae
+			public const int goToAgendaItemViewEvents = 2131428014;
+			
+			// aapt resource value: 0x7f0b02af
+			public const int goToPeopleFavItemSelectTimeframe = 2131428015;
+			
+			// aapt resource value: 0x7f0b02b0
+			public const int goToPeopleItemMyFavorites = 2131428016;
+			
+			// aapt resource value: 0x7f0b02b1
+			public const int gridview = 2131428017;
+			
+			// aapt resource value: 0x7f0b02b2
+			public const int heard_about = 2131428018;
+			
+			// aapt resource value: 0x7f0b02b3
+			public const int HideLocation = 2131428019;
+			
+			// aapt resource value: 0x7f0b02b4
+			public const int hideTown_btn = 2131428020;
+			
+			// aapt resource value: 0x7f0b02b5
+			public const int hideTown_check = 2131428021;
+			
+			// aapt resource value: 0x7f0b02b6
+			public const int hours = 2131428022;
+			
+			// aapt resource value: 0x7f0b02b7
+			public const int HoursLabel = 2131428023;
+			
+			// aapt resource value: 0x7f0b02b8
+			public const int iconsList = 2131428024;
+			
+			// aapt resource value: 0x7f0b02b9
+			public const int IdentifyButton = 2131428025;
+			
+			// aapt resource value: 0x7f0b02ba
+			public const int identity = 2131428026;
+			
+			// aapt resource value: 0x7f0b02bb
+			public const int Identity = 2131428027;
+			
+			// aapt resource value: 0x7f0b02bc
+			public const int if_favorite_glyph = 2131428028;
+			
+			// aapt resource value: 0x7f0b02bd
+			public const int if_online_glyph = 2131428029;
+			
+			// aapt resource value: 0x7f0b02be
+			public const int IfYouKnowMe = 2131428030;
+			
+			// aapt resource value: 0x7f0b02bf
+			public const int IfYouWantSex = 2131428031;
+			
+			// aapt resource value: 0x7f0b02c0
+			public const int imgSwitcherLightbox = 2131428032;
+			
+			// aapt resource value: 0x7f0b02c1
+			public const int ItemPlaceholder = 2131428033;
+			
+			// aapt resource value: 0x7f0b02c2
+			public const int layoutIdentity = 2131428034;
+			
+			// aapt resource value: 0x7f0b02c3
+			public const int layoutRelationship = 2131428035;
+			
+			// aapt resource value: 0x7f0b02c4
+			public const int location_input = 2131428036;
+			
+			// aapt resource value: 0x7f0b02c5
+			public const int locationTB = 2131428037;
+			
+			// aapt resource value: 0x7f0b02c6
+			public const int locationtext = 2131428038;
+			
+			// aapt resource value: 0x7f0b02c7
+			public const int locsavebtn = 2131428039;
+			
+			// aapt resource value: 0x7f0b02c8
+			public const int locswitch = 2131428040;
+			
+			// aapt resource value: 0x7f0b02c9
+			public const int LoginPassword = 2131428041;
+			
+			// aapt resource value: 0x7f0b02ca
+			public const int LoginUserName = 2131428042;
+			
+			// aapt resource value: 0x7f0b02cb
+			public const int LookingFor = 2131428043;
+			
+			// aapt resource value: 0x7f0b02cc
+			public const int LookingForButton = 2131428044;
+			
+			// aapt resource value: 0x7f0b02cd
+			public const int mailGlyph = 2131428045;
+			
+			// aapt resource value: 0x7f0b02ce
+			public const int map = 2131428046;
+			
+			// aapt resource value: 0x7f0b02cf
+			public const int menu_action_agenda_event = 2131428047;
+			
+			// aapt resource value: 0x7f0b02d0
+			public const int menu_action_event_agenda = 2131428048;
+			
+			// aapt resource value: 0x7f0b02d1
+			public const int menu_action_event_create = 2131428049;
+			
+			// aapt resource value: 0x7f0b02d2
+			public const int menu_action_event_filter = 2131428050;
+			
+			// aapt resource value: 0x7f0b02d3
+			public const int menu_action_favorite_people = 2131428051;
+			
+			// aapt resource value: 0x7f0b02d4
+			public const int menu_action_message_send = 2131428052;
+			
+			// aapt resource value: 0x7f0b02d5
+			public const int menu_action_people_favorites = 2131428053;
+			
+			// aapt resource value: 0x7f0b02d6
+			public const int menu_action_people_filter = 2131428054;
+			
+			// aapt resource value: 0x7f0b02d7
+			public const int menu_action_toggle_event = 2131428055;
+			
+			// aapt resource value: 0x7f0b02d8
+			public const int menu_action_toggle_people = 2131428056;
+			
+			// aapt resource value: 0x7f0b02d9
+			public const int Message = 2131428057;
+			
+			// aapt resource value: 0x7f0b02da
+			public const int message_send_menu = 2131428058;
+			
+			// aapt resource value: 0x7f0b02db
+			public const int MessageColor = 2131428059;
+			
+			// aapt resource value: 0x7f0b02dc
+			public const int MessageGlyph = 2131428060;
+			
+			// aapt resource value: 0x7f0b02dd
+			public const int MessageNotSeenIcon = 2131428061;
+			
+			// aapt resource value: 0x7f0b02de
+			public const int messages_list_view = 2131428062;
+			
+			// aapt resource value: 0x7f0b02df
+			public const int MessageText = 2131428063;
+			
+			// aapt resource value: 0x7f0b02e0
+			public const int month = 2131428064;
+			
+			// aapt resource value: 0x7f0b02e1
+			public const int Month = 2131428065;
+			
+			// aapt resource value: 0x7f0b02e2
+			public const int MonthLabel = 2131428066;
+			
+			// aapt resource value: 0x7f0b02e3
+			public const int Name = 2131428067;
+			
+			// aapt resource value: 0x7f0b02e4
+			public const int NameLabel = 2131428068;
+			
+			// aapt resource value: 0x7f0b02e5
+			public const int NearestToggle = 2131428069;
+			
+			// aapt resource value: 0x7f0b02e6
+			public const int NewestToggle = 2131428070;
+			
+			// aapt resource value: 0x7f0b02e7
+			public const int NextTweetButton = 2131428071;
+			
+			// aapt resource value: 0x7f0b02e8
+			public const int NoEndCheck = 2131428072;
+			
+			// aapt resource value: 0x7f0b02e9
+			public const int NoEndLayout = 2131428073;
+			
+			// aapt resource value: 0x7f0b02ea
+			public const int NoEndTimeCheck = 2131428074;
+			
+			// aapt resource value: 0x7f0b02eb
+			public const int password = 2131428075;
+			
+			// aapt resource value: 0x7f0b02ec
+			public const int password_conf = 2131428076;
+			
+			// aapt resource value: 0x7f0b02ed
+			public const int people_favorite_action = 2131428077;
+			
+			// aapt resource value: 0x7f0b02ee
+			public const int people_favorites_menu = 2131428078;
+			
+			// aapt resource value: 0x7f0b02ef
+			public const int people_filter_action = 2131428079;
+			
+			// aapt resource value: 0x7f0b02f0
+			public const int people_filter_menu = 2131428080;
+			
+			// aapt resource value: 0x7f0b02f1
+			public const int people_grid_view = 2131428081;
+			
+			// aapt resource value: 0x7f0b02f2
+			public const int people_toggle = 2131428082;
+			
+			// aapt resource value: 0x7f0b02f3
+			public const int people_toggle_menu = 2131428083;
+			
+			// aapt resource value: 0x7f0b02f4
+			public const int peopleFilterItemSelectTimeframe = 2131428084;
+			
+			// aapt resource value: 0x7f0b02f5
+			public const int person_message_action = 2131428085;
+			
+			// aapt resource value: 0x7f0b02f6
+			public const int PhotoContainer = 2131428086;
+			
+			// aapt resource value: 0x7f0b02f7
+			public const int photoContainer = 2131428087;
+			
+			// aapt resource value: 0x7f0b02f8
+			public const int photoLayout = 2131428088;
+			
+			// aapt resource value: 0x7f0b02f9
+			public const int PhotosOnly = 2131428089;
+			
+			// aapt resource value: 0x7f0b02fa
+			public const int PictureIndicatorContainer = 2131428090;
+			
+			// aapt resource value: 0x7f0b02fb
+			public const int postalinput = 2131428091;
+			
+			// aapt resource value: 0x7f0b02fc
+			public const int PrevTweetButton = 2131428092;
+			
+			// aapt resource value: 0x7f0b02fd
+			public const int priceRangeFlateRateInput = 2131428093;
+			
+			// aapt resource value: 0x7f0b02fe
+			public const int priceRangeFlateRateSave = 2131428094;
+			
+			// aapt resource value: 0x7f0b02ff
+			public const int profile_actions_unfavorite = 2131428095;
+			
+			// aapt resource value: 0x7f0b0300
+			public const int profile_pic_0 = 2131428096;
+			
+			// aapt resource value: 0x7f0b0301
+			public const int profile_pic_1 = 2131428097;
+			
+			// aapt resource value: 0x7f0b0302
+			public const int profile_pic_2 = 2131428098;
+			
+			// aapt resource value: 0x7f0b0303
+			public const int profile_pic_3 = 2131428099;
+			
+			// aapt resource value: 0x7f0b0304
+			public const int profile_short_answers = 2131428100;
+			
+			// aapt resource value: 0x7f0b0305
+			public const int profile_tweets = 2131428101;
+			
+			// aapt resource value: 0x7f0b0306
+			public const int ProfilePic = 2131428102;
+			
+			// aapt resource value: 0x7f0b0307
+			public const int profilePicThumb = 2131428103;
+			
+			// aapt resource value: 0x7f0b0308
+			public const int ProfilePicture = 2131428104;
+			
+			// aapt resource value: 0x7f0b0309
+			public const int Progress = 2131428105;
+			
+			// aapt resource value: 0x7f0b030a
+			public const int progress_indicator = 2131428106;
+			
+			// aapt resource value: 0x7f0b030b
+			public const int register_name_birthday = 2131428107;
+			
+			// aapt resource value: 0x7f0b030c
+			public const int register_progress = 2131428108;
+			
+			// aapt resource value: 0x7f0b030d
+			public const int RegisterBtn = 2131428109;
+			
+			// aapt resource value: 0x7f0b030e
+			public const int relationship = 2131428110;
+			
+			// aapt resource value: 0x7f0b030f
+			public const int RelationshipStatus = 2131428111;
+			
+			// aapt resource value: 0x7f0b0310
+			public const int relativelayout_container = 2131428112;
+			
+			// aapt resource value: 0x7f0b0311
+			public const int reply_button = 2131428113;
+			
+			// aapt resource value: 0x7f0b0312
+			public const int resetbutton = 2131428114;
+			
+			// aapt resource value: 0x7f0b0313
+			public const int restrictionET = 2131428115;
+			
+			// aapt resource value: 0x7f0b0314
+			public const int rlImageSwitcherContainer = 2131428116;
+			
+			// aapt resource value: 0x7f0b0315
+			public const int safety = 2131428117;
+			
+			// aapt resource value: 0x7f0b0316
+			public const int SafetyMessage = 2131428118;
+			
+			// aapt resource value: 0x7f0b0317
+			public const int savebtn = 2131428119;
+			
+			// aapt resource value: 0x7f0b0318
+			public const int SaveButton = 2131428120;
+			
+			// aapt resource value: 0x7f0b0319
+			public const int SaveDateTimeButton = 2131428121;
+			
+			// aapt resource value: 0x7f0b031a
+			public const int SaveFilter = 2131428122;
+			
+			// aapt resource value: 0x7f0b031b
+			public const int SaveFilters = 2131428123;
+			
+			// aapt resource value: 0x7f0b031c
+			public const int scrollView = 2131428124;
+			
+			// aapt resource value: 0x7f0b031d
+			public const int SettingListText = 2131428125;
+			
+			// aapt resource value: 0x7f0b031e
+			public const int settings = 2131428126;
+			
+			// aapt resource value: 0x7f0b031f
+			public const int showMore = 2131428127;
+			
+			// aapt resource value: 0x7f0b0320
+			public const int SingleEventMap = 2131428128;
+			
+			// aapt resource value: 0x7f0b0321
+			public const int StartInput = 2131428129;
+			
+			// aapt resource value: 0x7f0b0322
+			public const int StartLayout = 2131428130;
+			
+			// aapt resource value: 0x7f0b0323
+			public const int steps = 2131428131;
+			
+			// aapt resource value: 0x7f0b0324
+			public const int SubmitLogIn = 2131428132;
+			
+			// aapt resource value: 0x7f0b0325
+			public const int surfer_grid_nameage = 2131428133;
+			
+			// aapt resource value: 0x7f0b0326
+			public const int surfer_grid_thumbnail = 2131428134;
+			
+			// aapt resource value: 0x7f0b0327
+			public const int text_item_icon = 2131428135;
+			
+			// aapt resource value: 0x7f0b0328
+			public const int text_item_name = 2131428136;
+			
+			// aapt resource value: 0x7f0b0329
+			public const int thread_container = 2131428137;
+			
+			// aapt resource value: 0x7f0b032a
+			public const int timePicker = 2131428138;
+			
+			// aapt resource value: 0x7f0b032b
+			public const int toggle_event = 2131428139;
+			
+			// aapt resource value: 0x7f0b032c
+			public const int toggle_people = 2131428140;
+			
+			// aapt resource value: 0x7f0b032d
+			public const int tvNameAge = 2131428141;
+			
+			// aapt resource value: 0x7f0b032e
+			public const int TweetAnswer = 2131428142;
+			
+			// aapt resource value: 0x7f0b032f
+			public const int TweetAnswer1 = 2131428143;
+			
+			// aapt resource value: 0x7f0b0330
+			public const int TweetAnswer2 = 2131428144;
+			
+			// aapt resource value: 0x7f0b0331
+			public const int TweetIndicatorContainer = 2131428145;
+			
+			// aapt resource value: 0x7f0b0332
+			public const int TweetQuestion = 2131428146;
+			
+			// aapt resource value: 0x7f0b0333
+			public const int typeGlyph = 2131428147;
+			
+			// aapt resource value: 0x7f0b0334
+			public const int UseLocation = 2131428148;
+			
+			// aapt resource value: 0x7f0b0335
+			public const int uselocation = 2131428149;
+			
+			// aapt resource value: 0x7f0b0336
+			public const int validate_btn = 2131428150;
+			
+			// aapt resource value: 0x7f0b0337
+			public const int venueText = 2131428151;
+			
+			// aapt resource value: 0x7f0b0338
+			public const int WantToTalk = 2131428152;
+			
+			// aapt resource value: 0x7f0b0339
+			public const int websiteTB = 2131428153;
+			
+			// aapt resource value: 0x7f0b033a
+			public const int weekday = 2131428154;
+			
+			// aapt resource value: 0x7f0b033b
+			public const int WeekdayLabel = 2131428155;
+			
+			// aapt resource value: 0x7f0b033c
+			public const int WhenIGoTo = 2131428156;
+			
+			// aapt resource value: 0x7f0b033d
+			public const int ZIP = 2131428157;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -3498,6 +4566,117 @@ namespace Caldalor.Droid {
 			// aapt resource value: 0x7f030052
 			public const int UserProfile = 2130903122;
 			
+			// aapt resource value: 0x7f030053
+			public const int CommonDateTimeLayout = 2130903123;
+			
+			// aapt resource value: 0x7f030054
+			public const int CostCell = 2130903124;
+			
+			// aapt resource value: 0x7f030055
+			public const int CostRange = 2130903125;
+			
+			// aapt resource value: 0x7f030056
+			public const int datetime_picker = 2130903126;
+			
+			// aapt resource value: 0x7f030057
+			public const int DrawerItemLayout = 2130903127;
+			
+			// aapt resource value: 0x7f030058
+			public const int DrawerMenuLayout = 2130903128;
+			
+			// aapt resource value: 0x7f030059
+			public const int edit_event_when = 2130903129;
+			
+			// aapt resource value: 0x7f03005a
+			public const int edit_event_where = 2130903130;
+			
+			// aapt resource value: 0x7f03005b
+			public const int EventListItem = 2130903131;
+			
+			// aapt resource value: 0x7f03005c
+			public const int EventProfile_Attendee_Item = 2130903132;
+			
+			// aapt resource value: 0x7f03005d
+			public const int EventProfileView = 2130903133;
+			
+			// aapt resource value: 0x7f03005e
+			public const int FavoritesFragment = 2130903134;
+			
+			// aapt resource value: 0x7f03005f
+			public const int Filter_Setting_Preference = 2130903135;
+			
+			// aapt resource value: 0x7f030060
+			public const int FilterEventsLayout = 2130903136;
+			
+			// aapt resource value: 0x7f030061
+			public const int FlagReason = 2130903137;
+			
+			// aapt resource value: 0x7f030062
+			public const int FragmentMessages = 2130903138;
+			
+			// aapt resource value: 0x7f030063
+			public const int GenericWebviewActivity = 2130903139;
+			
+			// aapt resource value: 0x7f030064
+			public const int LocationOptions = 2130903140;
+			
+			// aapt resource value: 0x7f030065
+			public const int MessageChat = 2130903141;
+			
+			// aapt resource value: 0x7f030066
+			public const int Messages_ListView_Template = 2130903142;
+			
+			// aapt resource value: 0x7f030067
+			public const int MessageSendingLayout = 2130903143;
+			
+			// aapt resource value: 0x7f030068
+			public const int MessageThreadActivity = 2130903144;
+			
+			// aapt resource value: 0x7f030069
+			public const int NewEventNameFragment = 2130903145;
+			
+			// aapt resource value: 0x7f03006a
+			public const int PeopleFilter = 2130903146;
+			
+			// aapt resource value: 0x7f03006b
+			public const int PriceRangeFlatRate = 2130903147;
+			
+			// aapt resource value: 0x7f03006c
+			public const int ProfileEventButton = 2130903148;
+			
+			// aapt resource value: 0x7f03006d
+			public const int ProfileLightBox = 2130903149;
+			
+			// aapt resource value: 0x7f03006e
+			public const int ProfileView = 2130903150;
+			
+			// aapt resource value: 0x7f03006f
+			public const int Register_Preferences = 2130903151;
+			
+			// aapt resource value: 0x7f030070
+			public const int RegisterPreferenceButton = 2130903152;
+			
+			// aapt resource value: 0x7f030071
+			public const int SafeCommunityLayout = 2130903153;
+			
+			// aapt resource value: 0x7f030072
+			public const int Search_Persons_Item = 2130903154;
+			
+			// aapt resource value: 0x7f030073
+			public const int Settings = 2130903155;
+			
+			// aapt resource value: 0x7f030074
+			public const int SignInPage = 2130903156;
+			
+			// aapt resource value: 0x7f030075
+			public const int SurferGridItem = 2130903157;
+			
+			// aapt resource value: 0x7f030076
+			public const int fragment_main = 2130903158;
+			
+			// aapt resource value: 0x7f030077
+			public const int fragment_people = 2130903159;
+			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -3513,6 +4692,30 @@ namespace Caldalor.Droid {
 			
 			// aapt resource value: 0x7f0d0001
 			public const int message_menu = 2131558401;
+			
+			// aapt resource value: 0x7f0d0002
+			public const int actionbar_menu = 2131558402;
+			
+			// aapt resource value: 0x7f0d0003
+			public const int ActionMenu = 2131558403;
+			
+			// aapt resource value: 0x7f0d0004
+			public const int back_menu = 2131558404;
+			
+			// aapt resource value: 0x7f0d0005
+			public const int DrawerMenu = 2131558405;
+			
+			// aapt resource value: 0x7f0d0006
+			public const int Drawermenu = 2131558406;
+			
+			// aapt resource value: 0x7f0d0007
+			public const int FindMenu = 2131558407;
+			
+			// aapt resource value: 0x7f0d0008
+			public const int Main = 2131558408;
+			
+			// aapt resource value: 0x7f0d0009
+			public const int ProfileMenu = 2131558409;
 			
 			static Menu() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -4156,6 +5359,369 @@ namespace Caldalor.Droid {
 			
 			// aapt resource value: 0x7f070019
 			public const int wallet_buy_button_place_holder = 2131165209;
+			
+			// aapt resource value: 0x7f0700d3
+			public const int action_cancel = 2131165395;
+			
+			// aapt resource value: 0x7f0700d4
+			public const int action_delete = 2131165396;
+			
+			// aapt resource value: 0x7f0700d5
+			public const int Added_to_Event_Agenda = 2131165397;
+			
+			// aapt resource value: 0x7f0700d6
+			public const int age_warning_text = 2131165398;
+			
+			// aapt resource value: 0x7f0700d7
+			public const int age_warning_title = 2131165399;
+			
+			// aapt resource value: 0x7f0700d8
+			public const int agepreferences = 2131165400;
+			
+			// aapt resource value: 0x7f0700d9
+			public const int agreetoprivacy = 2131165401;
+			
+			// aapt resource value: 0x7f0700da
+			public const int agreetotos = 2131165402;
+			
+			// aapt resource value: 0x7f0700db
+			public const int asserts_match = 2131165403;
+			
+			// aapt resource value: 0x7f0700dc
+			public const int AttendeesLabel = 2131165404;
+			
+			// aapt resource value: 0x7f0700dd
+			public const int attending = 2131165405;
+			
+			// aapt resource value: 0x7f0700de
+			public const int cancel = 2131165406;
+			
+			// aapt resource value: 0x7f0700df
+			public const int choose_venue_title = 2131165407;
+			
+			// aapt resource value: 0x7f0700e0
+			public const int ComposeMessageTo = 2131165408;
+			
+			// aapt resource value: 0x7f0700e1
+			public const int confirm_delete_event = 2131165409;
+			
+			// aapt resource value: 0x7f0700e2
+			public const int ConnectionFail = 2131165410;
+			
+			// aapt resource value: 0x7f0700e3
+			public const int ConnectivityIssue = 2131165411;
+			
+			// aapt resource value: 0x7f0700e4
+			public const int DataSaveFailed = 2131165412;
+			
+			// aapt resource value: 0x7f0700e5
+			public const int DateTimeNotifEnterReq = 2131165413;
+			
+			// aapt resource value: 0x7f0700e6
+			public const int DateTimeNotifErrorModal = 2131165414;
+			
+			// aapt resource value: 0x7f0700e7
+			public const int DeleteTitle = 2131165415;
+			
+			// aapt resource value: 0x7f0700e8
+			public const int DistanceFromPerformance = 2131165416;
+			
+			// aapt resource value: 0x7f0700e9
+			public const int drawer_close = 2131165417;
+			
+			// aapt resource value: 0x7f0700ea
+			public const int drawer_open = 2131165418;
+			
+			// aapt resource value: 0x7f0700eb
+			public const int empty_venue_message = 2131165419;
+			
+			// aapt resource value: 0x7f0700ec
+			public const int end_time_dialog_title = 2131165420;
+			
+			// aapt resource value: 0x7f0700ed
+			public const int EndDateTime = 2131165421;
+			
+			// aapt resource value: 0x7f0700ee
+			public const int Error_connecting_to_internet = 2131165422;
+			
+			// aapt resource value: 0x7f0700ef
+			public const int Error_joining_event = 2131165423;
+			
+			// aapt resource value: 0x7f0700f0
+			public const int error_message = 2131165424;
+			
+			// aapt resource value: 0x7f0700f1
+			public const int Error_removing_person_from_event = 2131165425;
+			
+			// aapt resource value: 0x7f0700f2
+			public const int event_blank = 2131165426;
+			
+			// aapt resource value: 0x7f0700f3
+			public const int event_photo_changed = 2131165427;
+			
+			// aapt resource value: 0x7f0700f4
+			public const int eventCostFlatRateTitle = 2131165428;
+			
+			// aapt resource value: 0x7f0700f5
+			public const int favorite_added = 2131165429;
+			
+			// aapt resource value: 0x7f0700f6
+			public const int favorite_removed = 2131165430;
+			
+			// aapt resource value: 0x7f0700f7
+			public const int fetch_venue_loading_message = 2131165431;
+			
+			// aapt resource value: 0x7f0700f8
+			public const int flag_sent = 2131165432;
+			
+			// aapt resource value: 0x7f0700f9
+			public const int GeneralError = 2131165433;
+			
+			// aapt resource value: 0x7f0700fa
+			public const int GenericKmUnit = 2131165434;
+			
+			// aapt resource value: 0x7f0700fb
+			public const int google_play_services_connect = 2131165435;
+			
+			// aapt resource value: 0x7f0700fc
+			public const int HeaderPerformance = 2131165436;
+			
+			// aapt resource value: 0x7f0700fd
+			public const int iam = 2131165437;
+			
+			// aapt resource value: 0x7f0700fe
+			public const int iam_ = 2131165438;
+			
+			// aapt resource value: 0x7f0700ff
+			public const int iamlookingfor = 2131165439;
+			
+			// aapt resource value: 0x7f070100
+			public const int identity_choice_title = 2131165440;
+			
+			// aapt resource value: 0x7f070101
+			public const int IdentityQ = 2131165441;
+			
+			// aapt resource value: 0x7f070102
+			public const int ihave = 2131165442;
+			
+			// aapt resource value: 0x7f070103
+			public const int image_error = 2131165443;
+			
+			// aapt resource value: 0x7f070104
+			public const int image_set_problem = 2131165444;
+			
+			// aapt resource value: 0x7f070105
+			public const int InvalidFields = 2131165445;
+			
+			// aapt resource value: 0x7f070106
+			public const int Loading = 2131165446;
+			
+			// aapt resource value: 0x7f070107
+			public const int loading_error = 2131165447;
+			
+			// aapt resource value: 0x7f070108
+			public const int loading_overlay = 2131165448;
+			
+			// aapt resource value: 0x7f070109
+			public const int loading_string = 2131165449;
+			
+			// aapt resource value: 0x7f07010a
+			public const int loadingEvents = 2131165450;
+			
+			// aapt resource value: 0x7f07010b
+			public const int loadingMessage = 2131165451;
+			
+			// aapt resource value: 0x7f07010c
+			public const int loadingOverlay = 2131165452;
+			
+			// aapt resource value: 0x7f07010d
+			public const int loadingPeople = 2131165453;
+			
+			// aapt resource value: 0x7f07010e
+			public const int LoadingText = 2131165454;
+			
+			// aapt resource value: 0x7f07010f
+			public const int location_error = 2131165455;
+			
+			// aapt resource value: 0x7f070110
+			public const int location_error_noZip = 2131165456;
+			
+			// aapt resource value: 0x7f070111
+			public const int location_options_title = 2131165457;
+			
+			// aapt resource value: 0x7f070112
+			public const int login_fail_msg = 2131165458;
+			
+			// aapt resource value: 0x7f070113
+			public const int LogInFail = 2131165459;
+			
+			// aapt resource value: 0x7f070114
+			public const int lookingfor_ = 2131165460;
+			
+			// aapt resource value: 0x7f070115
+			public const int member_blocked = 2131165461;
+			
+			// aapt resource value: 0x7f070116
+			public const int message_confirm_delete_event = 2131165462;
+			
+			// aapt resource value: 0x7f070117
+			public const int MessageSent = 2131165463;
+			
+			// aapt resource value: 0x7f070118
+			public const int miles = 2131165464;
+			
+			// aapt resource value: 0x7f070119
+			public const int network_error = 2131165465;
+			
+			// aapt resource value: 0x7f07011a
+			public const int networkError = 2131165466;
+			
+			// aapt resource value: 0x7f07011b
+			public const int no = 2131165467;
+			
+			// aapt resource value: 0x7f07011c
+			public const int NoZipCode = 2131165468;
+			
+			// aapt resource value: 0x7f07011d
+			public const int Ok = 2131165469;
+			
+			// aapt resource value: 0x7f07011e
+			public const int okay = 2131165470;
+			
+			// aapt resource value: 0x7f07011f
+			public const int ownEvent = 2131165471;
+			
+			// aapt resource value: 0x7f070120
+			public const int password_blank = 2131165472;
+			
+			// aapt resource value: 0x7f070121
+			public const int peopleswithinabout = 2131165473;
+			
+			// aapt resource value: 0x7f070122
+			public const int PerformanceHost = 2131165474;
+			
+			// aapt resource value: 0x7f070123
+			public const int PhotoDeleted = 2131165475;
+			
+			// aapt resource value: 0x7f070124
+			public const int pickImage_error = 2131165476;
+			
+			// aapt resource value: 0x7f070125
+			public const int PleaseWaitLabel = 2131165477;
+			
+			// aapt resource value: 0x7f070126
+			public const int profile_editing_relationship_button = 2131165478;
+			
+			// aapt resource value: 0x7f070127
+			public const int profile_tweet_empty_question = 2131165479;
+			
+			// aapt resource value: 0x7f070128
+			public const int registration_error = 2131165480;
+			
+			// aapt resource value: 0x7f070129
+			public const int registration_failed = 2131165481;
+			
+			// aapt resource value: 0x7f07012a
+			public const int registration_location_error_zipEmpty = 2131165482;
+			
+			// aapt resource value: 0x7f07012b
+			public const int RelationshipQ = 2131165483;
+			
+			// aapt resource value: 0x7f07012c
+			public const int Removed_from_Event_Agenda = 2131165484;
+			
+			// aapt resource value: 0x7f07012d
+			public const int ReplyingMessageError = 2131165485;
+			
+			// aapt resource value: 0x7f07012e
+			public const int requiredFields = 2131165486;
+			
+			// aapt resource value: 0x7f07012f
+			public const int ResetSentTo = 2131165487;
+			
+			// aapt resource value: 0x7f070130
+			public const int Resetting = 2131165488;
+			
+			// aapt resource value: 0x7f070131
+			public const int save = 2131165489;
+			
+			// aapt resource value: 0x7f070132
+			public const int save_button = 2131165490;
+			
+			// aapt resource value: 0x7f070133
+			public const int Saved = 2131165491;
+			
+			// aapt resource value: 0x7f070134
+			public const int SaveMessage = 2131165492;
+			
+			// aapt resource value: 0x7f070135
+			public const int Saving = 2131165493;
+			
+			// aapt resource value: 0x7f070136
+			public const int saving_profile = 2131165494;
+			
+			// aapt resource value: 0x7f070137
+			public const int search_loading = 2131165495;
+			
+			// aapt resource value: 0x7f070138
+			public const int search_profile_tab_looking_for = 2131165496;
+			
+			// aapt resource value: 0x7f070139
+			public const int select_an_option = 2131165497;
+			
+			// aapt resource value: 0x7f07013a
+			public const int show_less = 2131165498;
+			
+			// aapt resource value: 0x7f07013b
+			public const int Show_Less = 2131165499;
+			
+			// aapt resource value: 0x7f07013c
+			public const int show_more = 2131165500;
+			
+			// aapt resource value: 0x7f07013d
+			public const int Show_More = 2131165501;
+			
+			// aapt resource value: 0x7f07013e
+			public const int start_time_dialog_title = 2131165502;
+			
+			// aapt resource value: 0x7f07013f
+			public const int StartDateTime = 2131165503;
+			
+			// aapt resource value: 0x7f070140
+			public const int take_a_picture = 2131165504;
+			
+			// aapt resource value: 0x7f070141
+			public const int take_me_there = 2131165505;
+			
+			// aapt resource value: 0x7f070142
+			public const int updateerror = 2131165506;
+			
+			// aapt resource value: 0x7f070143
+			public const int updater = 2131165507;
+			
+			// aapt resource value: 0x7f070144
+			public const int Updating = 2131165508;
+			
+			// aapt resource value: 0x7f070145
+			public const int updating_text = 2131165509;
+			
+			// aapt resource value: 0x7f070146
+			public const int valid_email = 2131165510;
+			
+			// aapt resource value: 0x7f070147
+			public const int validate_missing_times = 2131165511;
+			
+			// aapt resource value: 0x7f070148
+			public const int validate_times_range = 2131165512;
+			
+			// aapt resource value: 0x7f070149
+			public const int view_event = 2131165513;
+			
+			// aapt resource value: 0x7f07014a
+			public const int who_is_attending = 2131165514;
+			
+			// aapt resource value: 0x7f07014b
+			public const int yes = 2131165515;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

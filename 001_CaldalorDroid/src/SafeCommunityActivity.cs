@@ -16,7 +16,7 @@ namespace Caldalor.Droid
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.SafeCommunityLayout);
 
-            ActionBar.SetBackgroundDrawable((BitmapDrawable)((ApplicationState)Application).ActionBarBackground);
+            ActionBar.SetBackgroundDrawable(((ApplicationState)Application).ActionBarBackground);
             ActionBar.SetDisplayHomeAsUpEnabled(true);
             ActionBar.SetHomeButtonEnabled(true);
 

@@ -116,11 +116,7 @@ namespace Caldalor.Droid
 			this.StartActivity(intent);
 		}
 
-		/// <summary>
-		/// This takes one argument while Click handlers take a sender and EventArgs, so it only
-		/// compiles if a matching overload exists elsewhere in this partial class.
-		/// </summary>
-		async void LogIn(object o)
+		async void LogIn(object sender, EventArgs e)
 		{
 			// The name is lowercased for sign-in, but the credentials are stored with the text as
 			// typed.

@@ -18,6 +18,11 @@ namespace Caldalor.Droid
 		public static readonly string PLACES_API_KEY = "YOUR_PLACES_API_KEY";
 
 		/// <summary>
+		/// The Places web service's address; the PLACES_BASE_URL setting points it elsewhere.
+		/// </summary>
+		public static readonly string PLACES_BASE_URL = System.Environment.GetEnvironmentVariable ("PLACES_BASE_URL") ?? "https://maps.googleapis.com/maps/api/place/";
+
+		/// <summary>
 		/// Joins the descriptions of enabled preferences, lower-cased and comma separated; returns
 		/// an empty string when none are enabled.
 		/// </summary>
@@ -184,7 +189,7 @@ namespace Caldalor.Droid
 			HttpClient c = new HttpClient ();
 			Uri requestUri;
 
-			requestUri = new Uri ("https://maps.googleapis.com/maps/api/place/nearbysearch/json?location="
+			requestUri = new Uri (PLACES_BASE_URL + "nearbysearch/json?location="
 				+ l.Latitude
 				+ ","
 				+ l.Longitude
@@ -233,7 +238,7 @@ namespace Caldalor.Droid
 			HttpClient c = new HttpClient ();
 			Uri requestUri;
 
-			requestUri = new Uri ("https://maps.googleapis.com/maps/api/place/textsearch/json?query="
+			requestUri = new Uri (PLACES_BASE_URL + "textsearch/json?query="
 				+ Uri.EscapeDataString (name ?? string.Empty)
 				+ "&types=establishment&key="
 				+ PLACES_API_KEY);
@@ -243,6 +248,7 @@ namespace Caldalor.Droid
 
 			if (response.IsSuccessStatusCode) {
 				var content = await response.Content.ReadAsStringAsync();
+				v = JsonConvert.DeserializeObject<Venue> (content);
 				dynamic places = JsonConvert.DeserializeObject(content);
 				// Any failure reading the first result leaves v partly filled rather than null, so
 				// callers always get a Venue, possibly with empty fields, unlike

@@ -12,6 +12,13 @@ namespace Caldalor.Droid
         }
         [JsonProperty("results")]
         public List<VenueResults> results { get; private set; }
+
+        // The first place of a search, as UserHelpers fills it in
+        public string Title { get; set; }
+        public string Location { get; set; }
+        public string VenueId { get; set; }
+        public VenueCategory Category { get; set; }
+        public double Rating { get; set; }
     }
 
     public class VenueResults {
