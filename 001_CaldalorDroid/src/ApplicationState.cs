@@ -405,9 +405,7 @@ namespace Caldalor.Droid
                 //store our list event IDs
                 foreach (var e in await Person.Events())
                 {
-                    // A HashSet ignores duplicate IDs. Nothing here clears these sets, so IDs from
-                    // an earlier login in the same process stay in them, LogOutAndClearInfo
-                    // included.
+                    // A HashSet ignores duplicate IDs.
                     EventIDRolodex.Add(e.Id);
                 }
 
@@ -449,6 +447,8 @@ namespace Caldalor.Droid
                 Person.LogOut();
                 Person = null;
             }
+            EventIDRolodex.Clear();
+            FavoritesIDRolodex.Clear();
             // Stored credentials are cleared even when no one is logged in.
             KeychainService.ClearCredentials(Android.App.Application.Context);
         }

@@ -93,6 +93,7 @@ namespace Android.App
     {
         View content;
         internal Activity Caller;
+        internal Fragment CallerFragment;
         internal int RequestCode = -1;
         internal Android.App.Result ResultCode = Android.App.Result.Canceled;
         internal Intent ResultData;
@@ -137,9 +138,13 @@ namespace Android.App
             return (T)FindViewById(id);
         }
 
+        /// <summary>Runs the action now when on the UI thread, else queues it there.</summary>
         public void RunOnUiThread(Action action)
         {
-            Phone.Post(action);
+            if (Phone.OnUiThread)
+                action();
+            else
+                Phone.Post(action);
         }
 
         public void StartActivityForResult(Intent intent, int requestCode)
@@ -205,11 +210,6 @@ namespace Android.App
 
         public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
         {
-            if (keyCode == Keycode.Back)
-            {
-                Finish();
-                return true;
-            }
             return false;
         }
 
@@ -227,6 +227,15 @@ namespace Android.App
         }
 
         internal void Create() { OnCreate(null); OnPostCreate(null); }
+
+        /// <summary>The back key: the activity may take it, else the last fragment transaction is undone, else it finishes.</summary>
+        internal void Back()
+        {
+            if (OnKeyDown(Keycode.Back, new KeyEvent()) || OnKeyUp(Keycode.Back, new KeyEvent()))
+                return;
+            if (!FragmentManager.PopBackStack())
+                Finish();
+        }
         internal void Resume() { OnResume(); }
         internal void Pause() { OnPause(); }
         internal void Result(int requestCode, Android.App.Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); }
@@ -332,7 +341,7 @@ namespace Android.App
             {
                 if (list == null)
                 {
-                    list = new ListView(Activity);
+                    list = new ListView(Activity) { Id = Android.Resource.Id.List };
                     list.ItemClick += (sender, e) => OnListItemClick(list, e.View, e.Position, e.Position);
                 }
                 return list;
@@ -353,6 +362,7 @@ namespace Android.App
     public class FragmentManager : Java.Lang.Object
     {
         readonly Activity activity;
+        internal readonly Stack<Action> BackStack = new Stack<Action>();
 
         internal FragmentManager(Activity activity)
         {
@@ -362,6 +372,14 @@ namespace Android.App
         public FragmentTransaction BeginTransaction()
         {
             return new FragmentTransaction(activity);
+        }
+
+        internal bool PopBackStack()
+        {
+            if (BackStack.Count == 0)
+                return false;
+            BackStack.Pop()();
+            return true;
         }
 
         /// <summary>The fragment of a layout's fragment element.</summary>
@@ -376,6 +394,7 @@ namespace Android.App
     {
         readonly Activity activity;
         readonly List<Action> steps = new List<Action>();
+        bool addToBackStack;
 
         internal FragmentTransaction(Activity activity)
         {
@@ -385,6 +404,7 @@ namespace Android.App
         /// <summary>The back key undoes the transaction.</summary>
         public FragmentTransaction AddToBackStack(string name)
         {
+            addToBackStack = true;
             return this;
         }
 
@@ -393,6 +413,13 @@ namespace Android.App
             steps.Add(() =>
             {
                 var container = activity.FindViewById<ViewGroup>(containerViewId);
+                var previous = container.Children.ToList();
+                if (addToBackStack)
+                    activity.FragmentManager.BackStack.Push(() =>
+                    {
+                        container.RemoveAllViews();
+                        previous.ForEach(container.AddView);
+                    });
                 container.RemoveAllViews();
                 fragment.Attach(activity, container);
             });
@@ -435,6 +462,12 @@ namespace Android.App
         {
             this.context = context;
         }
+
+        /// <summary>The activity the dialog shows over.</summary>
+        internal Activity Owner { get { return context as Activity; } }
+
+        /// <summary>The dialog's own views: its content view, or the view an alert was given.</summary>
+        internal View Content { get { return content ?? (this as AlertDialog)?.View; } }
 
         internal string TitleText;
         internal bool Showing;
@@ -645,6 +678,7 @@ namespace Android.App
 
         public NotificationDefaults Defaults { get; set; }
 
+        internal int Id;
         internal string Title;
         internal string Text;
         internal PendingIntent ContentIntent;

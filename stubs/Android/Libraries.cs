@@ -98,10 +98,12 @@ namespace Squareup.Picasso
         /// <summary>Downloads the picture, then shows it in the view on the UI thread.</summary>
         internal static void Show(ImageView view, string path, ICallback callback)
         {
+            System.Threading.Interlocked.Increment(ref Phone.Downloads);
             Task.Run(async () =>
             {
                 Bitmap bitmap = null;
                 try { bitmap = Bitmap.Decode(await Http.GetByteArrayAsync(path)); } catch (Exception) { }
+                finally { System.Threading.Interlocked.Decrement(ref Phone.Downloads); }
                 Phone.Post(() =>
                 {
                     if (bitmap != null)

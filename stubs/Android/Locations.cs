@@ -87,6 +87,12 @@ namespace Android.Locations
             listeners.Remove(listener);
         }
 
+        /// <summary>The app's process ended: its listeners are gone, the phone keeps its last fix.</summary>
+        internal void RemoveAll()
+        {
+            listeners.Clear();
+        }
+
         /// <summary>A fix from the phone's GPS, handed to the listeners on the UI thread.</summary>
         internal void Fix(double latitude, double longitude)
         {

@@ -24,6 +24,7 @@ namespace Android
         public static class Id
         {
             internal const int Home = 16908332;
+            internal const int List = 16908298;
         }
     }
 }

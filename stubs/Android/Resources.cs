@@ -83,7 +83,7 @@ namespace Android.Content.Res
 
         public string[] GetStringArray(int id)
         {
-            return Value("string-array", NameOf("Array", id)).Elements("item").Select(i => Resolve(i.Value)).ToArray();
+            return Value("string-array", NameOf("Array", id)).Elements("item").Select(i => Text(Resolve(i.Value))).ToArray();
         }
 
         public Android.Graphics.Color GetColor(int id)
@@ -157,7 +157,7 @@ namespace Android.Content.Res
             if (name == "fragment")
                 return new Android.App.FragmentHolder(context, (string)element.Attribute(AndroidNs + "name"));
             var type = Type.GetType("Android.Widget." + name) ?? Type.GetType("Android.Views." + name)
-                ?? typeof(View).Assembly.GetTypes().FirstOrDefault(t => t.FullName == name)
+                ?? typeof(View).Assembly.GetTypes().FirstOrDefault(t => t.FullName.Equals(name, StringComparison.OrdinalIgnoreCase))
                 ?? Android.App.Phone.AppAssembly.GetTypes().FirstOrDefault(t => t.FullName.Equals(name, StringComparison.OrdinalIgnoreCase));
             if (type == null)
                 throw new InflateException("unknown view " + name);

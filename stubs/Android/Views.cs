@@ -172,8 +172,8 @@ namespace Android.Views
                 Click(this, EventArgs.Empty);
             else if (Touch != null)
             {
-                PerformTouch(MotionEventActions.Down);
-                PerformTouch(MotionEventActions.Up);
+                PerformTouch(MotionEventActions.Down, 0);
+                PerformTouch(MotionEventActions.Up, 0);
             }
         }
 
@@ -185,10 +185,10 @@ namespace Android.Views
                 LongClick(this, new LongClickEventArgs(true));
         }
 
-        internal void PerformTouch(MotionEventActions action)
+        internal void PerformTouch(MotionEventActions action, float x)
         {
             if (Touch != null)
-                Touch(this, new TouchEventArgs(true, new MotionEvent(action)));
+                Touch(this, new TouchEventArgs(true, new MotionEvent(action) { X = x }));
         }
 
         internal void PerformDrag(DragAction action)

@@ -11,8 +11,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+
+[assembly: InternalsVisibleTo("Device")]
 
 namespace Kinvey.Core
 {
@@ -21,6 +26,22 @@ namespace Kinvey.Core
         static readonly object Gate = new object();
         static HttpListener fileServer;
         static int filePort;
+
+        /// <summary>How many requests are being served now.</summary>
+        internal static int InFlight;
+
+        /// <summary>Serves a request on the thread pool, as a network call would come back.</summary>
+        internal static async Task<T> Run<T>(Func<T> request)
+        {
+            Interlocked.Increment(ref InFlight);
+            try { return await Task.Run(request).ConfigureAwait(false); }
+            finally { Interlocked.Decrement(ref InFlight); }
+        }
+
+        internal static Task Run(Action request)
+        {
+            return Run(() => { request(); return true; });
+        }
 
         /// <summary>The id of the signed-in user, or null.</summary>
         internal static string ActiveUserId;

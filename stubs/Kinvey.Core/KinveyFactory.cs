@@ -57,30 +57,30 @@ namespace Kinvey.Core
 
         public Task<T> Create(T value)
         {
-            return Task.Run(() => Store(value, Backend.NewId()));
+            return Backend.Run(() => Store(value, Backend.NewId()));
         }
 
         /// <summary>Replaces the record of the same id; creates one when there is no id.</summary>
         public Task<T> Update(T value)
         {
-            return Task.Run(() => Store(value, value.Id ?? Backend.NewId()));
+            return Backend.Run(() => Store(value, value.Id ?? Backend.NewId()));
         }
 
         public Task<int> Delete(T value)
         {
-            return Task.Run(() => Backend.Change(collection,
+            return Backend.Run(() => Backend.Change(collection,
                 records => Remove(records, r => (string)r["_id"] == value.Id)));
         }
 
         public Task<int> Delete(KinveyConstraints<T> query)
         {
-            return Task.Run(() => Backend.Change(collection,
+            return Backend.Run(() => Backend.Change(collection,
                 records => Remove(records, r => Backend.Readable(r) && query.Matches(r.ToObject<T>()))));
         }
 
         public Task<T> Read(string id)
         {
-            return Task.Run(() =>
+            return Backend.Run(() =>
             {
                 var record = Backend.All(collection).FirstOrDefault(r => (string)r["_id"] == id);
                 if (record == null || !Backend.Readable(record))
@@ -92,7 +92,7 @@ namespace Kinvey.Core
         /// <summary>The readable records that match, nearest first after a Near condition, then paged.</summary>
         public Task<IEnumerable<T>> Read(KinveyConstraints<T> query, KinveyModifiers<T> modifiers)
         {
-            return Task.Run(() =>
+            return Backend.Run(() =>
             {
                 var found = Matching(query);
                 if (query.Distance != null)
@@ -106,7 +106,7 @@ namespace Kinvey.Core
 
         public Task<int> Count(KinveyConstraints<T> query)
         {
-            return Task.Run(() => Matching(query).Count);
+            return Backend.Run(() => Matching(query).Count);
         }
 
         List<KeyValuePair<JObject, T>> Matching(KinveyConstraints<T> query)
@@ -171,7 +171,7 @@ namespace Kinvey.Core
 
         public Task<KinveyUser> SignUp(string username, string password, string email)
         {
-            return Task.Run(() =>
+            return Backend.Run(() =>
             {
                 var id = Backend.NewId();
                 Backend.Change("_credentials", records =>
@@ -190,7 +190,7 @@ namespace Kinvey.Core
 
         public Task<KinveyUser> LogIn(string username, string password)
         {
-            return Task.Run(() =>
+            return Backend.Run(() =>
             {
                 var account = Backend.All("_credentials").FirstOrDefault(r => (string)r["username"] == username);
                 if (account == null || (string)account["hash"] != Hash(password))
@@ -217,17 +217,17 @@ namespace Kinvey.Core
 
         public Task<IEnumerable<KinveyUser>> Read()
         {
-            return Task.Run(() => (IEnumerable<KinveyUser>)Backend.All(Users).Select(ToUser).ToList());
+            return Backend.Run(() => (IEnumerable<KinveyUser>)Backend.All(Users).Select(ToUser).ToList());
         }
 
         public Task ResetPassword(string username)
         {
-            return Task.Run(() => Record("_password_resets", new JObject { ["username"] = username }));
+            return Backend.Run(() => Record("_password_resets", new JObject { ["username"] = username }));
         }
 
         public Task<string> RegisterDeviceForPush(string platform, string deviceId, string userId)
         {
-            return Task.Run(() => Record("_push_devices",
+            return Backend.Run(() => Record("_push_devices",
                 new JObject { ["platform"] = platform, ["deviceId"] = deviceId, ["userId"] = userId }));
         }
 
@@ -259,7 +259,7 @@ namespace Kinvey.Core
     {
         public Task<string> Upload(string fileType, KinveyFileAccess access, byte[] data)
         {
-            return Task.Run(() =>
+            return Backend.Run(() =>
             {
                 var id = Backend.NewId();
                 var path = Path.Combine(Backend.FilesFolder, id);

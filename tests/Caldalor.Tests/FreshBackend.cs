@@ -20,7 +20,7 @@ namespace Caldalor.Tests
             KinveyFactory.GetUserService().LogOut();
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             KinveyFactory.GetUserService().LogOut();
             try { Directory.Delete(DataFolder, true); } catch (IOException) { }
