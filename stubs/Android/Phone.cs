@@ -131,11 +131,11 @@ namespace Android.App
         {
             var quiet = 0;
             var waited = 0;
-            while (quiet < 100 && waited < timeoutMs)
+            while (quiet < 150 && waited < timeoutMs)
             {
                 Thread.Sleep(5);
                 waited += 5;
-                bool idle = queue.Count == 0 && busy == 0 && Downloads == 0 && servicesIdle()
+                bool idle = queue.Count == 0 && busy == 0 && Downloads == 0 && servicesIdle() && ThreadPool.PendingWorkItemCount == 0
                     && (operations == 0 || waited > timeoutMs / 2);
                 quiet = idle ? quiet + 5 : 0;
             }
