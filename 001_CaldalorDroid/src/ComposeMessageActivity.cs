@@ -224,6 +224,7 @@ namespace Caldalor.Droid
             message.When = DateTime.Now;
             message.Seen = false;
             message.From = new KinveyReference<Person>() { Id = ((ApplicationState)this.Application).Person.Id };
+            message.Event_From = ((ApplicationState)this.Application).EventChosen;
 
             try
             {
@@ -255,6 +256,7 @@ namespace Caldalor.Droid
                 message.When = DateTime.Now;
                 message.Seen = false;
                 message.From = new KinveyReference<Person>() { Id = ((ApplicationState)this.Application).Person.Id };
+                message.Event_From = ((ApplicationState)this.Application).EventChosen;
 
                 try
                 {

@@ -269,7 +269,7 @@ namespace Caldalor.Droid
 			if (!EditModeIsOn)
 			{
 				Android.Net.Uri uri;
-				if (!Website.Text.StartsWith ("http://"))
+				if (!Website.Text.StartsWith ("http://") && !Website.Text.StartsWith ("https://"))
 				{
 					uri = Android.Net.Uri.Parse ("http://" + Website.Text);
 				} else {

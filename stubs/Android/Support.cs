@@ -72,7 +72,7 @@ namespace Android.Support.V4.App
                 sourceActivity.Finish();
                 return;
             }
-            var type = Phone.AppAssembly.GetTypes().First(t => (t.Namespace.ToLowerInvariant() + "." + t.Name) == parent.Value);
+            var type = Phone.AppAssembly.GetTypes().First(t => ((t.Namespace ?? "").ToLowerInvariant() + "." + t.Name) == parent.Value);
             NavigateUpTo(sourceActivity, new Intent(sourceActivity, type));
         }
 

@@ -45,7 +45,8 @@ namespace Android.Views
 
         public bool Enabled { get; set; } = true;
 
-        public bool Clickable { get; set; } = true;
+        /// <summary>Buttons are clickable; any view becomes so when it is given a click handler.</summary>
+        public bool Clickable { get; set; }
 
         public bool Focusable { get; set; } = true;
 
@@ -78,7 +79,13 @@ namespace Android.Views
 
         public IBinder WindowToken { get; } = new IBinder();
 
-        public event EventHandler Click;
+        public event EventHandler Click
+        {
+            add { click += value; Clickable = true; }
+            remove { click -= value; }
+        }
+
+        EventHandler click;
 
         public event EventHandler<LongClickEventArgs> LongClick;
 
@@ -166,18 +173,22 @@ namespace Android.Views
             return true;
         }
 
+        /// <summary>A tap: nothing happens on a view that is disabled or not clickable.</summary>
         internal void PerformClick()
         {
-            if (Click != null)
-                Click(this, EventArgs.Empty);
+            if (!Enabled)
+                return;
+            if (click != null)
+            {
+                if (Clickable)
+                    click(this, EventArgs.Empty);
+            }
             else if (Touch != null)
             {
                 PerformTouch(MotionEventActions.Down, 0);
                 PerformTouch(MotionEventActions.Up, 0);
             }
         }
-
-        internal bool HasClick { get { return Click != null || Touch != null; } }
 
         internal void PerformLongClick()
         {

@@ -25,6 +25,7 @@ namespace Device
         /// <summary>Starts the app and returns the first screen.</summary>
         public string Boot()
         {
+            Environment.SetEnvironmentVariable("PLACES_BASE_URL", PlacesService.Start());
             PhoneOs.Boot(app);
             PhoneOs.Settle(ServicesIdle);
             return Screen();
@@ -397,8 +398,23 @@ namespace Device
                 return;
             }
             if (view is ViewGroup group)
-                foreach (var child in group.Children.ToList())
-                    DrawViews(text, child, depth);
+            {
+                var children = group.Children.ToList();
+                for (int i = 0; i < children.Count; i++)
+                {
+                    var child = children[i];
+                    if (child.Id == 0 && child.Visibility != ViewStates.Gone && !(child is ViewGroup) && Shows(child))
+                        text.Append(new string(' ', depth * 2)).Append('(').Append(i).Append(") ").AppendLine(Describe(child));
+                    else
+                        DrawViews(text, child, depth);
+                }
+            }
+        }
+
+        /// <summary>A view without an id is shown when it shows something: a text or a picture.</summary>
+        static bool Shows(View view)
+        {
+            return (view is TextView t && !string.IsNullOrEmpty(t.Text)) || (view is ImageView i && (i.Image != null || i.BackgroundName != null));
         }
 
         /// <summary>A row on one line: its views with an id, or its texts.</summary>
@@ -430,6 +446,8 @@ namespace Device
                 parts.Add("progress=" + s.Progress);
             if (view is ImageView i && i.Image != null)
                 parts.Add("image=" + i.Image);
+            else if (view is ImageView && view.BackgroundName != null)
+                parts.Add("image=" + view.BackgroundName);
             if (view is DatePicker d)
                 parts.Add(d.DateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             if (view is TimePicker tp)

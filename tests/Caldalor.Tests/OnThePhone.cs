@@ -88,6 +88,30 @@ namespace Caldalor.Tests
             return ~crc;
         }
 
+        /// <summary>The member creates an event from the Events page: name, a start and end on a day ahead, a venue found by name.</summary>
+        protected string CreateEvent(string name, string venue = "dolores", string day = "2030-06-10")
+        {
+            return Do("tap left_drawer 1", "menu event_create_action",
+                "type event_name " + name, "type event_description Bring snacks", "tap continue_button",
+                "tap StartLayout", "date EventStartDate " + day, "time EventStartTime 12:00", "tap SaveDateTimeButton",
+                "tap EndLayout", "date EventStartDate " + day, "time EventStartTime 14:00", "tap SaveDateTimeButton",
+                "tap ContinueButton", "type new_event_where_search " + venue, "done new_event_where_search",
+                "dialog positive", "tap new_event_where_next_button");
+        }
+
+        /// <summary>The stored event of that title, read as the app's backend has it.</summary>
+        protected static Core.Event Stored(string title)
+        {
+            return Core.Event.All().Result.Single(e => e.Title == title);
+        }
+
+        /// <summary>The app's string of that name.</summary>
+        protected static string Text(string name)
+        {
+            return Android.App.Application.Context.Resources.GetString(
+                (int)typeof(Caldalor.Droid.Resource.String).GetField(name).GetValue(null));
+        }
+
         /// <summary>A new member goes through every registration step on the device.</summary>
         protected string Register(string email, string name = "Alice")
         {

@@ -124,11 +124,5 @@ namespace Caldalor.Tests
             Assert.Contains("toast: " + Text("password_blank"), Screen);
             Assert.Contains("== RegisterEmailActivity", Screen);
         }
-
-        static string Text(string name)
-        {
-            return Android.App.Application.Context.Resources.GetString(
-                (int)typeof(Caldalor.Droid.Resource.String).GetField(name).GetValue(null));
-        }
     }
 }
