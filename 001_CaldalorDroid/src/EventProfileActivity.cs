@@ -294,6 +294,12 @@ namespace Caldalor.Droid
                     await AttendeeRecords[0].Save();
                     ((ApplicationState)Application).EventIDRolodex.Add(((ApplicationState)Application).EventChosen.Id);
                     Toast.MakeText(this, Resources.GetString(Resource.String.Added_to_Event_Agenda), ToastLength.Short).Show();
+                    AttendingIndicator.SetImageResource(Resource.Drawable.Heart);
+                    IsAttending = true;
+                    AttendingContainer.RemoveAllViews();
+                    DrawAttendees((await ((ApplicationState)Application).EventChosen.Attendees())
+                        .Select((attendee, index) => new { attendee, index })
+                        .ToDictionary(item => item.index, item => item.attendee));
                 }
                 catch
                 {
@@ -307,8 +313,11 @@ namespace Caldalor.Droid
                     ((ApplicationState)Application).EventIDRolodex.Remove(((ApplicationState)Application).EventChosen.Id);
                     await (await ((ApplicationState)Application).EventChosen.Attendees()).First(a => a.Person.Id == ((ApplicationState)Application).Person.Id).Destroy();
                     Toast.MakeText(this, Resources.GetString(Resource.String.Removed_from_Event_Agenda), ToastLength.Short).Show();
+                    AttendingIndicator.SetImageResource(Resource.Drawable.HeartEmpty);
+                    IsAttending = false;
                     // After leaving, the list is redrawn from a fresh fetch so the removed
                     // attendee disappears and the count is recomputed.
+                    AttendingContainer.RemoveAllViews();
                     DrawAttendees((await ((ApplicationState)Application).EventChosen.Attendees())
                         .Select((attendee, index) => new { attendee, index })
                         .ToDictionary(item => item.index, item => item.attendee));
@@ -318,6 +327,7 @@ namespace Caldalor.Droid
                     Toast.MakeText(this, Resources.GetString(Resource.String.Error_removing_person_from_event), ToastLength.Short).Show();
                 }
             }
+            LoadingOverlay.Dismiss();
         }
 
         async void FetchAttendees()

@@ -21,10 +21,14 @@ namespace Android.Content.Res
 
         public Configuration Configuration { get; } = new Configuration();
 
-        /// <summary>The folder that holds layout/, values/ and menu/.</summary>
-        internal static string Folder
+        /// <summary>A file of the app's Resources/ folder (layout/, values/, menu/), which the app's assembly holds.</summary>
+        internal static XDocument Load(string path)
         {
-            get { return Path.Combine(AppContext.BaseDirectory, "Resources"); }
+            var stream = Android.App.Phone.AppAssembly.GetManifestResourceStream("Resources/" + path);
+            if (stream == null)
+                throw new NotFoundException(path);
+            using (stream)
+                return XDocument.Load(stream);
         }
 
         /// <summary>The name of a constant of the app's Resource class, e.g. ("Layout", 2130903040).</summary>
@@ -65,8 +69,9 @@ namespace Android.Content.Res
             if (values == null)
             {
                 var all = new Dictionary<string, XElement>();
-                foreach (var file in Directory.GetFiles(Path.Combine(Folder, "values"), "*.xml"))
-                    foreach (var element in XDocument.Load(file).Root.Elements())
+                var files = Android.App.Phone.AppAssembly.GetManifestResourceNames().Where(n => n.Replace('\\', '/').StartsWith("Resources/values/"));
+                foreach (var file in files)
+                    foreach (var element in Load(file.Substring("Resources/".Length)).Root.Elements())
                         all[element.Name.LocalName + "/" + (string)element.Attribute("name")] = element;
                 values = all;
             }
@@ -122,8 +127,7 @@ namespace Android.Content.Res
         /// <summary>A layout's views, made from their element names and attributes.</summary>
         internal View Inflate(Context context, int layout)
         {
-            var file = Path.Combine(Folder, "layout", NameOf("Layout", layout) + ".xml");
-            return Make(context, XDocument.Load(file).Root);
+            return Make(context, Load("layout/" + NameOf("Layout", layout) + ".xml").Root);
         }
 
         View Make(Context context, XElement element)

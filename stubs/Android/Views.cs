@@ -436,8 +436,7 @@ namespace Android.Views
         public void Inflate(int menuRes, IMenu menu)
         {
             var name = Android.Content.Res.Resources.NameOf("Menu", menuRes);
-            var file = Path.Combine(Android.Content.Res.Resources.Folder, "menu", name + ".xml");
-            foreach (var item in XDocument.Load(file).Descendants("item"))
+            foreach (var item in Android.Content.Res.Resources.Load("menu/" + name + ".xml").Descendants("item"))
             {
                 var id = (string)item.Attribute(AndroidNs + "id");
                 ((Menu)menu).Items.Add(new MenuItem
