@@ -41,12 +41,18 @@ namespace Caldalor.Tests
         protected string All;
 
         /// <summary>A small PNG picture file, as a phone's camera or gallery would hand over.</summary>
-        protected string PictureFile()
+        protected string PictureFile(int width = 4, int height = 3)
         {
-            var path = Path.Combine(DataFolder, "picture.png");
+            var path = Path.Combine(DataFolder, "picture" + width + "x" + height + ".png");
             Directory.CreateDirectory(DataFolder);
-            File.WriteAllBytes(path, Png(4, 3));
+            File.WriteAllBytes(path, Png(width, height));
             return path;
+        }
+
+        /// <summary>An uploaded picture of that size, as the member's picture would be stored.</summary>
+        protected static Kinvey.Core.KinveyFileReference Uploaded(int width, int height)
+        {
+            return new Kinvey.Core.KinveyFileReference { Id = Kinvey.Core.KinveyFactory.GetFileService().Upload("png", Kinvey.Core.KinveyFileAccess.PUBLIC, Png(width, height)).Result };
         }
 
         static byte[] Png(int width, int height)
