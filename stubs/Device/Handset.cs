@@ -399,7 +399,8 @@ namespace Device
             }
             if (view is ViewGroup group)
             {
-                var children = group.Children.ToList();
+                // A switcher shows only its current child.
+                var children = view is ViewAnimator switcher ? new List<View> { switcher.CurrentView } : group.Children.ToList();
                 for (int i = 0; i < children.Count; i++)
                 {
                     var child = children[i];

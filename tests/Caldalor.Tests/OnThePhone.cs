@@ -32,8 +32,7 @@ namespace Caldalor.Tests
             {
                 Screen = Device.Command(command);
                 All += Screen + "\n";
-                Assert.DoesNotContain("error:", Screen);
-                Assert.DoesNotContain("crash:", Screen);
+                Assert.False(Screen.Contains("error:") || Screen.Contains("crash:"), "> " + command + "\n" + Screen);
             }
             return Screen;
         }
