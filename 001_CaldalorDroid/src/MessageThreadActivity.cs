@@ -100,9 +100,9 @@ namespace Caldalor.Droid
 				foreach (var msg in msgs.Result.Reverse()) {
 					try {
 						myMessages.Add (index++, msg);
-						// Each unseen message is flagged locally and saved on its own pool thread,
-						// so a failed save is not retried and the thread still draws.
-						if (!msg.Seen) {
+						// Each unseen message sent to this member is flagged locally and saved on its
+						// own pool thread, so a failed save is not retried and the thread still draws.
+						if (!msg.Seen && msg.To.Id == ((ApplicationState)Application).Person.Id) {
 							Console.WriteLine ("MARK AS SEEN");
 							msg.Seen = true;
 							ThreadPool.QueueUserWorkItem (async (o) => {
@@ -124,7 +124,7 @@ namespace Caldalor.Droid
 
 			// The overlay is not cancelable, so this is the only place it goes away; if the fetch
 			// throws it stays up.
-			LoadingOverlay.Dispose ();
+			LoadingOverlay.Dismiss ();
 			DateTime lastMessageWhen = DateTime.MinValue;
 			foreach (var msg in msgs.Values) { // Messages
 

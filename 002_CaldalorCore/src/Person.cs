@@ -221,24 +221,21 @@ namespace Caldalor.Core
         }
 
         /// <summary>
-        /// The newest message of each conversation the member is in and has not deleted, newest
-        /// first.
+        /// The newest message of each conversation the member is in, newest first; a
+        /// conversation whose newest message the member deleted is left out.
         /// </summary>
         public async Task<IEnumerable<Message>> ShowThreads()
         {
             var query = new KinveyQuery<Message>();
             var me = new KinveyReference<Person>(this);
             var messages = await Message.All(ConstraintJoins.Or(new[] {
-                ConstraintJoins.And(new[] {
-                    query.Constrain(m => m.From, me),
-                    query.Constrain(m => m.DeletedBySender, Is.NotEqualTo(true)) }),
-                ConstraintJoins.And(new[] {
-                    query.Constrain(m => m.To, me),
-                    query.Constrain(m => m.DeletedByRecipient, Is.NotEqualTo(true)) })
+                query.Constrain(m => m.From, me),
+                query.Constrain(m => m.To, me)
             }));
             return messages
                 .GroupBy(m => m.From.Id == Id ? m.To.Id : m.From.Id)
                 .Select(thread => thread.OrderByDescending(m => m.When).First())
+                .Where(m => !(m.From.Id == Id ? m.DeletedBySender : m.DeletedByRecipient))
                 .OrderByDescending(m => m.When)
                 .ToList();
         }

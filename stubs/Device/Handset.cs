@@ -206,9 +206,16 @@ namespace Device
                         PhoneOs.Top.Back();
                     break;
                 case "push":
+                    // KEY=VALUE pairs; a word without '=' goes on with the value before it.
                     var message = new Intent();
-                    foreach (var pair in line.Trim().Substring(5).Split(' ', StringSplitOptions.RemoveEmptyEntries))
-                        message.PutExtra(pair.Split('=')[0], pair.Substring(pair.IndexOf('=') + 1));
+                    string key = null;
+                    foreach (var word in line.Trim().Substring(5).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        if (word.Contains('='))
+                            message.PutExtra(key = word.Split('=')[0], word.Substring(word.IndexOf('=') + 1));
+                        else if (key != null)
+                            message.PutExtra(key, message.GetStringExtra(key) + " " + word);
+                    }
                     Gcm.Client.GcmServiceBase.Create().Message(message);
                     break;
                 case "notification":

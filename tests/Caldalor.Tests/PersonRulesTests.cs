@@ -116,13 +116,13 @@ namespace Caldalor.Tests
             Assert.Equal(1, await alice.GetUnreadMessages());
             Assert.Equal(new[] { "second", "first" }, (await Message.FetchMyMessages(bob.Id)).Select(m => m.Body));
 
-            // Alice deletes the newest for herself: it leaves her thread and count, Bob keeps it.
+            // Alice deletes the newest for herself: the conversation leaves her list, Bob keeps it.
             var second = (await Message.FetchMyMessages(bob.Id)).First();
             await second.Delete(alice.Id);
             Assert.True(second.DeletedByRecipient);
             Assert.False(second.DeletedBySender);
             Assert.Equal(0, await alice.GetUnreadMessages());
-            Assert.Equal(new[] { "first" }, (await alice.ShowThreads()).Select(m => m.Body));
+            Assert.Empty(await alice.ShowThreads());
             bob = await SignIn(bob);
             Assert.Equal(new[] { "second", "first" }, (await Message.FetchMyMessages(alice.Id)).Select(m => m.Body));
         }

@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using Caldalor.Core;
+using Kinvey.Core;
+using Xunit;
+
+namespace Caldalor.Tests
+{
+    /// <summary>Jobs A21-A26: messages, push, location updates, settings and safety.</summary>
+    public class MessagesAndSettingsTests : OnThePhone
+    {
+        Person alice, bob;
+
+        /// <summary>Bob has written to Alice; Alice signs in on the phone.</summary>
+        public MessagesAndSettingsTests()
+        {
+            bob = FreshBackend.Member("Bob").Result;
+            alice = FreshBackend.Member("Alice", setUp: p => p.Zip = "94102").Result;
+            SignIn(bob).Wait();
+            new Message { From = new KinveyReference<Person> { Id = bob.Id }, To = new KinveyReference<Person> { Id = alice.Id }, Body = "Hi Alice" }.Save().Wait();
+            KinveyFactory.GetUserService().LogOut();
+            SignInOnThePhone("alice@example.com");
+        }
+
+        void SignInOnThePhone(string user)
+        {
+            Do("type LoginUserName " + user, "type LoginPassword secret", "tap SubmitLogIn");
+        }
+
+        static string[] Rows(string screen)
+        {
+            return screen.Split('\n').Where(l => l.Contains("ActualMessage")).ToArray();
+        }
+
+        [Fact]
+        public void A21_TheConversationIsReadRepliedToAndDeletedForOneSideOnly()
+        {
+            Assert.Contains("\"Messages (1)\"", Screen);
+            Do("tap left_drawer 4");
+            Assert.Contains("MessageNotSeenIcon", Rows(Screen).Single());
+
+            Do("tap messages_list_view 0");
+            Assert.Contains("== MessageThreadActivity", Screen);
+            Assert.Contains("Message: TextView \"Hi Alice\"", Screen);
+            Assert.DoesNotContain("dialog", Screen);
+            Do("tap reply_button", "type MessageText Hi Bob", "menu action_messageSend", "back", "back");
+            Assert.Contains("\"Messages\"", Screen);
+            Assert.Equal(0, Person.LogInAsync("alice@example.com", "secret").Result.GetUnreadMessages().Result);
+
+            Do("tap left_drawer 4", "fling messages_list_view 0", "tap DeleteMessageButton", "tap left_drawer 1", "tap left_drawer 4");
+            Assert.Empty(Rows(Screen));
+            Assert.Equal("Hi Bob", Person.LogInAsync("bob@example.com", "secret").Result.ShowThreads().Result.Single().Body);
+        }
+
+        [Fact]
+        public void A21_AMessageFromAnEventOpensTheEvent()
+        {
+            SignIn(bob).Wait();
+            var party = new Event { Title = "Party", Location = new KinveyLocation(new[] { -122.42, 37.78 }) };
+            party.Save().Wait();
+            new Message { From = new KinveyReference<Person> { Id = bob.Id }, To = new KinveyReference<Person> { Id = alice.Id }, Body = "Come", Event_From = party }.Save().Wait();
+            // The backend stand-in has one signed-in user for the process: the phone's member again.
+            SignIn(alice).Wait();
+
+            Do("tap left_drawer 4", "tap messages_list_view 0");
+            Assert.Contains("Button \"View event\"", Screen);
+            var line = Screen.Split('\n').First(l => l.Contains("\"View event\""));
+            Do("tap thread_container " + line.Trim().Substring(1, line.Trim().IndexOf(')') - 1));
+            Assert.Contains("eventTitle: TextView \"Party\"", Screen);
+        }
+
+        [Fact]
+        public void A22_AnEmptyMessageIsRefused()
+        {
+            Do("tap left_drawer 4", "tap messages_list_view 0", "tap reply_button", "menu action_messageSend");
+            Assert.Contains("== ComposeMessageActivity", Screen);
+            Assert.Single(Message.All().Result);
+        }
+
+        [Fact]
+        public void A23_ThePhoneIsRegisteredForPushAndAPushOpensMessages()
+        {
+            Assert.Contains(alice.Id, File.ReadAllText(Path.Combine(DataFolder, "_push_devices.json")));
+            // The member leaves the app with the back key, then the push arrives.
+            for (int i = 0; i < 10 && !Screen.Contains("(no activity)"); i++)
+                Do("back");
+            Do("push msg=New message from Bob");
+            Assert.Contains("notification 0: New message from Bob", Screen);
+            Do("notification 0");
+            Assert.Contains("title: \"Messages\"", Screen);
+        }
+
+        [Fact]
+        public void A24_AFixFromTheGpsIsSavedAsTheMembersLocation()
+        {
+            Do("location 40.7128 -74.006");
+            Assert.Equal(40.7128, Person.LogInAsync("alice@example.com", "secret").Result.Location.Latitude, 4);
+        }
+
+        [Fact]
+        public void A25_AccountLocationAndSupportSettingsAreSaved()
+        {
+            Do("tap left_drawer 5", "tap list 0", "check ageswitch", "tap savebtn");
+            Do("tap list 0", "tap resetbutton");
+            Assert.Contains("toast: " + Text("ResetSentTo") + " alice@example.com", Screen);
+            Assert.Contains("alice@example.com", File.ReadAllText(Path.Combine(DataFolder, "_password_resets.json")));
+            Do("back", "tap list 1", "tap uselocation", "type postalinput 10007", "tap locsavebtn");
+            Do("tap list 2", "tap contactdeveloper");
+            Assert.Contains("intent: android.intent.action.SEND", Screen);
+
+            var me = Person.LogInAsync("alice@example.com", "secret").Result;
+            Assert.True(me.HideAge);
+            Assert.False(me.useLocation);
+            Assert.Equal("10007", me.Zip);
+            Assert.Equal(40.7128, me.ZipGeoLocation.Latitude, 3);
+            Do("back", "tap list 0");
+            Assert.Contains("ageswitch: Switch [x]", Screen);
+        }
+
+        [Fact]
+        public void A26_TheSafetyPagesShowTheirTexts()
+        {
+            Do("tap left_drawer 6", "tap list 0");
+            Assert.Contains("== SafeCommunityActivity", Screen);
+            Assert.Contains("about_text: TextView \"", Screen);
+            Assert.Contains("SafetyMessage: TextView \"", Do("back", "tap list 1"));
+            Assert.Contains("Be careful", Do("back", "tap list 2"));
+        }
+    }
+}
