@@ -142,7 +142,7 @@ namespace Caldalor.Droid
             ParentActivityStack = new Stack<Activity>();
             EventIDRolodex = new HashSet<string>();
             FavoritesIDRolodex = new HashSet<string>();
-            // Holds every EventType value, None included, in the enum's declared order.
+            // Holds every EventType value in the enum's declared order.
             EventTypes = (EventType[])Enum.GetValues(typeof(EventType));
 
 
