@@ -1,4 +1,4 @@
-// Stand-in for the Kinvey client library: the entry points the app calls (settings, the data
+// Stand-in for the Kinvey client library and its hosted backend: the entry points the app calls (settings, the data
 // service of a collection, users, files), each doing its work on the in-process Backend.
 using System;
 using System.Collections.Generic;

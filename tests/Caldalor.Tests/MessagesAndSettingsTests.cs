@@ -48,9 +48,13 @@ namespace Caldalor.Tests
             Assert.Contains("\"Messages\"", Screen);
             Assert.Equal(0, Person.LogInAsync("alice@example.com", "secret").Result.GetUnreadMessages().Result);
 
+            // Opening the thread again marks only what Alice received: her reply stays unread for Bob.
+            Do("tap left_drawer 4", "tap messages_list_view 0", "back");
             Do("tap left_drawer 4", "fling messages_list_view 0", "tap DeleteMessageButton", "tap left_drawer 1", "tap left_drawer 4");
             Assert.Empty(Rows(Screen));
-            Assert.Equal("Hi Bob", Person.LogInAsync("bob@example.com", "secret").Result.ShowThreads().Result.Single().Body);
+            bob = Person.LogInAsync("bob@example.com", "secret").Result;
+            Assert.Equal("Hi Bob", bob.ShowThreads().Result.Single().Body);
+            Assert.Equal(1, bob.GetUnreadMessages().Result);
         }
 
         [Fact]
