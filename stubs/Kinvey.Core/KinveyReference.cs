@@ -21,10 +21,10 @@ namespace Kinvey.Core
         }
 
         [JsonProperty("_type")]
-        public string Type { get { return "KinveyRef"; } }
+        internal string Type { get { return "KinveyRef"; } }
 
         [JsonProperty("_collection")]
-        public string Collection { get { return Backend.CollectionOf(typeof(T)); } }
+        internal string Collection { get { return Backend.CollectionOf(typeof(T)); } }
 
         [JsonProperty("_id")]
         public string Id { get; set; }
@@ -51,7 +51,7 @@ namespace Kinvey.Core
     public class KinveyFileReference
     {
         [JsonProperty("_type")]
-        public string Type { get { return "KinveyFile"; } }
+        internal string Type { get { return "KinveyFile"; } }
 
         [JsonProperty("_id")]
         public string Id { get; set; }
@@ -76,7 +76,7 @@ namespace Kinvey.Core
         public double Latitude { get { return this[1]; } }
 
         /// <summary>Great-circle distance in kilometres.</summary>
-        public double KilometresTo(KinveyLocation other)
+        internal double KilometresTo(KinveyLocation other)
         {
             const double radius = 6371.0;
             double rad = Math.PI / 180;
