@@ -112,10 +112,10 @@ namespace Kinvey.Core
             return record;
         }
 
-        internal static object FromRecord(JObject record, Type type, int depth = 0)
+        internal static object FromRecord(JObject record, Type type)
         {
             var value = record.ToObject(type);
-            Resolve(value, depth);
+            Resolve(value, new Dictionary<string, List<JObject>>());
             return value;
         }
 
@@ -124,8 +124,12 @@ namespace Kinvey.Core
             return Guid.NewGuid().ToString("N").Substring(0, 24);
         }
 
-        /// <summary>Fills the values of references and the addresses of files, two levels deep.</summary>
-        static void Resolve(object value, int depth)
+        /// <summary>
+        /// Fills the values of references and the addresses of files, two levels deep. Each
+        /// referenced collection is read once for all the records resolved with the same
+        /// <paramref name="loaded"/>.
+        /// </summary>
+        internal static void Resolve(object value, Dictionary<string, List<JObject>> loaded, int depth = 0)
         {
             if (value == null || depth > 2)
                 return;
@@ -137,9 +141,16 @@ namespace Kinvey.Core
                 if (field is IKinveyReference reference && reference.Id != null && depth < 2)
                 {
                     var collection = CollectionOf(reference.ValueType);
-                    var target = All(collection).FirstOrDefault(r => (string)r["_id"] == reference.Id);
+                    List<JObject> records;
+                    if (!loaded.TryGetValue(collection, out records))
+                        loaded[collection] = records = All(collection);
+                    var target = records.FirstOrDefault(r => (string)r["_id"] == reference.Id);
                     if (target != null && Readable(target))
-                        reference.SetValue(FromRecord(target, reference.ValueType, depth + 1));
+                    {
+                        var resolved = target.ToObject(reference.ValueType);
+                        Resolve(resolved, loaded, depth + 1);
+                        reference.SetValue(resolved);
+                    }
                 }
                 else if (field is KinveyFileReference file)
                     FillUrl(file);
@@ -147,7 +158,7 @@ namespace Kinvey.Core
                     foreach (var f in files)
                         FillUrl(f);
                 else if (field is KinveyObject inner)
-                    Resolve(inner, depth + 1);
+                    Resolve(inner, loaded, depth + 1);
             }
         }
 

@@ -94,13 +94,17 @@ namespace Kinvey.Core
         {
             return Backend.Run(() =>
             {
-                var found = Matching(query);
+                IEnumerable<T> found = Matching(query);
                 if (query.Distance != null)
-                    found = found.OrderBy(p => query.Distance(p.Value)).ToList();
-                IEnumerable<KeyValuePair<JObject, T>> page = found.Skip(modifiers.Skip);
+                    found = found.OrderBy(query.Distance);
+                found = found.Skip(modifiers.Skip);
                 if (modifiers.Limit > 0)
-                    page = page.Take(modifiers.Limit);
-                return (IEnumerable<T>)page.Select(p => (T)Backend.FromRecord(p.Key, typeof(T))).ToList();
+                    found = found.Take(modifiers.Limit);
+                var page = found.ToList();
+                var loaded = new Dictionary<string, List<JObject>>();
+                foreach (var record in page)
+                    Backend.Resolve(record, loaded);
+                return (IEnumerable<T>)page;
             });
         }
 
@@ -109,11 +113,10 @@ namespace Kinvey.Core
             return Backend.Run(() => Matching(query).Count);
         }
 
-        List<KeyValuePair<JObject, T>> Matching(KinveyConstraints<T> query)
+        List<T> Matching(KinveyConstraints<T> query)
         {
             return Backend.All(collection).Where(Backend.Readable)
-                .Select(r => new KeyValuePair<JObject, T>(r, r.ToObject<T>()))
-                .Where(p => query.Matches(p.Value)).ToList();
+                .Select(r => r.ToObject<T>()).Where(query.Matches).ToList();
         }
 
         T Store(T value, string id)
