@@ -108,6 +108,12 @@ namespace Caldalor.Droid
             }
         }
 
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            SelectItem(((ApplicationState)Application).PageSaver);
+        }
+
         public void SelectItem(int position)
         {
             int ActionBarLogo = -1;
@@ -273,11 +279,8 @@ namespace Caldalor.Droid
                 try
                 {
                     int unreadMessages = await ((ApplicationState)((Activity)this).Application).Person.GetUnreadMessages();
-                    if (unreadMessages != 0)
-                    {
-                        RunOnUiThread(() =>
-                            msg_text.Text = Resources.GetStringArray(Resource.Array.menuItems)[4] + " (" + unreadMessages + ")");
-                    }
+                    RunOnUiThread(() =>
+                        msg_text.Text = Resources.GetStringArray(Resource.Array.menuItems)[4] + (unreadMessages != 0 ? " (" + unreadMessages + ")" : ""));
                 } catch { }
             });
         }

@@ -192,9 +192,7 @@ namespace Caldalor.Droid
 			// Duration is in minutes; 0 means unknown and shows "?" as the end time, e.g. 19:00
 			// plus 90 shows "7pm - 8:30pm".
 			if (((ApplicationState)Application).EventChosen.Duration != 0) {
-				// This checks Duration, not the end minute, so a start of 19:30 with 60 minutes
-				// shows "7:30pm - 8pm".
-				if (((ApplicationState)Application).EventChosen.Duration % 60 == 0) {
+				if (((ApplicationState)Application).EventChosen.When.AddMinutes (((ApplicationState)Application).EventChosen.Duration).Minute == 0) {
 					Hours.Text += ((ApplicationState)Application).EventChosen.When.AddMinutes (((ApplicationState)Application).EventChosen.Duration).ToString ("htt").ToLower ();
 				} else {
 					Hours.Text += ((ApplicationState)Application).EventChosen.When.AddMinutes (((ApplicationState)Application).EventChosen.Duration).ToString ("h:mmtt").ToLower ();

@@ -132,6 +132,10 @@ namespace Caldalor.Droid
 					}
 
 				}
+				// The pictures after an empty slot moved forward, so the entries after the last one are emptied.
+				for (; c < ((ApplicationState)this.Application).Person.ProfilePictures.Length; c++) {
+					((ApplicationState)this.Application).Person.ProfilePictures [c] = null;
+				}
 
 				// If the first slot is empty, the main picture and the thumbnail are both cleared.
 				if (defPPdata != null && defThumbData != null) {

@@ -172,7 +172,7 @@ namespace Caldalor.Droid
             {
                 // Duration is in minutes and is added to the start time. From a 19:00 start, 120
                 // gives "9pm" and 90 gives "8:30pm".
-                if (((ApplicationState)Application).EventChosen.Duration % 60 == 0)
+                if (((ApplicationState)Application).EventChosen.When.AddMinutes(((ApplicationState)Application).EventChosen.Duration).Minute == 0)
                 {
                     Hours.Text += ((ApplicationState)Application).EventChosen.When.AddMinutes(((ApplicationState)Application).EventChosen.Duration).ToString("htt").ToLower();
                 }

@@ -78,9 +78,9 @@ namespace Caldalor.Droid {
 			// A duration of zero means the end is unknown and is shown as "?", giving for example
 			// "7pm - ?".
 			if (EventsDict [position].Duration != 0) {
-				// Duration is in minutes; a multiple of 60 is taken as ending on the hour, for
+				// Duration is in minutes; an end on the hour drops its minutes, for
 				// example 7pm plus 120 shows "9pm".
-				if (EventsDict [position].Duration % 60 == 0) {
+				if (EventsDict [position].When.AddMinutes ((double) EventsDict [position].Duration).Minute == 0) {
 					timeTextView.Text += EventsDict [position].When.AddMinutes ((double) EventsDict [position].Duration).ToString ("htt").ToLower ();
 				} else {
 					timeTextView.Text += EventsDict [position].When.AddMinutes ((double) EventsDict [position].Duration).ToString ("h:mmtt").ToLower ();

@@ -118,13 +118,12 @@ namespace Caldalor.Droid
 
 		async void LogIn(object sender, EventArgs e)
 		{
-			// The name is lowercased for sign-in, but the credentials are stored with the text as
-			// typed.
+			// The name is lowercased for sign-in, and the credentials are stored as signed in.
 			bool success = await (Activity.Application as ApplicationState).InitSession (Username.Text.ToLower (), Password.Text);
 			if (success) {
 				// Credentials are stored only after a successful sign-in, so a wrong password is
 				// never kept.
-				KeychainService.StoreCredentials (Android.App.Application.Context, Username.Text, Password.Text);
+				KeychainService.StoreCredentials (Android.App.Application.Context, Username.Text.ToLower (), Password.Text);
 				// Both branches dismiss the overlay on the UI thread because the await may resume
 				// elsewhere.
 				Activity.RunOnUiThread (delegate {

@@ -97,9 +97,7 @@ namespace Caldalor.Core
 
             var joined_constraints = ConstraintJoins.And(new[] { constraint, constraint2 });
 
-            // Only the event constraint reaches the service. Archived attendees come back too and
-            // are dropped below, so a page can hold fewer items than the pagination asks for.
-            var attendees = pagination == null ? await WmObject<Attendee>.All(constraint) : await WmObject<Attendee>.All(constraint, pagination);
+            var attendees = pagination == null ? await WmObject<Attendee>.All(joined_constraints) : await WmObject<Attendee>.All(joined_constraints, pagination);
 
             var list = new List<Attendee>();
 

@@ -193,6 +193,10 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnNewIntent(Intent intent)
+        {
+        }
+
         public virtual bool OnCreateOptionsMenu(IMenu menu)
         {
             return true;
@@ -236,6 +240,7 @@ namespace Android.App
             if (!FragmentManager.PopBackStack())
                 Finish();
         }
+        internal void NewIntent(Intent intent) { OnNewIntent(intent); }
         internal void Resume() { OnResume(); }
         internal void Pause() { OnPause(); }
         internal void Result(int requestCode, Android.App.Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); }

@@ -240,6 +240,7 @@ namespace Android.App
                         Remove(above);
                     if (top != null && top != existing)
                         top.Pause();
+                    existing.NewIntent(intent);
                     PrepareMenu(existing);
                     existing.Resume();
                     return;

@@ -72,9 +72,10 @@ namespace Caldalor.Tests
             var gone = new Attendee { Person = new KinveyReference<Person>(bob), Event = new KinveyReference<Event>(party) };
             gone.Archive();
             await gone.Save();
+            await new Attendee { Person = new KinveyReference<Person>(await Member("Cy")), Event = new KinveyReference<Event>(party) }.Save();
 
-            var attendees = await party.Attendees();
-            Assert.Equal("Alice", attendees.Single().Person.Value.FirstName);
+            var attendees = await party.Attendees(new KinveyModifiers<Attendee> { Limit = 2 });
+            Assert.Equal(new[] { "Alice", "Cy" }, attendees.Select(a => a.Person.Value.FirstName));
 
             Assert.Equal(2, party.DurationFormatted[0]);
             Assert.Equal(15, party.DurationFormatted[1]);

@@ -14,18 +14,18 @@ namespace Caldalor.Tests
         public EventBrowsingTests()
         {
             var alice = FreshBackend.Member("Alice", lon: -122.42, lat: 37.78).Result;
-            Hold(alice, "Dolores picnic", -122.4269, 37.7596, EventType.Outdoors, 2, attendees: 1);
-            Hold(alice, "Oakland museum night", -122.2640, 37.7985, EventType.Art, 1, attendees: 5);
+            Hold(alice, "Dolores picnic", -122.4269, 37.7596, EventType.Outdoors, 2, attendees: 1, at: 21.5, minutes: 120);
+            Hold(alice, "Oakland museum night", -122.2640, 37.7985, EventType.Art, 1, attendees: 5, at: 19, minutes: 120);
             Hold(alice, "Sacramento fair", -121.4944, 38.5816, EventType.Festival, 3, attendees: 9);
             FreshBackend.Member("Bob", lon: -122.42, lat: 37.78, setUp: p => p.eventDistance = 50).Wait();
             KinveyFactory.GetUserService().LogOut();
             Do("type LoginUserName bob@example.com", "type LoginPassword secret", "tap SubmitLogIn");
         }
 
-        static void Hold(Person host, string title, double lon, double lat, EventType type, int daysAhead, uint attendees)
+        static void Hold(Person host, string title, double lon, double lat, EventType type, int daysAhead, uint attendees, double at = 0, uint minutes = 0)
         {
             Person.LogInAsync(host.Username, "secret").Wait();
-            var e = new Event { Title = title, Location = new KinveyLocation(new[] { lon, lat }), EventType = type, When = DateTime.Today.AddDays(daysAhead), Attendee_Count = attendees, Website = "https://events.example" };
+            var e = new Event { Title = title, Location = new KinveyLocation(new[] { lon, lat }), EventType = type, When = DateTime.Today.AddDays(daysAhead).AddHours(at), Duration = minutes, Attendee_Count = attendees, Website = "https://events.example" };
             e.Save().Wait();
             new Attendee { Person = new KinveyReference<Person> { Id = host.Id }, Event = new KinveyReference<Event>(e) }.Save().Wait();
         }
@@ -39,6 +39,8 @@ namespace Caldalor.Tests
         public void A7_EventsWithinTheDistanceComeByDateAndTheOwnAndAttendedAreMarked()
         {
             Assert.Equal(new[] { "Oakland museum night", "Dolores picnic" }, Titles(Screen));
+            Assert.Contains("event_list_item_time: TextView \"7pm - 9pm\"", Screen);
+            Assert.Contains("event_list_item_time: TextView \"9:30pm - 11:30pm\"", Screen);
 
             Do("tap left_drawer 7", "type LoginUserName alice@example.com", "type LoginPassword secret", "tap SubmitLogIn");
             Assert.Contains("\"|  Your event\"", Screen);
@@ -102,9 +104,9 @@ namespace Caldalor.Tests
         [Fact]
         public void ATapOpensTheEventsPageForAnAttendeeAndItsEditorForItsCreator()
         {
-            Assert.Contains("== EventProfileActivity", Do("tap iconsList 1"));
+            Assert.Contains("hours: TextView \"9:30pm - 11:30pm\"", Do("tap iconsList 1"));
             Do("back", "tap left_drawer 7", "type LoginUserName alice@example.com", "type LoginPassword secret", "tap SubmitLogIn");
-            Assert.Contains("== EditEventActivity", Do("tap iconsList 1"));
+            Assert.Contains("HoursLabel: TextView \"9:30pm - 11:30pm\"", Do("tap iconsList 1"));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Caldalor.Tests
             Assert.Contains("Message: TextView \"Hi Alice\"", Screen);
             Assert.DoesNotContain("dialog", Screen);
             Do("tap reply_button", "type MessageText Hi Bob", "menu action_messageSend", "back", "back");
-            Assert.Contains("\"Messages\"", Screen);
+            Assert.Contains("text_item_name: TextView \"Messages\"", Screen);
             Assert.Equal(0, Person.LogInAsync("alice@example.com", "secret").Result.GetUnreadMessages().Result);
 
             // Opening the thread again marks only what Alice received: her reply stays unread for Bob.
@@ -86,6 +86,8 @@ namespace Caldalor.Tests
         public void A23_ThePhoneIsRegisteredForPushAndAPushOpensMessages()
         {
             Assert.Contains(alice.Id, File.ReadAllText(Path.Combine(DataFolder, "_push_devices.json")));
+            Do("tap left_drawer 1", "push msg=Hello", "notification 0");
+            Assert.Contains("title: \"Messages\"", Screen);
             // The member leaves the app with the back key, then the push arrives.
             for (int i = 0; i < 10 && !Screen.Contains("(no activity)"); i++)
                 Do("back");

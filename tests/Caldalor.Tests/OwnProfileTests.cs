@@ -77,6 +77,20 @@ namespace Caldalor.Tests
         }
 
         [Fact]
+        public void ClearingOneOfFourPicturesMovesTheLaterOnesForward()
+        {
+            var me = Me();
+            me.ProfilePictures = new[] { Uploaded(4, 3), Uploaded(5, 5), Uploaded(6, 6), Uploaded(7, 7) };
+            me.Update().Wait();
+            Do("restart", "tap left_drawer 2", "tap BtnPicture", "tap profile_pic_1", "dialog item 2", "tap save");
+            Assert.Equal(new[] { false, false, false, true }, Me().ProfilePictures.Select(p => p == null).ToArray());
+
+            var seen = new[] { "tap ProfilePicture", "fling imgSwitcherLightbox", "fling imgSwitcherLightbox", "fling imgSwitcherLightbox" }
+                .Select(c => Do(c).Split('\n').Single(l => l.Contains("imgSwitcherLightbox")).Trim());
+            Assert.Equal(new[] { "4x3", "7x7", "6x6", "4x3" }, seen.Select(l => l.Substring(l.Length - 3)));
+        }
+
+        [Fact]
         public void A20_TheLightboxShowsTheMembersOwnPictures()
         {
             Do("restart", "tap left_drawer 2", "tap ProfilePicture");

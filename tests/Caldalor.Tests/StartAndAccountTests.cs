@@ -46,7 +46,7 @@ namespace Caldalor.Tests
         public void A3_ReopeningTheAppSignsInWithTheKeptCredentials()
         {
             Member("Alice");
-            Do("type LoginUserName alice@example.com", "type LoginPassword secret", "tap SubmitLogIn", "restart");
+            Do("type LoginUserName Alice@Example.com", "type LoginPassword secret", "tap SubmitLogIn", "restart");
             Assert.Contains("title: \"Events\"", Screen);
             Assert.Equal("Alice", ((Caldalor.Droid.ApplicationState)Android.App.Application.Context).Person.FirstName);
         }
