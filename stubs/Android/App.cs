@@ -116,7 +116,7 @@ namespace Android.App
 
         public string Title
         {
-            get { return title ?? GetType().GetCustomAttributes(typeof(ActivityAttribute), false).Cast<ActivityAttribute>().Select(a => a.Label).FirstOrDefault(); }
+            get { return title ?? Android.Content.Res.Resources.Instance.Resolve(GetType().GetCustomAttributes(typeof(ActivityAttribute), false).Cast<ActivityAttribute>().Select(a => a.Label).FirstOrDefault()); }
             set { title = value; }
         }
 
@@ -319,7 +319,13 @@ namespace Android.App
         {
             Activity = activity;
             OnCreate(null);
-            View = OnCreateView(activity.LayoutInflater, container, null);
+            CreateView(container);
+        }
+
+        /// <summary>Creates the fragment's view again when the back key puts it back.</summary>
+        internal void CreateView(ViewGroup container)
+        {
+            View = OnCreateView(Activity.LayoutInflater, container, null);
             if (View != null)
             {
                 container.AddView(View);
@@ -368,6 +374,7 @@ namespace Android.App
     {
         readonly Activity activity;
         internal readonly Stack<Action> BackStack = new Stack<Action>();
+        internal readonly Dictionary<int, Fragment> Shown = new Dictionary<int, Fragment>();
 
         internal FragmentManager(Activity activity)
         {
@@ -419,13 +426,20 @@ namespace Android.App
             {
                 var container = activity.FindViewById<ViewGroup>(containerViewId);
                 var previous = container.Children.ToList();
+                Fragment replaced;
+                activity.FragmentManager.Shown.TryGetValue(containerViewId, out replaced);
                 if (addToBackStack)
                     activity.FragmentManager.BackStack.Push(() =>
                     {
                         container.RemoveAllViews();
-                        previous.ForEach(container.AddView);
+                        activity.FragmentManager.Shown[containerViewId] = replaced;
+                        if (replaced != null)
+                            replaced.CreateView(container);
+                        else
+                            previous.ForEach(container.AddView);
                     });
                 container.RemoveAllViews();
+                activity.FragmentManager.Shown[containerViewId] = fragment;
                 fragment.Attach(activity, container);
             });
             return this;

@@ -277,19 +277,24 @@ namespace Android.App
                 bool wasTop = Top == activity;
                 Remove(activity);
                 var top = Top;
-                if (activity.RequestCode >= 0)
-                {
-                    if (activity.CallerFragment != null)
-                        activity.CallerFragment.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
-                    else if (activity.Caller != null && !activity.Caller.Finished)
-                        activity.Caller.Result(activity.RequestCode, activity.ResultCode, activity.ResultData);
-                }
+                DeliverResult(activity);
                 if (wasTop && top != null)
                 {
                     PrepareMenu(top);
                     top.Resume();
                 }
             });
+        }
+
+        /// <summary>The result a finished activity set reaches the activity or fragment that started it for a result.</summary>
+        static void DeliverResult(Activity activity)
+        {
+            if (activity.RequestCode < 0)
+                return;
+            if (activity.CallerFragment != null)
+                activity.CallerFragment.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+            else if (activity.Caller != null && !activity.Caller.Finished)
+                activity.Caller.Result(activity.RequestCode, activity.ResultCode, activity.ResultData);
         }
 
         /// <summary>The other app started for a result answers: Ok with the data, or Canceled.</summary>
@@ -310,7 +315,10 @@ namespace Android.App
             });
         }
 
-        /// <summary>Finishes the activities above the target; when the target is not on the stack, it is started in their place.</summary>
+        /// <summary>
+        /// Finishes the activities above the target, and the result the source set reaches its caller; a target of the
+        /// standard launch mode is finished and created anew. When the target is not on the stack, it is started in their place.
+        /// </summary>
         internal static void NavigateUpTo(Activity source, Intent upIntent)
         {
             Post(() =>
@@ -325,6 +333,13 @@ namespace Android.App
                 }
                 foreach (var above in Activities.Skip(Activities.IndexOf(target) + 1).Reverse().ToList())
                     Remove(above);
+                DeliverResult(source);
+                if (Declaration(target.GetType()).LaunchMode == Android.Content.PM.LaunchMode.Multiple)
+                {
+                    Remove(target);
+                    StartActivity(Top ?? (Context)Application, upIntent, null);
+                    return;
+                }
                 PrepareMenu(target);
                 target.Resume();
             });

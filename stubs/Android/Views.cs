@@ -173,11 +173,13 @@ namespace Android.Views
             return true;
         }
 
-        /// <summary>A tap: nothing happens on a view that is disabled or not clickable.</summary>
+        /// <summary>A tap: nothing happens on a view that is disabled or not clickable; a check box, switch or toggle button flips.</summary>
         internal void PerformClick()
         {
             if (!Enabled)
                 return;
+            if (this is Android.Widget.CompoundButton box)
+                box.Checked = !box.Checked;
             if (click != null)
             {
                 if (Clickable)

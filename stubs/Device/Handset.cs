@@ -171,9 +171,7 @@ namespace Device
                     ((TextView)Find(words[1])).PerformEditorAction(Android.Views.InputMethods.ImeAction.Done);
                     break;
                 case "check":
-                    var box = (CompoundButton)Find(words[1]);
-                    box.Checked = !box.Checked;
-                    box.PerformClick();
+                    ((CompoundButton)Find(words[1])).PerformClick();
                     break;
                 case "progress":
                     ((SeekBar)Find(words[1])).Slide(int.Parse(words[2]));
@@ -203,7 +201,7 @@ namespace Device
                     if (dialog != null)
                         dialog.Dismiss();
                     else
-                        PhoneOs.Top.Back();
+                        PhoneOs.Top?.Back();
                     break;
                 case "push":
                     // KEY=VALUE pairs; a word without '=' goes on with the value before it.
@@ -336,7 +334,7 @@ namespace Device
             PhoneOs.Crashes.Clear();
             var activity = PhoneOs.Top;
             if (activity == null)
-                text.AppendLine("(no activity)");
+                text.AppendLine("(no activity) the app is closed");
             else
             {
                 text.Append("== ").Append(activity.GetType().Name);

@@ -1,6 +1,6 @@
 // Replacement of the Google Places web service that the app's venue search calls: it serves text
-// search by name (textsearch) and nearby search ranked by distance (nearbysearch) on 127.0.0.1,
-// from the small venue list venues.csv, in the JSON shape the app reads.
+// search by the words of a name or an address (textsearch) and nearby search ranked by distance
+// (nearbysearch) on 127.0.0.1, from the small venue list venues.csv, in the JSON shape the app reads.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -89,9 +89,8 @@ namespace Device
                 IEnumerable<Dictionary<string, object>> found;
                 if (request.Url.AbsolutePath.EndsWith("/textsearch/json"))
                 {
-                    var words = (request.QueryString["query"] ?? string.Empty).Replace('+', ' ').ToLowerInvariant()
-                        .Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    found = venues.Where(v => words.Length > 0 && words.All(w => ((string)v["name"]).ToLowerInvariant().Contains(w)));
+                    var words = Plain(request.QueryString["query"] ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    found = venues.Where(v => words.Length > 0 && words.All(w => Plain(v["name"] + " " + v["formatted_address"]).Contains(w)));
                 }
                 else if (request.Url.AbsolutePath.EndsWith("/nearbysearch/json"))
                 {
@@ -109,6 +108,12 @@ namespace Device
                 response.ContentLength64 = body.Length;
                 response.OutputStream.Write(body, 0, body.Length);
             }
+        }
+
+        /// <summary>The text in lower case, with punctuation such as commas and plus signs as spaces.</summary>
+        static string Plain(string text)
+        {
+            return new string(text.ToLowerInvariant().Select(c => char.IsLetterOrDigit(c) ? c : ' ').ToArray());
         }
 
         static double Distance(Dictionary<string, object> venue, double lat, double lng)

@@ -27,6 +27,9 @@ namespace Kinvey.Core
         static HttpListener fileServer;
         static int filePort;
 
+        /// <summary>Reads records as stored: a list that an initializer or setter filled is replaced, not added to.</summary>
+        internal static readonly JsonSerializer Reader = JsonSerializer.Create(new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
+
         /// <summary>How many requests are being served now.</summary>
         internal static int InFlight;
 
@@ -114,7 +117,7 @@ namespace Kinvey.Core
 
         internal static object FromRecord(JObject record, Type type)
         {
-            var value = record.ToObject(type);
+            var value = record.ToObject(type, Reader);
             Resolve(value, new Dictionary<string, List<JObject>>());
             return value;
         }
@@ -147,7 +150,7 @@ namespace Kinvey.Core
                     var target = records.FirstOrDefault(r => (string)r["_id"] == reference.Id);
                     if (target != null && Readable(target))
                     {
-                        var resolved = target.ToObject(reference.ValueType);
+                        var resolved = target.ToObject(reference.ValueType, Reader);
                         Resolve(resolved, loaded, depth + 1);
                         reference.SetValue(resolved);
                     }

@@ -75,7 +75,7 @@ namespace Kinvey.Core
         public Task<int> Delete(KinveyConstraints<T> query)
         {
             return Backend.Run(() => Backend.Change(collection,
-                records => Remove(records, r => Backend.Readable(r) && query.Matches(r.ToObject<T>()))));
+                records => Remove(records, r => Backend.Readable(r) && query.Matches(r.ToObject<T>(Backend.Reader)))));
         }
 
         public Task<T> Read(string id)
@@ -116,7 +116,7 @@ namespace Kinvey.Core
         List<T> Matching(KinveyConstraints<T> query)
         {
             return Backend.All(collection).Where(Backend.Readable)
-                .Select(r => r.ToObject<T>()).Where(query.Matches).ToList();
+                .Select(r => r.ToObject<T>(Backend.Reader)).Where(query.Matches).ToList();
         }
 
         T Store(T value, string id)
@@ -165,8 +165,9 @@ namespace Kinvey.Core
     }
 
     /// <summary>
-    /// Accounts live in the "user" collection beside the members' own fields; their passwords,
-    /// hashed, in "_credentials". Password resets and push devices are recorded, nothing is sent.
+    /// Accounts are the records of the "user" collection, beside the members' own fields: destroying
+    /// one ends the account. Their passwords, hashed, are in "_credentials". Password resets and push
+    /// devices are recorded, nothing is sent.
     /// </summary>
     class KinveyUserService : IKinveyUserService
     {
@@ -179,8 +180,10 @@ namespace Kinvey.Core
                 var id = Backend.NewId();
                 Backend.Change("_credentials", records =>
                 {
-                    if (records.Any(r => (string)r["username"] == username))
+                    if (Backend.All(Users).Any(r => (string)r["username"] == username))
                         throw new KinveyServiceException("UserAlreadyExists: " + username);
+                    foreach (var stale in records.Where(r => (string)r["username"] == username).ToList())
+                        stale.Remove();
                     records.Add(new JObject { ["_id"] = id, ["username"] = username, ["hash"] = Hash(password) });
                     return id;
                 });
@@ -196,7 +199,7 @@ namespace Kinvey.Core
             return Backend.Run(() =>
             {
                 var account = Backend.All("_credentials").FirstOrDefault(r => (string)r["username"] == username);
-                if (account == null || (string)account["hash"] != Hash(password))
+                if (account == null || (string)account["hash"] != Hash(password) || !Backend.All(Users).Any(r => r["_id"].Equals(account["_id"])))
                     throw new KinveyServiceException("InvalidCredentials: wrong username or password");
                 Backend.ActiveUserId = (string)account["_id"];
                 return CurrentUser;

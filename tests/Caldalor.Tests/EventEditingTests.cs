@@ -35,10 +35,9 @@ namespace Caldalor.Tests
         {
             CreateEvent("Picnic");
             Do("tap EditButton", "tap EventTitle", "type eventNameNameInput Picnic in the park", "tap eventNameSave",
-                "tap EventTypeImage", "tap eventTypeGrid 11", "tap eventTypeCostContainer 2",
+                "tap EditButton", "tap EventTypeImage", "tap eventTypeGrid 11", "tap eventTypeCostContainer 2",
                 "type costRangeMin 5", "type costRangeMax 10", "tap costRangeSave", "tap eventTypeSave",
-                "tap EventWebsiteLabel", "type eventGoodiesWebsite picnic.example", "tap eventGoodiesSave",
-                "tap EditButton");
+                "tap EditButton", "tap EventWebsiteLabel", "type eventGoodiesWebsite picnic.example", "tap eventGoodiesSave");
             Assert.Contains("EventTitle: TextView \"Picnic in the park\"", Screen);
             var picnic = Stored("Picnic in the park");
             Assert.Equal(EventType.Outdoors, picnic.EventType);
@@ -59,6 +58,7 @@ namespace Caldalor.Tests
             Do("back", "tap left_drawer 3", "tap iconsList 0", "tap PhotoContainer 0");
             Assert.Contains("== LightBoxActivity", Screen);
             Do("tap event_filters 1");
+            Assert.Contains("PhotoContainer: LinearLayout\n    (0) ImageView image=addphoto\n  DeleteEventButton", Screen);
             Assert.Empty(Stored("Picnic").Pictures);
         }
 
@@ -105,7 +105,7 @@ namespace Caldalor.Tests
             CreateEvent("Picnic");
             Do("tap EditButton", "tap EventTypeImage", "tap eventTypeCostContainer 0", "tap eventTypeSave");
             Assert.Equal("Free", Stored("Picnic").Cost);
-            Do("tap EventTypeImage", "tap eventTypeCostContainer 1", "type priceRangeFlateRateInput 7", "tap priceRangeFlateRateSave", "tap eventTypeSave");
+            Do("tap EditButton", "tap EventTypeImage", "tap eventTypeCostContainer 1", "type priceRangeFlateRateInput 7", "tap priceRangeFlateRateSave", "tap eventTypeSave");
             Assert.Equal("7", Stored("Picnic").Cost);
         }
     }

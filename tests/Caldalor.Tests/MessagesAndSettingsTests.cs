@@ -44,12 +44,15 @@ namespace Caldalor.Tests
             Assert.Contains("== MessageThreadActivity", Screen);
             Assert.Contains("Message: TextView \"Hi Alice\"", Screen);
             Assert.DoesNotContain("dialog", Screen);
-            Do("tap reply_button", "type MessageText Hi Bob", "menu action_messageSend", "back", "back");
+            Do("tap reply_button", "type MessageText Hi Bob", "menu action_messageSend");
+            Assert.Contains("Message: TextView \"Hi Bob\"", Screen);
+            Do("back", "tap left_drawer 1");
             Assert.Contains("text_item_name: TextView \"Messages\"", Screen);
             Assert.Equal(0, Person.LogInAsync("alice@example.com", "secret").Result.GetUnreadMessages().Result);
 
             // Opening the thread again marks only what Alice received: her reply stays unread for Bob.
             Do("tap left_drawer 4", "tap messages_list_view 0", "back");
+            Assert.All(Message.All().Result, m => Assert.Single(m.KinveyAccessControl.ReadUsers));
             Do("tap left_drawer 4", "fling messages_list_view 0", "tap DeleteMessageButton", "tap left_drawer 1", "tap left_drawer 4");
             Assert.Empty(Rows(Screen));
             bob = Person.LogInAsync("bob@example.com", "secret").Result;

@@ -70,6 +70,7 @@ namespace Caldalor.Tests
             Assert.Contains("profile_pic_0: ImageView image=picture 7x7", Screen);
             Assert.Contains("profile_pic_1: ImageView image=picture 6x6", Screen);
             Do("tap profile_pic_1", "dialog item 2", "tap save");
+            Assert.Contains("ProfilePicture: ImageView image=picture 7x7", Screen);
 
             var me = Me();
             Assert.NotNull(me.Picture);

@@ -65,6 +65,9 @@ namespace Caldalor.Tests
         [Fact]
         public async Task A5_ANewMemberRegistersThroughEveryStep()
         {
+            // An account left at the name step is deleted by the e-mail step's Back button, so the address is free again.
+            Do("tap RegisterBtn", "dialog positive", "dialog positive", "type email alice@example.com", "type password secret",
+                "type password_conf secret", "tap continue_button", "back", "tap back_button");
             Register("alice@example.com");
             Assert.Contains("title: \"Events\"", Screen);
 
