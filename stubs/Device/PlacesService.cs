@@ -90,7 +90,7 @@ namespace Device
                 if (request.Url.AbsolutePath.EndsWith("/textsearch/json"))
                 {
                     var words = Plain(request.QueryString["query"] ?? string.Empty).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    found = venues.Where(v => words.Length > 0 && words.All(w => Plain(v["name"] + " " + v["formatted_address"]).Contains(w)));
+                    found = venues.Where(v => words.Length > 0 && Plain(v["name"] + " " + v["formatted_address"]) is var text && words.All(text.Contains));
                 }
                 else if (request.Url.AbsolutePath.EndsWith("/nearbysearch/json"))
                 {

@@ -199,7 +199,7 @@ namespace Kinvey.Core
             return Backend.Run(() =>
             {
                 var account = Backend.All("_credentials").FirstOrDefault(r => (string)r["username"] == username);
-                if (account == null || (string)account["hash"] != Hash(password) || !Backend.All(Users).Any(r => r["_id"].Equals(account["_id"])))
+                if (account == null || (string)account["hash"] != Hash(password) || !Backend.All(Users).Any(r => (string)r["_id"] == (string)account["_id"]))
                     throw new KinveyServiceException("InvalidCredentials: wrong username or password");
                 Backend.ActiveUserId = (string)account["_id"];
                 return CurrentUser;
