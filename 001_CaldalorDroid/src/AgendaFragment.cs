@@ -22,10 +22,16 @@ namespace Caldalor.Droid
 			context = c;
 		}
 
+		public AgendaFragment ()
+		{
+		}
+
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView (inflater, container, savedInstanceState);
 			var inflatedView = inflater.Inflate (Caldalor.Droid.Resource.Layout.fragment_main, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 			this.view = inflatedView;
 
 			// The overlay can't be cancelled and stays up until FetchEvents dismisses it, on
@@ -52,9 +58,8 @@ namespace Caldalor.Droid
 					System.Collections.Generic.IEnumerable<Event> SortedEvents = null;
 
 					try {
-						// This query is deferred, so the ordering runs when the loop below
-						// enumerates it.
-						SortedEvents = from evt in events.Result orderby evt.When select evt;
+						// ToList runs the ordering here, so a failure falls back to the fetched order.
+						SortedEvents = (from evt in events.Result orderby evt.When select evt).ToList ();
 					} catch {
 						Console.WriteLine ("some event doens't exist anymore -- ordering not possible");
 						SortedEvents = events.Result;

@@ -114,8 +114,8 @@ namespace Caldalor.Droid
 
             AndroidService.HideKeyboard(Body, this);
             // Hidden after any item is picked, so Send cannot be pressed again while a send is
-            // running.
-            MessageSendAction.SetVisible(false);
+            // running; an empty body sends nothing and keeps it.
+            MessageSendAction.SetVisible(string.IsNullOrEmpty(this.Body.Text));
             return base.OnOptionsItemSelected(item);
         }
 
@@ -161,24 +161,29 @@ namespace Caldalor.Droid
             // still counts as content.
             if (!string.IsNullOrEmpty(this.Body.Text))
             {
+                bool sent = false;
                 switch (this.MessageTo)
                 {
                     case Individual:
-                        await this.SendToPerson();
+                        sent = await this.SendToPerson();
                         break;
                     case EventHost:
-                        await this.SendToHost();
+                        sent = await this.SendToHost();
                         break;
                     case EventAttendees:
-                        await this.SendToAttendees();
+                        sent = await this.SendToAttendees();
                         break;
                 }
 
-                // Runs after the send completes even if a save failed, because each send method
-                // handles its own errors with a toast.
-                NavigateUp();
+                // Each send method shows its own errors with a toast; after a failed save the
+                // screen stays, with the text, and Send is offered again.
+                if (sent)
+                {
+                    NavigateUp();
 
-                Toast.MakeText(this, this.Resources.GetString(Resource.String.MessageSent), ToastLength.Short).Show();
+                    Toast.MakeText(this, this.Resources.GetString(Resource.String.MessageSent), ToastLength.Short).Show();
+                }
+                else MessageSendAction.SetVisible(true);
             }
             else Toast.MakeText(this, this.Resources.GetString(Resource.String.ReplyingMessageError),
                 ToastLength.Short).Show();
@@ -187,7 +192,7 @@ namespace Caldalor.Droid
         }
 
         /// <summary>
-        /// Each send method always returns true. Failures appear only as a connectivity toast.
+        /// Each send method returns false when a save failed, after a connectivity toast.
         /// </summary>
         private async Task<bool> SendToPerson()
         {
@@ -207,6 +212,7 @@ namespace Caldalor.Droid
             {
                 Toast.MakeText(this, this.Resources.GetString(Resource.String.ConnectivityIssue),
                     ToastLength.Long).Show();
+                return false;
             }
 
             return true;
@@ -234,6 +240,7 @@ namespace Caldalor.Droid
             {
                 Toast.MakeText(this, this.Resources.GetString(Resource.String.ConnectivityIssue),
                     ToastLength.Long).Show();
+                return false;
             }
 
             return true;
@@ -241,11 +248,23 @@ namespace Caldalor.Droid
 
         /// <summary>
         /// Saves one separate message per attendee, one after another. A failed save shows a toast
-        /// and moves on to the next attendee. An empty attendee list sends nothing.
+        /// and moves on to the next attendee, and false is returned. An empty attendee list sends
+        /// nothing. A failed attendee search shows the toast and sends nothing.
         /// </summary>
         private async Task<bool> SendToAttendees()
         {
-            List<Attendee> attendees = await ((ApplicationState)this.Application).EventChosen.Attendees();
+            List<Attendee> attendees;
+            try
+            {
+                attendees = await ((ApplicationState)this.Application).EventChosen.Attendees();
+            }
+            catch
+            {
+                Toast.MakeText(this, this.Resources.GetString(Resource.String.ConnectivityIssue),
+                    ToastLength.Long).Show();
+                return false;
+            }
+            bool sent = true;
             foreach (var attendee in attendees)
             {
                 Message message = new Message();
@@ -266,10 +285,11 @@ namespace Caldalor.Droid
                 {
                     Toast.MakeText(this, this.Resources.GetString(Resource.String.ConnectivityIssue),
                         ToastLength.Long).Show();
+                    sent = false;
                 }
             }
 
-            return true;
+            return sent;
         }
     }
 }

@@ -51,12 +51,13 @@ namespace Caldalor.Droid
 
         LocationManager LocationMgr;
         string LocationPrvdr;
+        Criteria locationCriteria;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             LocationMgr = GetSystemService(Context.LocationService) as LocationManager;
-            Criteria locationCriteria = new Criteria();
+            locationCriteria = new Criteria();
             locationCriteria.Accuracy = Accuracy.Coarse;
             locationCriteria.PowerRequirement = Power.High;
             LocationPrvdr = LocationMgr.GetBestProvider(locationCriteria, true);
@@ -392,10 +393,16 @@ namespace Caldalor.Droid
             SetUpdateInterval(false);
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            LocationMgr.RemoveUpdates(this);
+        }
+
         protected override void OnResume()
         {
             base.OnResume();
-            if (((ApplicationState)Application).Person == null)
+            if (((ApplicationState)Application).Person == null && !(fragment is SignInFragment))
             {
                 this.SelectItem(7);
             }
@@ -405,6 +412,7 @@ namespace Caldalor.Droid
         public void SetUpdateInterval(bool isInForeground)
         {
             LocationMgr.RemoveUpdates(this);
+            LocationPrvdr = LocationMgr.GetBestProvider(locationCriteria, true);
             if (LocationPrvdr != null)
             {
                 if (isInForeground)//while using app or not
@@ -461,7 +469,11 @@ namespace Caldalor.Droid
             {
                 try
                 {
-                    ThreadPool.QueueUserWorkItem(async o => await ((ApplicationState)Application).Person.Update());
+                    ThreadPool.QueueUserWorkItem(async o =>
+                    {
+                        // A failed update waits for the next fix; it must not end the app.
+                        try { await ((ApplicationState)Application).Person.Update(); } catch { }
+                    });
                 }
                 catch { }
             }

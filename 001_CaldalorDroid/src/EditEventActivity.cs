@@ -208,9 +208,9 @@ namespace Caldalor.Droid
 			Location.Text = ((ApplicationState)Application).EventChosen.LocationName;
 			TypeGlyph.SetImageResource (ImageService.GetWhiteEventGlyph (((ApplicationState)Application).EventChosen.EventType));
 
-			// Descriptions of 140 or more characters are cut to the first 140 plus "..."; shorter
+			// Descriptions of more than 140 characters are cut to the first 140 plus "..."; shorter
 			// or null ones show as is and hide the show more text.
-			if (((ApplicationState)Application).EventChosen.Description != null && ((ApplicationState)Application).EventChosen.Description.Length > 139){
+			if (((ApplicationState)Application).EventChosen.Description != null && ((ApplicationState)Application).EventChosen.Description.Length > 140){
 				Description.Text = ((ApplicationState)Application).EventChosen.Description.Remove(140)+"...";
 				// The toggle acts only on the finger lifting, so one tap changes state once.
 				ShowMore.Touch += (sender, e) => {
@@ -293,11 +293,11 @@ namespace Caldalor.Droid
 				Location.Clickable = true;
 				TypeGlyph.Clickable = true;
 				Website.Clickable = true;
-				// This adds another handler each time edit mode is entered, so repeated toggles
-				// open the editor several times per tap.
+				// Attached while editing and removed again when edit mode is left.
 				Website.Click += EditGoodies;
 			} else {
 				LoadingOverlay.Show();
+				Website.Click -= EditGoodies;
 				EditButton.SetImageDrawable( Resources.GetDrawable( Resource.Drawable.edit_dates_button) );
 				TimeContainer.Clickable = false;
 				EventTitle.Clickable = false;
@@ -389,9 +389,10 @@ namespace Caldalor.Droid
 			catch (Exception e)
 			{
 				Console.WriteLine("SHIT'S BROKEN: " + e);
+				// With no attendees to draw, only the spinner is taken away.
+				RunOnUiThread(() => AttendingContainer.RemoveView(AttendeeProgressBar));
+				return;
 			}
-			// If the search throws, Attendees is still null here and DrawAttendees will fail on
-			// its foreach.
 			RunOnUiThread(() => { DrawAttendees(Attendees); });
 		}
 
@@ -599,8 +600,7 @@ namespace Caldalor.Droid
 						
 						Android.Net.Uri u = data.Data;
 						string tp = GetPathToImage(u);
-						// When the path cannot be found a toast is shown, but the crop still opens
-						// with the previous PicturePath.
+						// When the path cannot be found a toast is shown and no crop opens.
 						if (tp == null) 
 						{
 							Toast.MakeText (this, Resources.GetString(Resource.String.pickImage_error), ToastLength.Long).Show ();
@@ -608,10 +608,9 @@ namespace Caldalor.Droid
 						else 
 						{
 							PicturePath = tp;
+							// show the image crop proced
+							OpenImageCrop();
 						}
-
-						// show the image crop proced
-						OpenImageCrop();
 
 						break;
 							
@@ -654,33 +653,31 @@ namespace Caldalor.Droid
 				bitMapData = stream.ToArray();
 			}
 			var fileService = Kinvey.Core.KinveyFactory.GetFileService ();
-			// An upload failure throws out of this async void method before the try below, leaving
-			// the overlay showing.
-			string Id = await fileService.Upload ("png", KinveyFileAccess.PUBLIC, bitMapData);
-			if (((ApplicationState)Application).EventChosen.Pictures == null)
-			{
-				var x = new List<KinveyFileReference>();
-				x.Add(new KinveyFileReference { Id = Id });
-				((ApplicationState)Application).EventChosen.Pictures = x;
-			}
-			else 
-			{
-				((ApplicationState)Application).EventChosen.Pictures.Add(new KinveyFileReference { Id = Id });
-			}
-
 			try
 			{
+				string Id = await fileService.Upload ("png", KinveyFileAccess.PUBLIC, bitMapData);
+				if (((ApplicationState)Application).EventChosen.Pictures == null)
+				{
+					var x = new List<KinveyFileReference>();
+					x.Add(new KinveyFileReference { Id = Id });
+					((ApplicationState)Application).EventChosen.Pictures = x;
+				}
+				else 
+				{
+					((ApplicationState)Application).EventChosen.Pictures.Add(new KinveyFileReference { Id = Id });
+				}
+
 				await ((ApplicationState)Application).EventChosen.Update();
 				
 			}
 			catch 
 			{
 				// error message
+				LoadingOverlay.Dismiss();
 				Toast.MakeText(this, Resources.GetString(Resource.String.error_message), ToastLength.Long).Show();
+				return;
 			}
 
-			// The success toast is shown even when the update above failed, right after the error
-			// toast.
 			LoadingOverlay.Dismiss();
 			// changeDone successfully message
 			Toast.MakeText(this, Resources.GetString(Resource.String.event_photo_changed), ToastLength.Long).Show();
@@ -702,6 +699,7 @@ namespace Caldalor.Droid
 				var column_index = cursor.GetColumnIndexOrThrow ("_data");
 				cursor.MoveToFirst ();
 				doc = cursor.GetString(column_index);
+				cursor.Close ();
 			}
 			return doc;
 		}

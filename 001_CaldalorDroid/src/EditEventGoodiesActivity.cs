@@ -70,10 +70,11 @@ namespace Caldalor.Droid
 			// required-fields notice, so the button silently does nothing.
 			if (!String.IsNullOrEmpty(Website.Text))
 			{
+				var oldWebsite = ((ApplicationState) Application).EventChosen.Website;
 				((ApplicationState) Application).EventChosen.Website = Website.Text;
 
-				// The event object is changed before Update runs, so on a network failure the
-				// in-memory event keeps the new website even though the record was not saved.
+				// The event object is changed before Update runs; on a network failure it gets its
+				// old website back, as the record still has it.
 				try
 				{
 					await ((ApplicationState) Application).EventChosen.Update ();
@@ -81,6 +82,7 @@ namespace Caldalor.Droid
 				}
 				catch
 				{
+					((ApplicationState) Application).EventChosen.Website = oldWebsite;
 					Toast.MakeText(this, this.Resources.GetString(Resource.String.networkError),  ToastLength.Short).Show();
 				}
 			}

@@ -71,12 +71,13 @@ namespace Caldalor.Droid
 			//Update values only if not null
 			if (!string.IsNullOrEmpty(Name.Text) && !string.IsNullOrEmpty(Description.Text))
 			{
+				var oldTitle = ((ApplicationState)Application).EventChosen.Title;
+				var oldDescription = ((ApplicationState)Application).EventChosen.Description;
 				((ApplicationState)Application).EventChosen.Title = Name.Text;
 				((ApplicationState)Application).EventChosen.Description = Description.Text;
 
-				// Title and Description are already assigned to the shared event before Update, so
-				// a failed save leaves the edited values in memory while the network error notice
-				// is shown.
+				// Title and Description are assigned to the shared event before Update; a failed
+				// save puts the old values back while the network error notice is shown.
 				try
 				{
 					await ((ApplicationState) Application).EventChosen.Update ();
@@ -84,6 +85,8 @@ namespace Caldalor.Droid
 				}
 				catch
 				{
+					((ApplicationState)Application).EventChosen.Title = oldTitle;
+					((ApplicationState)Application).EventChosen.Description = oldDescription;
 					Toast.MakeText(this, this.Resources.GetString(Resource.String.networkError),  ToastLength.Short).Show();
 				}
 			}

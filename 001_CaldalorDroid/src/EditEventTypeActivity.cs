@@ -123,6 +123,8 @@ namespace Caldalor.Droid
 			// category.
 			if (!string.IsNullOrEmpty(EventTypeInput.Text) && !string.IsNullOrEmpty(EventCostInput.Text))
 			{
+				var oldType = ((ApplicationState) Application).EventChosen.EventType;
+				var oldCost = ((ApplicationState) Application).EventChosen.Cost;
 				((ApplicationState) Application).EventChosen.EventType = EventTypeChosen;
 				((ApplicationState) Application).EventChosen.Cost = EventCostInput.Text;
 
@@ -133,6 +135,8 @@ namespace Caldalor.Droid
 				}
 				catch
 				{
+					((ApplicationState) Application).EventChosen.EventType = oldType;
+					((ApplicationState) Application).EventChosen.Cost = oldCost;
 					Toast.MakeText(this, this.Resources.GetString(Resource.String.networkError),  ToastLength.Short).Show();
 				}
 			}
@@ -168,11 +172,11 @@ namespace Caldalor.Droid
 		/// </summary>
 		void EventTypeClicked (object sender, AdapterView.ItemClickEventArgs args) {
 
-			// ChildCount covers only the views the grid currently holds, and child i is paired
-			// with glyph i, which holds only while child indexes line up with adapter positions.
+			// ChildCount covers only the views the grid currently holds; child i shows the adapter
+			// position FirstVisiblePosition + i.
 			for (int i = 0; i < EventTypeGrid.ChildCount; i++)
 			{
-				(EventTypeGrid.GetChildAt(i) as ImageView).SetImageResource (TypeGlyphsOff [i]);
+				(EventTypeGrid.GetChildAt(i) as ImageView).SetImageResource (TypeGlyphsOff [EventTypeGrid.FirstVisiblePosition + i]);
 			}
 
 			(args.View as ImageView).SetImageResource (TypeGlyphsOn[args.Position]);
@@ -265,8 +269,8 @@ namespace Caldalor.Droid
 
 				save.Click += delegate {
 					// The cost is stored as one string, for example min 10 and max 20 give "10 -
-					// 20"; empty boxes still give " - ", which passes Validate.
-					EventCostInput.Text = min.Text + " - " + max.Text;
+					// 20"; two empty boxes give no cost, and Validate then asks for required fields.
+					EventCostInput.Text = string.IsNullOrEmpty (min.Text) && string.IsNullOrEmpty (max.Text) ? string.Empty : min.Text + " - " + max.Text;
 					Range.Dismiss ();
 				};
 

@@ -75,10 +75,10 @@ namespace Caldalor.Droid
       // The end is rebuilt from the stored start plus Duration in minutes, so an event saved with
       // no end (Duration 0) opens showing an end equal to its start.
       EndDate = StartDate.Value.AddMinutes(((ApplicationState)Application).EventChosen.Duration);
-      // Formatting is pinned to en-US so month names read the same on any device locale; "h" is a
-      // 12-hour clock with no AM/PM, so 14:30 shows as "2:30".
-      StartInput.Text = StartDate.Value.ToString ("MMM d, yyyy  --   h:mm", CultureInfo.CreateSpecificCulture ("en-us"));
-      EndInput.Text = EndDate.Value.ToString ("MMM d, yyyy  --   h:mm", CultureInfo.CreateSpecificCulture ("en-us"));
+      // Formatting is pinned to en-US so month names read the same on any device locale; "h tt" is a
+      // 12-hour clock with AM/PM, so 14:30 shows as "2:30 PM".
+      StartInput.Text = StartDate.Value.ToString ("MMM d, yyyy  --   h:mm tt", CultureInfo.CreateSpecificCulture ("en-us"));
+      EndInput.Text = EndDate.Value.ToString ("MMM d, yyyy  --   h:mm tt", CultureInfo.CreateSpecificCulture ("en-us"));
       StartDateButton.Click += OpenStartTimeDialog;
       EndDateButton.Click += OpenEndTimeDialog;
       NoEndDateButton.Click += ToggleNoEndTime;
@@ -139,13 +139,13 @@ namespace Caldalor.Droid
       // The picked day's time of day is assumed to be zero; any time part it carried would be
       // added to the hour and minute.
       StartDate = date.AddHours (hour).AddMinutes (minute);
-      StartInput.Text = StartDate.Value.ToString ("MMM d, yyyy  --   h:mm", CultureInfo.CreateSpecificCulture ("en-us"));
+      StartInput.Text = StartDate.Value.ToString ("MMM d, yyyy  --   h:mm tt", CultureInfo.CreateSpecificCulture ("en-us"));
     }
 
     public void SaveEndDate (DateTime date, int hour, int minute)
     {
       EndDate = date.AddHours (hour).AddMinutes (minute);
-      EndInput.Text = EndDate.Value.ToString ("MMM d, yyyy  --   h:mm", CultureInfo.CreateSpecificCulture ("en-us"));
+      EndInput.Text = EndDate.Value.ToString ("MMM d, yyyy  --   h:mm tt", CultureInfo.CreateSpecificCulture ("en-us"));
     }
 
     /// <summary>
@@ -164,10 +164,12 @@ namespace Caldalor.Droid
       }
       // The start must not fall before today's midnight, so a start earlier today still passes; an
       // end equal to the start is accepted.
-      if ((StartDate != null && EndDate != null && StartDate > EndDate) || (StartDate != null && StartDate < DateTime.Now.Date)) {
+      if ((!HasNoEndTime && StartDate != null && EndDate != null && StartDate > EndDate) || (StartDate != null && StartDate < DateTime.Now.Date)) {
         Toast.MakeText (this, Resources.GetString (Resource.String.validate_times_range), ToastLength.Long).Show ();
         return;
       }
+      var oldWhen = ((ApplicationState)Application).EventChosen.When;
+      var oldDuration = ((ApplicationState)Application).EventChosen.Duration;
       ((ApplicationState)Application).EventChosen.When = StartDate.Value;
       // With no end ticked, Duration 0 is saved and any end the user picked is dropped.
       if (HasNoEndTime) {
@@ -176,13 +178,15 @@ namespace Caldalor.Droid
       else {
         ((ApplicationState)Application).EventChosen.Duration = (uint)(EndDate - StartDate).Value.TotalMinutes;
       }
-      // The event fields are set before the upload, so if Update throws, the in-memory event keeps
-      // the new times while the screen stays open for a retry.
+      // The event fields are set before the upload; if Update throws, the in-memory event gets
+      // its old times back while the screen stays open for a retry.
       try {
         await ((ApplicationState)Application).EventChosen.Update();
         AndroidService.NavigateUp (this, false);
       }
       catch {
+        ((ApplicationState)Application).EventChosen.When = oldWhen;
+        ((ApplicationState)Application).EventChosen.Duration = oldDuration;
         Toast.MakeText (this, Resources.GetString (Resource.String.network_error), ToastLength.Long).Show ();
       }
     }

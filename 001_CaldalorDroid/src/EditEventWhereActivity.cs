@@ -99,6 +99,8 @@ namespace Caldalor.Droid
       // text.
       if (!String.IsNullOrEmpty (AddressInput.Text)) {
         LoadingOverlay.Show ();
+        var oldName = ((ApplicationState)Application).EventChosen.LocationName;
+        var oldLocation = ((ApplicationState)Application).EventChosen.Location;
         // VenueChosen is set only by a search, so saving without one keeps the event's old name
         // and location even if the text boxes were edited.
         if (VenueChosen != null) {
@@ -112,6 +114,8 @@ namespace Caldalor.Droid
           AndroidService.NavigateUp (this, false);
         }
         catch {
+          ((ApplicationState)Application).EventChosen.LocationName = oldName;
+          ((ApplicationState)Application).EventChosen.Location = oldLocation;
           Toast.MakeText (this, Resources.GetString (Resource.String.network_error), ToastLength.Long).Show ();
         }
         // The overlay is dismissed after both success and failure; on success this runs after

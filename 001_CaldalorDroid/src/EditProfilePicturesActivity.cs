@@ -169,6 +169,7 @@ namespace Caldalor.Droid
 			} catch (Exception ex) {
 				Console.WriteLine ("error: " + ex);
 				LoadingOverlay.Dismiss ();
+				Toast.MakeText (this, this.Resources.GetString (Resource.String.image_error), ToastLength.Long).Show ();
 				this.SetResult (Result.Canceled);
 				AndroidService.NavigateUp (this, false);
 			}
@@ -313,10 +314,17 @@ namespace Caldalor.Droid
 			var toBecomeDragable = dragImg.Tag.ToString ();
 
 			// A "new_image" slot has no URL to reload from. Its bitmap is therefore copied out of
-			// the drawing cache, and only the other side is loaded through Picasso.
+			// the drawing cache, and only the other side is loaded through Picasso; an empty slot
+			// moves over as the placeholder avatar.
 			if (dropZoneImg.Tag.ToString () == "new_image") {
-				dragImg.SetImageBitmap (Bitmap.CreateBitmap (dropZoneImg.GetDrawingCache (false)));
-				Picasso.With (this).Load (toBecomeDragable).Into (dropZoneImg);
+				var dropped = Bitmap.CreateBitmap (dropZoneImg.GetDrawingCache (false));
+				if (toBecomeDragable == "new_image")
+					dropZoneImg.SetImageBitmap (Bitmap.CreateBitmap (dragImg.GetDrawingCache (false)));
+				else if (toBecomeDragable != "null")
+					Picasso.With (this).Load (toBecomeDragable).Into (dropZoneImg);
+				else
+					dropZoneImg.SetImageResource (Resource.Drawable.system_default_avatar);
+				dragImg.SetImageBitmap (dropped);
 				dragImg.Tag = "new_image";
 				dropZoneImg.Tag = toBecomeDragable;
 				return;
@@ -324,7 +332,10 @@ namespace Caldalor.Droid
 
 			if (dragImg.Tag.ToString () == "new_image") {
 				dropZoneImg.SetImageBitmap (Bitmap.CreateBitmap (dragImg.GetDrawingCache (false)));
-				Picasso.With(this).Load (toBecomeDropZone).Into (dragImg);
+				if (toBecomeDropZone != "null")
+					Picasso.With(this).Load (toBecomeDropZone).Into (dragImg);
+				else
+					dragImg.SetImageResource (Resource.Drawable.system_default_avatar);
 				dropZoneImg.Tag = "new_image";
 				dragImg.Tag = toBecomeDropZone;
 				return;
@@ -424,14 +435,13 @@ namespace Caldalor.Droid
 					case 1000:
 						Android.Net.Uri uri = data.Data;
 						var path = GetPathToImage (uri);
-						// If no file path can be resolved, the crop screen still opens with the
-						// previous PicturePath.
+						// If no file path can be resolved, a toast is shown and no crop screen opens.
 						if (path == null) {
 							Toast.MakeText (this, this.Resources.GetString (Resource.String.image_set_problem), ToastLength.Long).Show ();
 						} else {
 							PicturePath = path;
+							OpenImageCrop ();
 						}
-						OpenImageCrop ();
 						break;
 					case 666:
 						// The crop screen hands its bitmap back through TempPhoto on the
@@ -489,10 +499,13 @@ namespace Caldalor.Droid
 			using (CursorLoader cl = new CursorLoader (this, uri, p, null, null, null)) {
 				ICursor cursor = (ICursor)cl.LoadInBackground ();
 				if (cursor != null) {
-					var column_index = cursor.GetColumnIndexOrThrow ("_data");
-					cursor.MoveToFirst ();
-					doc_id = cursor.GetString (column_index);
-					cursor.Close ();
+					try {
+						var column_index = cursor.GetColumnIndexOrThrow ("_data");
+						cursor.MoveToFirst ();
+						doc_id = cursor.GetString (column_index);
+					} finally {
+						cursor.Close ();
+					}
 				}
 				cl.Dispose ();
 			}

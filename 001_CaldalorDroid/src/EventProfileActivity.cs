@@ -209,12 +209,11 @@ namespace Caldalor.Droid
             TypeGlyph.SetImageResource(ImageService.GetWhiteEventGlyph(((ApplicationState)Application).EventChosen.EventType));
 
             // Show More
-            if (((ApplicationState)Application).EventChosen.Description != null && ((ApplicationState)Application).EventChosen.Description.Length > 139)
+            if (((ApplicationState)Application).EventChosen.Description != null && ((ApplicationState)Application).EventChosen.Description.Length > 140)
             {
-                // Descriptions of 140 characters or more are cut to their first 140 characters
+                // Descriptions of more than 140 characters are cut to their first 140 characters
                 // plus "...". For example, a 300-character text shows 140 characters and an
-                // ellipsis. The test is "> 139", so a text of exactly 140 characters still passes
-                // through Remove(140) and gains the ellipsis.
+                // ellipsis; a text of exactly 140 characters shows as it is.
                 Description.Text = ((ApplicationState)Application).EventChosen.Description.Remove(140) + "...";
                 // The expand/collapse handler is attached only when the text was cut. It acts on
                 // Up alone so one tap flips the state once rather than on every touch event.
@@ -367,6 +366,8 @@ namespace Caldalor.Droid
             catch (Exception e)
             {
                 Debug.WriteLine("SHIT'S BROKEN: " + e);
+                AttendingContainer.RemoveView(AttendeeProgressBar);
+                DrawPhotos();
             }
         }
 

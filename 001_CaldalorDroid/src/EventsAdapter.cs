@@ -97,7 +97,8 @@ namespace Caldalor.Droid {
 			addressTextView.Text = EventsDict [position].LocationName;
 			glypthImageView.SetImageResource (ImageService.GetWhiteEventGlyph(EventsDict[position].EventType));
 		    // A title that wraps gets a smaller top margin, 40 instead of 49, so the two lines
-		    // stay inside the row.
+		    // stay inside the row. The line count is known once the title is laid out.
+		    titleTextView.Post (() => {
 		    if(titleTextView.LineCount > 1){
 				RelativeLayout.LayoutParams titleTextLayoutParams = new RelativeLayout.LayoutParams (view.LayoutParameters);
 				titleTextLayoutParams.SetMargins (10, 40, 0, 0);
@@ -107,6 +108,7 @@ namespace Caldalor.Droid {
 				titleTextLayoutParams.SetMargins (10, 49, 0, 0);
 				titleTextView.LayoutParameters = titleTextLayoutParams;
 		    }
+		    });
 
 			// EventIDRolodex holds the ids of events the user attends and decides how the row is
 			// drawn.
@@ -158,7 +160,7 @@ namespace Caldalor.Droid {
 
 						// Collapses the orange layer from the full row width back down; FillAfter
 						// keeps the final size once the 700 ms run ends.
-						ScaleAnimation anim = new ScaleAnimation(backgroundLayout.Width, 1, View.Height, View.Height);
+						ScaleAnimation anim = new ScaleAnimation(1, 0, 1, 1);
 						anim.Duration = 700;
 						anim.RepeatCount = 0;
 						anim.FillAfter = true;
@@ -171,8 +173,8 @@ namespace Caldalor.Droid {
 					} else {
 						attendingLayout.SetBackgroundColor(context.Resources.GetColor(Resource.Color.orange_main));
 
-						// Grows the orange layer from 1 to the full row width to show the join.
-						ScaleAnimation anim = new ScaleAnimation(1, backgroundLayout.Width, View.Height, View.Height);
+						// Grows the orange layer from nothing to the full row width to show the join.
+						ScaleAnimation anim = new ScaleAnimation(0, 1, 1, 1);
 						anim.Duration = 700;
 						anim.RepeatCount = 0;
 						anim.FillAfter = true;

@@ -23,10 +23,16 @@ namespace Caldalor.Droid
 			context = c;
 		}
 
+		public EventsFragment ()
+		{
+		}
+
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView (inflater, container, savedInstanceState);
 			var inflatedView = inflater.Inflate (Caldalor.Droid.Resource.Layout.fragment_main, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 			this.view = inflatedView;
 
 			LoadingOverlay = new ProgressDialog (this.context);
@@ -66,10 +72,10 @@ namespace Caldalor.Droid
 							SortedEvents = from evt in events.Result orderby evt.Attendee_Count select evt;
 							// OrderBy keeps ties in fetched order, so after Reverse tied events
 							// appear in the opposite order.
-							SortedEvents = SortedEvents.Reverse ();
+							SortedEvents = SortedEvents.Reverse ().ToList ();
 						} else {
 							// sort by date
-							SortedEvents = from evt in events.Result orderby evt.When select evt;
+							SortedEvents = (from evt in events.Result orderby evt.When select evt).ToList ();
 						}
 					} catch {
 						Console.WriteLine ("some event doens't exist anymore -- ordering not possible");

@@ -20,11 +20,17 @@ namespace Caldalor.Droid
         {
             context = c;
         }
+
+        public FavoritesFragment()
+        {
+        }
         
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             view = inflater.Inflate(Resource.Layout.FavoritesFragment, container, false);
+            // Android recreates a fragment through the parameterless constructor; its context is then the activity.
+            context = context ?? Activity;
 
             LoadingOverlay = new ProgressDialog(context);
             LoadingOverlay.Indeterminate = true;

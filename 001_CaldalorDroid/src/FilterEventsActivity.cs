@@ -65,7 +65,7 @@ namespace Caldalor.Droid
             // only when Save is pressed with changes.
             DistanceChosen = ((ApplicationState)this.Application).Person.eventDistance;
             PopularityChosen = ((ApplicationState)this.Application).Person.eventsByPopularity;
-            EventTypesChosen = ((ApplicationState)this.Application).Person.eventTypeFilter;
+            EventTypesChosen = new Dictionary<EventType, bool>(((ApplicationState)this.Application).Person.eventTypeFilter);
 
             this.LoadingOverlay = new ProgressDialog(this);
             this.LoadingOverlay.Indeterminate = true;

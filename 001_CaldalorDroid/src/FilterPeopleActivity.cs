@@ -260,6 +260,8 @@ namespace Caldalor.Droid
 
         // Identity
         void OpenIdentityOptions() {
+            // A copy, so Cancel leaves the member's filter as it was; OK puts it on the member.
+            IdentityChosen = new Dictionary<SexualPreference, bool> (((ApplicationState)Application).Person.SexualPreferenceFilter);
 
             // Create array of IdentityChosen
             bool[] _identityOptions = new bool[IdentityChosen.Count];
@@ -280,7 +282,7 @@ namespace Caldalor.Droid
         private void IdentitySaved(object sender, DialogClickEventArgs e) {
             FiltersChanged = true;
             ((ApplicationState)Application).Person.SexualPreferenceFilter = IdentityChosen;
-            IdentifyButton.Text = Resources.GetString(Resource.String.ihave) + "  " + UserHelpers.GetIdentityFilterString(((ApplicationState)Application).Person);
+            IdentifyButton.Text = Resources.GetString(Resource.String.iam) + "  " + UserHelpers.GetIdentityFilterString(((ApplicationState)Application).Person);
 
             LoadingOverlay.Show();
             UpdateUser();
@@ -339,6 +341,7 @@ namespace Caldalor.Droid
 
         // LookingFor
         void OpenLookingForOptions() {
+            LookingForChosen = new Dictionary<lookingForOpt, bool> (((ApplicationState)Application).Person.LookingForFilter);
 
             // Create array of IdentityChosen
             bool[] _lookingForOptions = new bool[LookingForChosen.Count];

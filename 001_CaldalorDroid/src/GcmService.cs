@@ -32,10 +32,17 @@ namespace Caldalor.Droid
             Kinvey.Core.IKinveyUserService userService = Kinvey.Core.KinveyFactory.GetUserService();
 
             // Runs after OnRegistered has returned to its caller, as the method is async void; a
-            // failure here cannot reach that caller.
-            var response = await userService.RegisterDeviceForPush("android", registrationId, user);
+            // failure here cannot reach that caller, so it is caught here.
+            try
+            {
+                var response = await userService.RegisterDeviceForPush("android", registrationId, user);
 
-            Console.WriteLine("Status Code: " + response);
+                Console.WriteLine("Status Code: " + response);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Push registration failed: " + ex);
+            }
         }
 
         protected override void OnUnRegistered (Context context, string registrationId)

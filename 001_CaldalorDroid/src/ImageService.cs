@@ -15,6 +15,11 @@ namespace Caldalor.Droid
 	public static class ImageService
 	{
 		/// <summary>
+		/// One client for every download, so no connections are left behind per call.
+		/// </summary>
+		static readonly HttpClient Http = new HttpClient ();
+
+		/// <summary>
 		/// Returns null on any failure, including network errors or an empty body, so callers must
 		/// check for null.
 		/// </summary>
@@ -22,7 +27,7 @@ namespace Caldalor.Droid
 		{
 			Bitmap bitmap;
 
-			HttpClient httpClient = new HttpClient ();
+			HttpClient httpClient = Http;
 			try{
 				var imageBytes = await httpClient.GetByteArrayAsync (url);
 				// A body that does not decode as an image also yields null from the decode call.

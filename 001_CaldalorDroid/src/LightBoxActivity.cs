@@ -106,13 +106,17 @@ namespace Caldalor.Droid
 				}
 			}
 
+			var deleted = ((ApplicationState)Application).EventChosen.Pictures [indexToDeleted];
 			((ApplicationState)Application).EventChosen.Pictures.RemoveAt (indexToDeleted);
 
 			try{
 			  await ((ApplicationState)Application).EventChosen.Update();
               
 			}catch{
+				((ApplicationState)Application).EventChosen.Pictures.Insert (indexToDeleted, deleted);
+				LoadingOverlay.Dismiss();
 				Toast.MakeText(this, this.Resources.GetString(Resource.String.GeneralError), ToastLength.Long).Show();
+				return;
 			}
 
 			LoadingOverlay.Dismiss();

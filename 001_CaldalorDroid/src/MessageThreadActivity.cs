@@ -78,13 +78,17 @@ namespace Caldalor.Droid
 		}
 
 		private async Task FetchMessages(){
-			// Profile pictures load on a separate pool thread with no wait, so DrawMessages may
-			// run before they arrive and show the built-in drawable instead.
-			ThreadPool.QueueUserWorkItem (o => {
-				if (!string.IsNullOrEmpty(((ApplicationState)Application).Person.GetDefaultPic(true)))
-					RightPic = Squareup.Picasso.Picasso.With(this).Load(((ApplicationState)Application).Person.Picture.DownloadUrl).Get();
-				if(!string.IsNullOrEmpty(((ApplicationState)Application).PersonChosen.GetDefaultPic(true)))
-					LeftPic = Squareup.Picasso.Picasso.With(this).Load(((ApplicationState)Application).PersonChosen.Picture.DownloadUrl).Get();
+			// Profile pictures load on a pool thread, awaited before DrawMessages runs; a picture
+			// that can't be downloaded leaves the built-in drawable.
+			await Task.Run (() => {
+				try {
+					if (!string.IsNullOrEmpty(((ApplicationState)Application).Person.GetDefaultPic(true)))
+						RightPic = Squareup.Picasso.Picasso.With(this).Load(((ApplicationState)Application).Person.Picture.DownloadUrl).Get();
+					if(!string.IsNullOrEmpty(((ApplicationState)Application).PersonChosen.GetDefaultPic(true)))
+						LeftPic = Squareup.Picasso.Picasso.With(this).Load(((ApplicationState)Application).PersonChosen.Picture.DownloadUrl).Get();
+				} catch (Exception ex) {
+					Console.WriteLine (ex);
+				}
 			});
 
 			Dictionary<int,Message> myMessages = null;
@@ -106,7 +110,11 @@ namespace Caldalor.Droid
 							Console.WriteLine ("MARK AS SEEN");
 							msg.Seen = true;
 							ThreadPool.QueueUserWorkItem (async (o) => {
-								await msg.Update ();
+								try {
+									await msg.Update ();
+								} catch (Exception ex) {
+									Console.WriteLine (ex);
+								}
 							});
 						}
 					} catch {
@@ -264,6 +272,7 @@ namespace Caldalor.Droid
 
 		public override bool OnPrepareOptionsMenu(IMenu menu)
 		{
+			menu.Clear();
 			this.MenuInflater.Inflate(Resource.Menu.back_menu, menu);          
 			return base.OnPrepareOptionsMenu(menu);
 		}
@@ -286,11 +295,17 @@ namespace Caldalor.Droid
 			context = c;
 		}
 
+		public NewEventNameFragment ()
+		{
+		}
+
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
 
 			view = inflater.Inflate (Resource.Layout.NewEventNameFragment, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 
 			LoadingOverlay = new ProgressDialog (context);
 			LoadingOverlay.Indeterminate = true;

@@ -133,11 +133,16 @@ namespace Caldalor.Droid
 		void DeleteMessage(object sender, EventArgs e)
 		{
 
+			// The message of the last touched row is taken now, before another row can be touched.
+			var message = MessagesDict[Position];
 			ThreadPool.QueueUserWorkItem (async o => {
 
-				// Deletes the message at the last touched position; the list is not refreshed
-				// here.
-				var result = await MessagesDict[Position].Delete(((ApplicationState)context.ApplicationContext).Person.Id);
+				// Deletes the message; the list is not refreshed here. A failed delete is told.
+				try {
+					var result = await message.Delete(((ApplicationState)context.ApplicationContext).Person.Id);
+				} catch {
+					((Activity)context).RunOnUiThread (() => Toast.MakeText (context, context.Resources.GetString (Resource.String.error_message), ToastLength.Long).Show ());
+				}
 				
 			});
 

@@ -124,7 +124,7 @@ namespace Caldalor.Droid
 			// The picker's date is taken as midnight, and the hour and minute are added to it; for
 			// example, 14 and 30 give 14:30 that day.
 			StartDate = date.AddHours (hour).AddMinutes (minute);
-			StartInput.Text = StartDate.Value.ToString("MMM d, yyyy  --   h:mm", 
+			StartInput.Text = StartDate.Value.ToString("MMM d, yyyy  --   h:mm tt", 
 				CultureInfo.CreateSpecificCulture("en-us"));
 		}
 
@@ -132,7 +132,7 @@ namespace Caldalor.Droid
 		// updates the TextView display
 		public void SaveEndDate(DateTime date, int hour, int minute){
 			EndDate = date.AddHours (hour).AddMinutes (minute);
-			EndInput.Text = EndDate.Value.ToString("MMM d, yyyy  --   h:mm", 
+			EndInput.Text = EndDate.Value.ToString("MMM d, yyyy  --   h:mm tt", 
 				CultureInfo.CreateSpecificCulture("en-us"));
 		}
 
@@ -150,9 +150,9 @@ namespace Caldalor.Droid
 				Toast.MakeText (this, Resources.GetString (Resource.String.DateTimeNotifEnterReq),ToastLength.Long).Show();
 				return;
 			}
-			// A null EndDate makes the lifted comparison false, so "no end" passes here. The start
-			// may be any time from midnight today onward.
-			if (StartDate > EndDate || StartDate < DateTime.Now.Date) {
+			// With "no end" ticked the end is not compared. The start may be any time from
+			// midnight today onward.
+			if ((!HasNoEndTime && StartDate > EndDate) || StartDate < DateTime.Now.Date) {
 				Toast.MakeText (this, Resources.GetString (Resource.String.DateTimeNotifErrorModal),ToastLength.Long).Show();
 				return;
 			}
@@ -189,9 +189,9 @@ namespace Caldalor.Droid
 				// of 0 it equals the start.
 				EndDate = StartDate.Value.AddMinutes (((ApplicationState)Application).EventChosen.Duration);
 
-				StartInput.Text = StartDate.Value.ToString("MMM d, yyyy  --   h:mm", 
+				StartInput.Text = StartDate.Value.ToString("MMM d, yyyy  --   h:mm tt", 
 					CultureInfo.CreateSpecificCulture("en-us"));
-				EndInput.Text = EndDate.Value.ToString("MMM d, yyyy  --   h:mm", 
+				EndInput.Text = EndDate.Value.ToString("MMM d, yyyy  --   h:mm tt", 
 					CultureInfo.CreateSpecificCulture("en-us"));
 
 				// Re-ticks "no end" because a duration of 0 is how it was saved.

@@ -13,7 +13,7 @@ namespace Caldalor.Droid
 {
 	public class PeopleFragment : Fragment
 	{
-		readonly Context context;
+		Context context;
 		ProgressDialog LoadingOverlay;
 		View view;
 
@@ -22,10 +22,16 @@ namespace Caldalor.Droid
 			context = c;
 		}
 
+		public PeopleFragment ()
+		{
+		}
+
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView (inflater, container, savedInstanceState);
 			var inflatedView = inflater.Inflate (Caldalor.Droid.Resource.Layout.fragment_people, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 			this.view = inflatedView;
 
 			LoadingOverlay = new ProgressDialog (this.context);
@@ -49,12 +55,11 @@ namespace Caldalor.Droid
 			m.Limit = ((ApplicationState)this.context.ApplicationContext).PeopleLoadAmount;
 			m.Skip = 0;
 
-			// Constraints come from the current person and filter which people the query returns.
-			var constraints = await ((ApplicationState)context.ApplicationContext).Person.GetPeopleConstraints ();
-
 			Dictionary<int, Person> People = null;
 
 			try {
+				// Constraints come from the current person and filter which people the query returns.
+				var constraints = await ((ApplicationState)context.ApplicationContext).Person.GetPeopleConstraints ();
 				await Person.All (constraints, m).ContinueWith (people => {
 					People = new Dictionary<int, Person> ();
 

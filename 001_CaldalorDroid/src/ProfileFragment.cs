@@ -23,7 +23,7 @@ namespace Caldalor.Droid
 		/// This context comes from the constructor and is used for dialogs, toasts, intents and the
 		/// overlay.
 		/// </summary>
-		readonly Context context;
+		Context context;
 
 		//button
 		ImageView ProfilePicture, BtnEdit, BtnPicture, BtnLocation, NextTweetButton, PrevTweetButton;
@@ -64,10 +64,16 @@ namespace Caldalor.Droid
 			this.TweetsPull = 0;
 		}
 
+		public ProfileFragment ()
+		{
+		}
+
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreateView (inflater, container, savedInstanceState);
 			View v = inflater.Inflate (Resource.Layout.ProfileView, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 
 			this.ProfilePicture = v.FindViewById<ImageView> (Resource.Id.ProfilePicture);
 			this.PictureIndicatorContainer = v.FindViewById<RelativeLayout> (Resource.Id.PictureIndicatorContainer);
@@ -112,9 +118,8 @@ namespace Caldalor.Droid
 
 			FetchEvents (inflater);
 
-			// These are the Person's own dictionaries, not copies. Dictionary is a reference type,
-			// so the Identity and LookingFor clicks change Person.SexualPreference and
-			// Person.LookingFor as soon as a box is ticked, before Save is pressed.
+			// The Identity and LookingFor dialogs each work on a copy of these, made when the dialog
+			// opens, so a tick reaches Person.SexualPreference or Person.LookingFor only on Save.
 			this.IdentityChosen = ((ApplicationState)this.Activity.Application).Person.SexualPreference;
 			this.LookingForChosen = ((ApplicationState)this.Activity.Application).Person.LookingFor;
 
@@ -257,7 +262,7 @@ namespace Caldalor.Droid
 						try{
 						 // If ordering by When throws, the events are kept in server order instead
 						 // of being dropped.
-						 eventsOrdered = events.Result.OrderBy (evt => evt.When); 
+						 eventsOrdered = events.Result.OrderBy (evt => evt.When).ToList (); 
 						}catch {
 							System.Console.WriteLine("some event doens't exist anymore -- ordering not possible");
 							eventsOrdered = events.Result;
@@ -499,9 +504,9 @@ namespace Caldalor.Droid
 
 			try {
 				// The answer is written only when the stored value is not the empty-question
-				// placeholder text. A missing key or a non-EditText current view throws, and the
-				// catch skips the write silently.
-				if (((ApplicationState)this.Activity.Application).Person.Profile [((ApplicationState)this.Activity.Application).TweetQuestions [TweetsPull]] != Resources.GetString (Resource.String.profile_tweet_empty_question)) {
+				// placeholder text; a prompt with no stored entry yet reads as no answer. A
+				// non-EditText current view throws, and the catch skips the write silently.
+				if (((ApplicationState)this.Activity.Application).Person.Profile.GetValueOrDefault (((ApplicationState)this.Activity.Application).TweetQuestions [TweetsPull]) != Resources.GetString (Resource.String.profile_tweet_empty_question)) {
 					((ApplicationState)this.Activity.Application).Person.Profile [((ApplicationState)this.Activity.Application).TweetQuestions [TweetsPull]] = ((EditText)TweetAnswer.CurrentView).Text;
 				}
 			} catch {
@@ -523,6 +528,7 @@ namespace Caldalor.Droid
 		}
 
 		void OpenIdentityOptions() {
+			this.IdentityChosen = new Dictionary<SexualPreference, bool> (((ApplicationState)this.Activity.Application).Person.SexualPreference);
 
 			// The array is sized by the full dictionary, but the NoPreference entry is skipped when
 			// filling it. Its last slot therefore stays false. The dictionary's enumeration order,
@@ -621,6 +627,7 @@ namespace Caldalor.Droid
 		}
 
 		void OpenLookingForOptions() {
+			this.LookingForChosen = new Dictionary<lookingForOpt, bool> (((ApplicationState)this.Activity.Application).Person.LookingFor);
 			// This relies on the LookingFor dictionary enumerating in the same order as
 			// looking_for_options_array: Dates, News, Sex, Friends. The same order is used in
 			// LookingForClick.
@@ -683,7 +690,9 @@ namespace Caldalor.Droid
 			AlertDialog.Builder builder = new AlertDialog.Builder (context);
 			builder.SetTitle (Resources.GetString (Resource.String.profile_editing_relationship_button));
 
-			// Item 0 is always shown as preselected, whatever the current status is.
+			// Item 0 is always shown as preselected, whatever the current status is, and is what
+			// Save stores until another item is tapped.
+			RelationshipStatusChosen = Core.RelationshipStatus.NoAnswer;
 			builder.SetSingleChoiceItems(Resource.Array.relationship_status_array, 0, RelationshipStatusClick);
 			builder.SetPositiveButton (Resource.String.save_button, RelationshipStatusSaved);
 			builder.SetNegativeButton (Resource.String.cancel, CancelClicked);
@@ -700,9 +709,8 @@ namespace Caldalor.Droid
 		}
 
 		void RelationshipStatusClick(object sender, DialogClickEventArgs e) {
-			// The indices match the positions in relationship_status_array. Only a click records a
-			// choice. Pressing Save without one stores whatever RelationshipStatusChosen already
-			// holds.
+			// The indices match the positions in relationship_status_array. Pressing Save without a
+			// click stores item 0, which the dialog opened on.
 			switch (e.Which) {
 			case 0:
 				RelationshipStatusChosen = Core.RelationshipStatus.NoAnswer;	

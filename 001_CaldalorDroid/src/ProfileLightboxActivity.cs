@@ -53,7 +53,12 @@ namespace Caldalor.Droid {
 			// are touched only back on it.
 			ThreadPool.QueueUserWorkItem (o => {
 				foreach(String HttpLink in ((ApplicationState)Application).PersonChosen.GetValidPicList()) {
-					ImageList.Add (Picasso.With(this).Load (HttpLink).Get ());
+					// A picture that can't be downloaded is left out.
+					try {
+						ImageList.Add (Picasso.With(this).Load (HttpLink).Get ());
+					} catch (Exception ex) {
+						Console.WriteLine (ex);
+					}
 				}
 
 				RunOnUiThread (() => {

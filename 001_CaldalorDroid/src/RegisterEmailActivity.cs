@@ -149,8 +149,8 @@ namespace Caldalor.Droid
 			switch(keyCode)
 			{
 			case Keycode.Back:
-				// This path navigates up without the deletion the back button does.
-				AndroidService.NavigateUp(this,false);
+				// The same as the back button: an abandoned account is deleted first.
+				NavigateUp(this, EventArgs.Empty);
 				return true;	
 			}
 

@@ -199,7 +199,7 @@ namespace Caldalor.Droid
 		protected override void OnPause ()
 		{
 			base.OnPause ();
-			if(this.LocClient.IsConnected){
+			if(this.LocClient != null && this.LocClient.IsConnected){
 				this.LocClient.Disconnect();
 			}
 		}

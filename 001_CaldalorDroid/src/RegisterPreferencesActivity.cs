@@ -236,7 +236,7 @@ namespace Caldalor.Droid
 			AlertDialog.Builder alert = new AlertDialog.Builder (this);
 			alert.SetTitle(this.Resources.GetString(Resource.String.IdentityQ));
 
-			alert.SetMultiChoiceItems(Resource.Array.Identity, (Boolean[])null, IdentityClick);
+			alert.SetMultiChoiceItems(Resource.Array.Identity, IdentityDict.Values.ToArray(), IdentityClick);
 
 			alert.SetPositiveButton(Resource.String.Ok, CloseDialog);                        
 

@@ -17,10 +17,9 @@ namespace Caldalor.Droid
 
 		public override void Draw (Android.Graphics.Canvas canvas, Java.Lang.ICharSequence text, int start, int end, float x, int top, int y, int bottom, Android.Graphics.Paint paint)
 		{
-			// Moves the baseline down 12 pixels; bottom then becomes bottom plus the new baseline,
-			// so the rectangle reaches well below the line.
+			// Moves the baseline down 12 pixels, and the bottom of the rectangle with it.
 			y += 12;
-			bottom += y;
+			bottom += 12;
 			// Width matches GetSize, e.g. text measuring 57.6 px gives a 58 px slot.
 			RectF r = new RectF (x, (float)top, x + MeasureText (paint, text, start, end), (float)(bottom));
 			paint.Color = Application.Context.Resources.GetColor (Resource.Color.MediumPaleBlue);

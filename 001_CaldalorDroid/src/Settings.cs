@@ -158,14 +158,19 @@ namespace Caldalor.Droid
 		}
 
 		/// <summary>
-		/// No try/catch here, so if the reset call throws, the overlay is never dismissed and no
-		/// toast appears.
+		/// If the reset call throws, the overlay is dismissed and a failure toast is shown.
 		/// </summary>
 		private async void ResetPassword(object sender, EventArgs e)
 		{
 			LoadingOverlay.SetMessage (Resources.GetString(Resource.String.Resetting));
 			LoadingOverlay.Show ();
-			await (Application as ApplicationState).Person.ResetPassword();
+			try{
+				await (Application as ApplicationState).Person.ResetPassword();
+			} catch {
+				LoadingOverlay.Dismiss ();
+				Toast.MakeText (this, this.Resources.GetString (Resource.String.ConnectivityIssue), ToastLength.Short).Show ();
+				return;
+			}
 			LoadingOverlay.Dismiss ();
 			Toast.MakeText (this, (Resources.GetString(Resource.String.ResetSentTo) + " " + (Application as ApplicationState).Person.Email), ToastLength.Short).Show ();
 		}

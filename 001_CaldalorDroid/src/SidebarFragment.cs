@@ -18,9 +18,13 @@ namespace Caldalor.Droid {
 		public SafetyFragment(Android.Content.Context c) {
 			context = c;
 		}
+		public SafetyFragment() {
+		}
 		public override void OnResume ()
 		{
 			base.OnResume ();
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 			TypedArray styledAttributes = Activity.Theme.ObtainStyledAttributes(new int[] { Android.Resource.Attribute.ActionBarSize });
 			int actionBarHeight = (int) styledAttributes.GetDimension(0, 0);
 			styledAttributes.Recycle ();
@@ -55,13 +59,17 @@ namespace Caldalor.Droid {
 		}
 	}
 	public class SettingsFragment:ListFragment {
-		private readonly Context context;
+		private Context context;
 		public SettingsFragment (Context c) {
 			context = c;
+		}
+		public SettingsFragment () {
 		}
 		public override void OnResume ()
 		{
 			base.OnResume ();
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 			TypedArray styledAttributes = Activity.Theme.ObtainStyledAttributes(new int[] { Android.Resource.Attribute.ActionBarSize });
 			int actionBarHeight = (int) styledAttributes.GetDimension(0, 0);
 			styledAttributes.Recycle ();
@@ -98,9 +106,13 @@ namespace Caldalor.Droid {
 		public MessagesFragment(Context c) {
 			context = c;
 		}
+		public MessagesFragment() {
+		}
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
 			base.OnCreateView (inflater, container, savedInstanceState);
 			view = inflater.Inflate (Resource.Layout.FragmentMessages, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 
 			// The overlay is not cancelable, so it stays up until FetchMessages dismisses it after
 			// the fetch finishes or fails.

@@ -29,10 +29,16 @@ namespace Caldalor.Droid
 		{
 			context = c;
 		}
+
+		public SignInFragment ()
+		{
+		}
 		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{
 			base.OnCreate (savedInstanceState);
 			view = inflater.Inflate(Resource.Layout.SignInPage, container, false);
+			// Android recreates a fragment through the parameterless constructor; its context is then the activity.
+			context = context ?? Activity;
 			LoadingOverlay = new ProgressDialog (context);
 			LoadingOverlay.Indeterminate = true;
 			LoadingOverlay.SetProgressStyle (ProgressDialogStyle.Spinner);

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Net.Http;
+using System.Globalization;
 
 namespace Caldalor.Droid
 {
@@ -21,6 +22,11 @@ namespace Caldalor.Droid
 		/// The Places web service's address; the PLACES_BASE_URL setting points it elsewhere.
 		/// </summary>
 		public static readonly string PLACES_BASE_URL = System.Environment.GetEnvironmentVariable ("PLACES_BASE_URL") ?? "https://maps.googleapis.com/maps/api/place/";
+
+		/// <summary>
+		/// One client for every venue lookup, so no connections are left behind per call.
+		/// </summary>
+		static readonly HttpClient Http = new HttpClient ();
 
 		/// <summary>
 		/// Joins the descriptions of enabled preferences, lower-cased and comma separated; returns
@@ -169,10 +175,9 @@ namespace Caldalor.Droid
 
 		public static string GetZipFromCoord(Context c, Location l){
 			Geocoder g = new Geocoder(c);
-			// Assumes the geocoder finds at least one address; an empty list makes addr null and
-			// the next line throws.
+			// An empty list makes addr null, and null is returned.
 			Address addr = g.GetFromLocation (l.Latitude, l.Longitude, 1).FirstOrDefault ();
-			return addr.PostalCode;
+			return addr == null ? null : addr.PostalCode;
 		}
 
 		public static string GetAddressFromCoord(Context c, Location l){
@@ -182,17 +187,19 @@ namespace Caldalor.Droid
 			Java.Util.Locale locale = c.Resources.Configuration.Locale;
 			Geocoder g = new Geocoder(c,locale);
 			Address addr = g.GetFromLocation (l.Latitude, l.Longitude, 1).FirstOrDefault ();
+			if (addr == null)
+				return null;
 			return addr.GetAddressLine(0) + " " + addr.Locality + ", " + addr.AdminArea + " " + addr.PostalCode;
 		}
 
 		public static async Task<Venue> GetVenueFromCoord(Location l){
-			HttpClient c = new HttpClient ();
+			HttpClient c = Http;
 			Uri requestUri;
 
 			requestUri = new Uri (PLACES_BASE_URL + "nearbysearch/json?location="
-				+ l.Latitude
+				+ l.Latitude.ToString (CultureInfo.InvariantCulture)
 				+ ","
-				+ l.Longitude
+				+ l.Longitude.ToString (CultureInfo.InvariantCulture)
 				+ "&sensor=true&types=food|restaurant|bar&rankby=distance&key="
 				+ PLACES_API_KEY);
 
@@ -235,7 +242,7 @@ namespace Caldalor.Droid
 		}
 
 		public static async Task<Venue> GetVenueListFromName(string name){
-			HttpClient c = new HttpClient ();
+			HttpClient c = Http;
 			Uri requestUri;
 
 			requestUri = new Uri (PLACES_BASE_URL + "textsearch/json?query="

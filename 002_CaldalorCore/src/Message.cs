@@ -65,9 +65,8 @@ namespace Caldalor.Core
                 // A new access control object replaces any earlier one, so reassigning To drops
                 // the previous recipient's rights and gives them only to the new one.
                 KinveyAccessControl = new KinveyAccessControl();
-                // A null value throws here when Id is read, after _to has already been set and the
-                // old access control replaced.
-                ICollection<string> userList = new List<string>() { value.Id };
+                // A null recipient gets nobody on the lists.
+                ICollection<string> userList = value == null ? new List<string>() : new List<string>() { value.Id };
                 // The same list instance backs both WriteUsers and ReadUsers, so a change made
                 // through one is seen through the other.
                 KinveyAccessControl.WriteUsers = userList;

@@ -189,6 +189,10 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnDestroy()
+        {
+        }
+
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
         }
@@ -243,6 +247,7 @@ namespace Android.App
         internal void NewIntent(Intent intent) { OnNewIntent(intent); }
         internal void Resume() { OnResume(); }
         internal void Pause() { OnPause(); }
+        internal void Destroy() { OnDestroy(); }
         internal void Result(int requestCode, Android.App.Result resultCode, Intent data) { OnActivityResult(requestCode, resultCode, data); }
     }
 

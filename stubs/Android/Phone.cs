@@ -229,7 +229,10 @@ namespace Android.App
                 if ((intent.Flags & ActivityFlags.ClearTask) != 0)
                 {
                     foreach (var old in Activities.ToList())
+                    {
                         old.Finished = true;
+                        old.Destroy();
+                    }
                     Activities.Clear();
                     top = null;
                 }
@@ -265,6 +268,7 @@ namespace Android.App
         {
             activity.Finished = true;
             Activities.Remove(activity);
+            activity.Destroy();
         }
 
         /// <summary>Pops the activity; the one below it is resumed and gets the result it asked for.</summary>

@@ -393,6 +393,7 @@ namespace Android.Views
     public interface IMenu
     {
         IMenuItem FindItem(int id);
+        void Clear();
     }
 
     public interface IMenuItem
@@ -409,6 +410,11 @@ namespace Android.Views
         public IMenuItem FindItem(int id)
         {
             return Items.FirstOrDefault(i => i.ItemId == id);
+        }
+
+        public void Clear()
+        {
+            Items.Clear();
         }
     }
 

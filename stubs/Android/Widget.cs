@@ -399,6 +399,9 @@ namespace Android.Widget
         {
         }
 
+        /// <summary>Every row is created and none is scrolled away, so the first one shows.</summary>
+        public int FirstVisiblePosition { get { return 0; } }
+
         public new class LayoutParams : ViewGroup.LayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)

@@ -39,6 +39,7 @@ namespace Device
 
         public void Quit()
         {
+            Kinvey.Core.Backend.Offline = false;
             PhoneOs.Shutdown();
         }
 
@@ -60,6 +61,9 @@ namespace Device
                     PhoneOs.Shutdown();
                     Kinvey.Core.KinveyFactory.GetUserService().LogOut();
                     PhoneOs.Boot(app);
+                    break;
+                case "network":
+                    Kinvey.Core.Backend.Offline = words[1] == "off";
                     break;
                 case "location":
                     Android.Locations.LocationManager.Instance.Fix(Number(words[1]), Number(words[2]));

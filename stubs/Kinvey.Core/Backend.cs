@@ -33,11 +33,19 @@ namespace Kinvey.Core
         /// <summary>How many requests are being served now.</summary>
         internal static int InFlight;
 
+        /// <summary>The phone has no network (the device's `network off`): every request fails.</summary>
+        internal static bool Offline;
+
         /// <summary>Serves a request on the thread pool, as a network call would come back.</summary>
         internal static async Task<T> Run<T>(Func<T> request)
         {
             Interlocked.Increment(ref InFlight);
-            try { return await Task.Run(request).ConfigureAwait(false); }
+            try
+            {
+                if (Offline)
+                    throw new System.Net.Http.HttpRequestException("Network is unreachable");
+                return await Task.Run(request).ConfigureAwait(false);
+            }
             finally { Interlocked.Decrement(ref InFlight); }
         }
 
