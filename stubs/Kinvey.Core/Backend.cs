@@ -42,9 +42,12 @@ namespace Kinvey.Core
             Interlocked.Increment(ref InFlight);
             try
             {
-                if (Offline)
-                    throw new System.Net.Http.HttpRequestException("Network is unreachable");
-                return await Task.Run(request).ConfigureAwait(false);
+                return await Task.Run(() =>
+                {
+                    if (Offline)
+                        throw new System.Net.Http.HttpRequestException("Network is unreachable");
+                    return request();
+                }).ConfigureAwait(false);
             }
             finally { Interlocked.Decrement(ref InFlight); }
         }

@@ -14,7 +14,7 @@ namespace Caldalor.Tests
         public EventBrowsingTests()
         {
             var alice = FreshBackend.Member("Alice", lon: -122.42, lat: 37.78).Result;
-            Hold(alice, "Dolores picnic", -122.4269, 37.7596, EventType.Outdoors, 2, attendees: 1, at: 21.5, minutes: 120);
+            Hold(alice, "Dolores picnic", -122.4269, 37.7596, EventType.Outdoors, 2, attendees: 1, at: 21.5, minutes: 120, description: new string('x', 140));
             Hold(alice, "Oakland museum night", -122.2640, 37.7985, EventType.Art, 1, attendees: 5, at: 19, minutes: 120);
             Hold(alice, "Sacramento fair", -121.4944, 38.5816, EventType.Festival, 3, attendees: 9);
             FreshBackend.Member("Bob", lon: -122.42, lat: 37.78, setUp: p => p.eventDistance = 50).Wait();
@@ -22,10 +22,10 @@ namespace Caldalor.Tests
             Do("type LoginUserName bob@example.com", "type LoginPassword secret", "tap SubmitLogIn");
         }
 
-        static void Hold(Person host, string title, double lon, double lat, EventType type, int daysAhead, uint attendees, double at = 0, uint minutes = 0)
+        static void Hold(Person host, string title, double lon, double lat, EventType type, int daysAhead, uint attendees, double at = 0, uint minutes = 0, string description = null)
         {
             Person.LogInAsync(host.Username, "secret").Wait();
-            var e = new Event { Title = title, Location = new KinveyLocation(new[] { lon, lat }), EventType = type, When = DateTime.Today.AddDays(daysAhead).AddHours(at), Duration = minutes, Attendee_Count = attendees, Website = "https://events.example" };
+            var e = new Event { Title = title, Description = description, Location = new KinveyLocation(new[] { lon, lat }), EventType = type, When = DateTime.Today.AddDays(daysAhead).AddHours(at), Duration = minutes, Attendee_Count = attendees, Website = "https://events.example" };
             e.Save().Wait();
             new Attendee { Person = new KinveyReference<Person> { Id = host.Id }, Event = new KinveyReference<Event>(e) }.Save().Wait();
         }
@@ -63,6 +63,9 @@ namespace Caldalor.Tests
             Assert.Equal(new[] { "Dolores picnic" }, Titles(Screen));
 
             Do("menu events_filter_action", "progress DistanceSlider 200", "tap EventTypesGridView 2", "tap EventTypesGridView 13", "tap SaveFilter");
+            Assert.Equal(new[] { "Oakland museum night", "Sacramento fair" }, Titles(Screen));
+            // A type switched on and left without Save changes nothing.
+            Do("menu events_filter_action", "tap EventTypesGridView 11", "back", "tap left_drawer 1");
             Assert.Equal(new[] { "Oakland museum night", "Sacramento fair" }, Titles(Screen));
             var bob = Person.LogInAsync("bob@example.com", "secret").Result;
             Assert.True(bob.eventTypeFilter[EventType.Art] && bob.eventTypeFilter[EventType.Festival] && !bob.eventTypeFilter[EventType.Outdoors]);
@@ -105,8 +108,12 @@ namespace Caldalor.Tests
         public void ATapOpensTheEventsPageForAnAttendeeAndItsEditorForItsCreator()
         {
             Assert.Contains("hours: TextView \"9:30pm - 11:30pm\"", Do("tap iconsList 1"));
+            // A description of exactly 140 characters shows whole, with nothing more to show.
+            Assert.Contains("DescriptionTB: TextView \"" + new string('x', 140) + "\"", Screen);
+            Assert.Contains("showMore: TextView \"\"", Screen);
             Do("back", "tap left_drawer 7", "type LoginUserName alice@example.com", "type LoginPassword secret", "tap SubmitLogIn");
             Assert.Contains("HoursLabel: TextView \"9:30pm - 11:30pm\"", Do("tap iconsList 1"));
+            Assert.Contains("EventShowMoreButton: TextView \"\"", Screen);
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Caldalor.Tests
         public void A12_AMemberCreatesAnEventAtAVenueFoundByName()
         {
             CreateEvent("Picnic");
+            Assert.Contains("EndInput: TextView \"Jun 10, 2030  --   2:00 PM\"", All);
             Assert.Contains("== EditEventActivity", Screen);
             Assert.Contains("EventTitle: TextView \"Picnic\"", Screen);
             Assert.Contains("EventLocation: TextView \"Dolores Park\"", Screen);
@@ -77,6 +78,31 @@ namespace Caldalor.Tests
             Assert.Empty(Attendee.All().Result);
             Do("tap left_drawer 3");
             Assert.DoesNotContain("Picnic", Screen);
+        }
+
+        [Fact]
+        public void OffTheNetworkTheEditorOpensAndEachChangeFailsWithItsMessage()
+        {
+            CreateEvent("Picnic");
+            Do("tap PhotoContainer 0", "dialog item 0", "result " + PictureFile(), "tap save", "back", "tap left_drawer 3", "network off", "tap iconsList 0");
+            Assert.Contains("== EditEventActivity", Screen);
+            Assert.DoesNotContain("ProgressBar", Screen);
+
+            Do("tap PhotoContainer 1", "dialog item 1", "result " + PictureFile(5, 5), "tap save");
+            Assert.Contains("toast: " + Text("error_message"), Screen);
+            Assert.DoesNotContain("Event photo changed", Screen);
+            Assert.DoesNotContain("dialog", Screen);
+
+            Do("tap MessageGlyph", "type MessageText Bring a blanket", "menu action_messageSend");
+            Assert.Contains("toast: " + Text("ConnectivityIssue"), Screen);
+            Assert.Contains("MessageText: EditText \"Bring a blanket\"", Screen);
+
+            Do("back", "tap PhotoContainer 0", "tap event_filters 1");
+            Assert.Contains("toast: " + Text("GeneralError"), Screen);
+            Assert.Contains("== LightBoxActivity", Screen);
+            Do("network on");
+            Assert.Single(Stored("Picnic").Pictures);
+            Assert.Empty(Message.All().Result);
         }
 
         [Fact]

@@ -15,8 +15,10 @@ namespace Caldalor.Tests
         /// <summary>Bob has written to Alice; Alice signs in on the phone.</summary>
         public MessagesAndSettingsTests()
         {
-            bob = FreshBackend.Member("Bob").Result;
+            bob = FreshBackend.Member("Bob", setUp: p => p.Picture = new KinveyFileReference { Id = "gone" }).Result;
             alice = FreshBackend.Member("Alice", setUp: p => p.Zip = "94102").Result;
+            alice.Picture = Uploaded(5, 5);
+            alice.Update().Wait();
             SignIn(bob).Wait();
             new Message { From = new KinveyReference<Person> { Id = bob.Id }, To = new KinveyReference<Person> { Id = alice.Id }, Body = "Hi Alice" }.Save().Wait();
             KinveyFactory.GetUserService().LogOut();
@@ -46,6 +48,7 @@ namespace Caldalor.Tests
             Assert.DoesNotContain("dialog", Screen);
             Do("tap reply_button", "type MessageText Hi Bob", "menu action_messageSend");
             Assert.Contains("Message: TextView \"Hi Bob\"", Screen);
+            Assert.Contains("ProfilePic: ImageView image=picture 5x5", Screen);
             Do("back", "tap left_drawer 1");
             Assert.Contains("text_item_name: TextView \"Messages\"", Screen);
             Assert.Equal(0, Person.LogInAsync("alice@example.com", "secret").Result.GetUnreadMessages().Result);
@@ -53,7 +56,9 @@ namespace Caldalor.Tests
             // Opening the thread again marks only what Alice received: her reply stays unread for Bob.
             Do("tap left_drawer 4", "tap messages_list_view 0", "back");
             Assert.All(Message.All().Result, m => Assert.Single(m.KinveyAccessControl.ReadUsers));
-            Do("tap left_drawer 4", "fling messages_list_view 0", "tap DeleteMessageButton", "tap left_drawer 1", "tap left_drawer 4");
+            Do("tap left_drawer 4", "network off", "fling messages_list_view 0", "tap DeleteMessageButton");
+            Assert.Contains("toast: " + Text("error_message"), Screen);
+            Do("network on", "tap left_drawer 4", "fling messages_list_view 0", "tap DeleteMessageButton", "tap left_drawer 1", "tap left_drawer 4");
             Assert.Empty(Rows(Screen));
             bob = Person.LogInAsync("bob@example.com", "secret").Result;
             Assert.Equal("Hi Bob", bob.ShowThreads().Result.Single().Body);
@@ -78,11 +83,18 @@ namespace Caldalor.Tests
         }
 
         [Fact]
-        public void A22_AnEmptyMessageIsRefused()
+        public void A22_AnEmptyMessageIsRefusedAndAFailedOneKeptForAnotherTry()
         {
             Do("tap left_drawer 4", "tap messages_list_view 0", "tap reply_button", "menu action_messageSend");
             Assert.Contains("== ComposeMessageActivity", Screen);
             Assert.Single(Message.All().Result);
+
+            Do("type MessageText Hi Bob", "network off", "menu action_messageSend");
+            Assert.Contains("toast: " + Text("ConnectivityIssue"), Screen);
+            Assert.Contains("MessageText: EditText \"Hi Bob\"", Screen);
+            Do("network on", "menu action_messageSend");
+            Assert.Contains("toast: Message sent", Screen);
+            Assert.Equal(2, Message.All().Result.Count());
         }
 
         [Fact]
@@ -105,13 +117,23 @@ namespace Caldalor.Tests
         {
             Do("location 40.7128 -74.006");
             Assert.Equal(40.7128, Person.LogInAsync("alice@example.com", "secret").Result.Location.Latitude, 4);
+
+            // A fix off the network waits for the next one; once the app is left, fixes are not taken.
+            Do("network off", "location 41 -74", "network on");
+            for (int i = 0; i < 10 && !Screen.Contains("(no activity)"); i++)
+                Do("back");
+            Do("location 42 -74");
+            Assert.Equal(40.7128, Person.LogInAsync("alice@example.com", "secret").Result.Location.Latitude, 4);
         }
 
         [Fact]
         public void A25_AccountLocationAndSupportSettingsAreSaved()
         {
             Do("tap left_drawer 5", "tap list 0", "check ageswitch", "tap savebtn");
-            Do("tap list 0", "tap resetbutton");
+            Do("tap list 0", "network off", "tap resetbutton");
+            Assert.Contains("toast: " + Text("ConnectivityIssue"), Screen);
+            Assert.DoesNotContain("dialog", Screen);
+            Do("network on", "tap resetbutton");
             Assert.Contains("toast: " + Text("ResetSentTo") + " alice@example.com", Screen);
             Assert.Contains("alice@example.com", File.ReadAllText(Path.Combine(DataFolder, "_password_resets.json")));
             Do("back", "tap list 1", "tap uselocation", "type postalinput 10007", "tap locsavebtn");

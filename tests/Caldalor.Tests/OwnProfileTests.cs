@@ -49,6 +49,12 @@ namespace Caldalor.Tests
             Assert.Equal("Alicia", me.FirstName);
             Assert.Equal(new DateTime(1990, 1, 15), me.Birthday);
 
+            // A cancelled dialog changes nothing, even when edit mode is left and the profile saved.
+            Do("tap BtnEdit", "tap Identity", "dialog item 0", "dialog negative", "tap LookingFor", "dialog item 3", "dialog negative", "tap BtnEdit");
+            me = Me();
+            Assert.False(me.SexualPreference[SexualPreference.Lesbian]);
+            Assert.False(me.LookingFor[lookingForOpt.hookups]);
+
             Do("restart", "tap left_drawer 2");
             Assert.Contains("Name: TextView \"Alicia, ", Screen);
             Assert.Contains("\"Building boats\"", Screen);
@@ -71,6 +77,11 @@ namespace Caldalor.Tests
             Assert.Contains("profile_pic_1: ImageView image=picture 6x6", Screen);
             Do("tap profile_pic_1", "dialog item 2", "tap save");
             Assert.Contains("ProfilePicture: ImageView image=picture 7x7", Screen);
+
+            // A new picture dragged onto an empty slot leaves the placeholder behind.
+            Do("tap BtnPicture", "tap profile_pic_1", "dialog item 1", "result " + PictureFile(8, 8), "tap save", "drag profile_pic_1 profile_pic_2");
+            Assert.Contains("profile_pic_1: ImageView image=system_default_avatar", Screen);
+            Assert.Contains("profile_pic_2: ImageView image=picture 8x8", Screen);
 
             var me = Me();
             Assert.NotNull(me.Picture);

@@ -24,6 +24,8 @@ namespace Caldalor.Tests
             var bob = Person.LogInAsync("bob@example.com", "secret").Result;
             bob.Picture = Uploaded(4, 3);
             bob.ProfilePictures[1] = Uploaded(5, 5);
+            // A picture whose file is gone from the backend.
+            bob.ProfilePictures[2] = new KinveyFileReference { Id = "gone" };
             bob.Update().Wait();
             FreshBackend.Member("Carol", age: 45, lon: -122.26, lat: 37.80, setUp: p => p.SexualPreferenceQuery = new[] { SexualPreference.Lesbian }).Wait();
             FreshBackend.Member("Dan", age: 30, lon: -121.49, lat: 38.58, setUp: p => p.HideAge = true).Wait();
@@ -72,6 +74,18 @@ namespace Caldalor.Tests
         }
 
         [Fact]
+        public void ACancelledFilterDialogChangesNothingAndAFailedLoadIsTold()
+        {
+            Do("menu people_filter_action", "tap IdentifyButton", "dialog item 0", "dialog negative",
+                "tap LookingForButton", "dialog item 2", "dialog negative", "back", "tap left_drawer 0");
+            Assert.Equal(new[] { "Bob, 25", "Carol, 45" }, Names(Screen));
+
+            Do("network off", "tap left_drawer 0");
+            Assert.Contains("toast: " + Text("ConnectionFail"), Screen);
+            Assert.DoesNotContain("dialog", Screen);
+        }
+
+        [Fact]
         public void A16_AFavoriteIsAddedFromTheProfileAndRemovedAgain()
         {
             Do("tap gridview 0", "menu profile_actions_favorite");
@@ -94,6 +108,7 @@ namespace Caldalor.Tests
 
             Assert.Contains("imgSwitcherLightbox: ImageSwitcher image=picture 4x3", Do("tap profile_picture"));
             Assert.Contains("imgSwitcherLightbox: ImageSwitcher image=picture 5x5", Do("fling imgSwitcherLightbox"));
+            Assert.Contains("imgSwitcherLightbox: ImageSwitcher image=picture 4x3", Do("fling imgSwitcherLightbox"));
 
             Do("back", "menu profile_actions_message", "type MessageText Hello Bob", "menu action_messageSend");
             Assert.Equal("Hello Bob", Message.All().Result.Single().Body);
