@@ -118,12 +118,9 @@ namespace Caldalor.Tests
             Do("location 40.7128 -74.006");
             Assert.Equal(40.7128, Person.LogInAsync("alice@example.com", "secret").Result.Location.Latitude, 4);
 
-            // A fix off the network waits for the next one; once the app is left, fixes are not taken.
-            Do("network off", "location 41 -74", "network on");
-            for (int i = 0; i < 10 && !Screen.Contains("(no activity)"); i++)
-                Do("back");
-            Do("location 42 -74");
-            Assert.Equal(40.7128, Person.LogInAsync("alice@example.com", "secret").Result.Location.Latitude, 4);
+            // A fix off the network is not saved, and the app goes on to the next one.
+            Do("network off", "location 41 -74", "network on", "location 42 -74");
+            Assert.Equal(42, Person.LogInAsync("alice@example.com", "secret").Result.Location.Latitude, 4);
         }
 
         [Fact]
