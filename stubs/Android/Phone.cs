@@ -229,11 +229,7 @@ namespace Android.App
                 if ((intent.Flags & ActivityFlags.ClearTask) != 0)
                 {
                     foreach (var old in Activities.ToList())
-                    {
-                        old.Finished = true;
-                        old.Destroy();
-                    }
-                    Activities.Clear();
+                        Remove(old);
                     top = null;
                 }
                 var existing = Activities.FirstOrDefault(a => a.GetType() == intent.Component);
