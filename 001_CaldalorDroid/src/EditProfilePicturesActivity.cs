@@ -84,6 +84,12 @@ namespace Caldalor.Droid
 
 		async void SaveImages(object sender, EventArgs e){
 
+			// What the save changes on the member is put back if it fails.
+			var person = ((ApplicationState)this.Application).Person;
+			var oldPictures = (KinveyFileReference[])person.ProfilePictures.Clone ();
+			var oldPicture = person.Picture;
+			var oldThumb = person.PictureThumb;
+
 			try {
 				LoadingOverlay.Show ();
 				var newPP = "";
@@ -168,6 +174,9 @@ namespace Caldalor.Droid
 				AndroidService.NavigateUp (this, false);
 			} catch (Exception ex) {
 				Console.WriteLine ("error: " + ex);
+				person.ProfilePictures = oldPictures;
+				person.Picture = oldPicture;
+				person.PictureThumb = oldThumb;
 				LoadingOverlay.Dismiss ();
 				Toast.MakeText (this, this.Resources.GetString (Resource.String.image_error), ToastLength.Long).Show ();
 				this.SetResult (Result.Canceled);

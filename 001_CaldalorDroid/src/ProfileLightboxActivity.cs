@@ -62,6 +62,14 @@ namespace Caldalor.Droid {
 				}
 
 				RunOnUiThread (() => {
+					// With no picture downloaded there is nothing to show: the error is told and
+					// the lightbox closes.
+					if (ImageList.Count == 0) {
+						Toast.MakeText (this, Resources.GetString (Resource.String.image_error), ToastLength.Long).Show ();
+						Finish ();
+						return;
+					}
+
 					// Swipes are wired only for more than one picture, since with one there is
 					// nothing to switch to.
 					if(((ApplicationState)Application).PersonChosen.GetValidPicList().Count > 1) {

@@ -108,6 +108,13 @@ namespace Caldalor.Tests
             Do("restart", "tap left_drawer 2", "tap ProfilePicture");
             Assert.Contains("== ProfileLightboxActivity", Screen);
             Assert.Contains("imgSwitcherLightbox: ImageSwitcher image=picture 4x3", Screen);
+
+            // With the picture's file gone from the backend there is nothing to show, and that is told.
+            foreach (var file in System.IO.Directory.GetFiles(System.IO.Path.Combine(DataFolder, "files")))
+                System.IO.File.Delete(file);
+            Do("back", "tap ProfilePicture");
+            Assert.Contains("toast: " + Text("image_error"), Screen);
+            Assert.DoesNotContain("== ProfileLightboxActivity", Screen);
         }
     }
 }
