@@ -18,10 +18,10 @@ namespace Caldalor.Core
             // First() throws when the label matches no declared member, such as an undefined
             // numeric value or a combined flags string like "A, B".
             var memInfo = typeInfo.DeclaredMembers.Where(x => x.Name == label).First();
-            var attributes = memInfo.GetCustomAttribute<DisplayAttribute>();
+            var attribute = memInfo.GetCustomAttribute<DisplayAttribute>();
 
-            if (attributes != null)
-                { return attributes.Name; }
+            if (attribute != null)
+                { return attribute.Name; }
             else
                 { return label; }
         }

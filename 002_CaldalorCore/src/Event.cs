@@ -89,13 +89,13 @@ namespace Caldalor.Core
             var query = new KinveyQuery<Attendee>();
             // Attendees are matched to this event by a reference built from this instance, so the
             // event needs its stored id before the query means anything.
-            var constraint = query.Constrain(g => g.Event, new KinveyReference<Event>(this));
+            var eventConstraint = query.Constrain(g => g.Event, new KinveyReference<Event>(this));
 
             /* Query to select non-archived attendees */
-            var query2 = new KinveyQuery<Attendee>();
-            var constraint2 = query2.Constrain(g => g.Archived, Is.NotEqualTo(true));
+            var notArchivedQuery = new KinveyQuery<Attendee>();
+            var notArchivedConstraint = notArchivedQuery.Constrain(g => g.Archived, Is.NotEqualTo(true));
 
-            var joined_constraints = ConstraintJoins.And(new[] { constraint, constraint2 });
+            var joined_constraints = ConstraintJoins.And(new[] { eventConstraint, notArchivedConstraint });
 
             var attendees = pagination == null ? await WmObject<Attendee>.All(joined_constraints) : await WmObject<Attendee>.All(joined_constraints, pagination);
 

@@ -51,8 +51,7 @@ namespace Caldalor.Core
         /// </summary>
         public string GetValueOrDefault(ProfileQuestionType key) {
             string val;
-            var exists = TryGetValue(key, out val);
-            if(exists) {
+            if(TryGetValue(key, out val)) {
                 return val;
             } else {
                 return String.Empty;
@@ -68,8 +67,7 @@ namespace Caldalor.Core
 
         public string GetValueOrDefault(WhenYouSeeMeType key) {
             string val;
-            var exists = TryGetValue(key, out val);
-            if(exists) {
+            if(TryGetValue(key, out val)) {
                 return val;
             } else {
                 return String.Empty;

@@ -37,13 +37,13 @@ namespace Caldalor.Core
             // then throws.
             T t = this as T;
             var service = KinveyFactory.GetService<T>();
-            var t2 = await service.Create(t);
+            var stored = await service.Create(t);
 
             // The Id assigned by the service is copied back, so a later Update or Destroy on this
             // same instance refers to the stored record.
-            t.Id = t2.Id;
+            t.Id = stored.Id;
 
-            return t2.Id;
+            return stored.Id;
         }
         /// <summary>
         /// If an Id was not specified, Kinvey will force a 'Create' statement behind the scenes
@@ -54,12 +54,12 @@ namespace Caldalor.Core
         {
             T t = this as T;
             var service = KinveyFactory.GetService<T>();
-            var t2 = await service.Update(t);
+            var stored = await service.Update(t);
 
             // Copied back because an update without an Id is stored as a new record with a new Id.
-            t.Id = t2.Id;
+            t.Id = stored.Id;
 
-            return t2.Id;
+            return stored.Id;
 
         }
 
@@ -128,8 +128,7 @@ namespace Caldalor.Core
             var service = KinveyFactory.GetService<T>();
             // Results may be limited to records the current user is allowed to read, such as
             // messages addressed to them.
-            var results = await service.Read(query, pagination);
-            return results;
+            return await service.Read(query, pagination);
         }
 
         /// <summary>
@@ -140,8 +139,7 @@ namespace Caldalor.Core
         {
             // An empty query counts every record the service lets this user see.
             var query = new KinveyQuery<T>();
-            var count = await Count(query);
-            return count;
+            return await Count(query);
         }
 
         /// <summary>
@@ -151,8 +149,7 @@ namespace Caldalor.Core
         public static async Task<int> Count(KinveyConstraints<T> query)
         {
             var service = KinveyFactory.GetService<T>();
-            var count = await service.Count(query);
-            return count;
+            return await service.Count(query);
         }
 
         /// <summary>
