@@ -26,7 +26,7 @@ namespace Caldalor.Droid
         /// arrays must keep the same length and order as EventTypes.
         /// </summary>
         private readonly int[] TypeGlyphsOff = new[] { Resource.Drawable.gy_nightlife, Resource.Drawable.gy_music, Resource.Drawable.gy_art,
-            Resource.Drawable.gy_dining, Resource.Drawable.gy_educational, Resource.Drawable.gy_literary, Resource.Drawable.gy_volunteer, 2130837671,
+            Resource.Drawable.gy_dining, Resource.Drawable.gy_educational, Resource.Drawable.gy_literary, Resource.Drawable.gy_volunteer, Resource.Drawable.gy_networking,
             Resource.Drawable.gy_family, Resource.Drawable.gy_rally, Resource.Drawable.gy_athletics, Resource.Drawable.gy_outdoors, Resource.Drawable.gy_petfriendly,
             Resource.Drawable.gy_festival, Resource.Drawable.gy_other };
 
@@ -35,7 +35,7 @@ namespace Caldalor.Droid
         /// is selected.
         /// </summary>
         private readonly int[] TypeGlyphsOn = new[] { Resource.Drawable.gn_nightlife, Resource.Drawable.gn_music, Resource.Drawable.gn_art,
-            Resource.Drawable.gn_dining, Resource.Drawable.gn_educational, Resource.Drawable.gn_literary, Resource.Drawable.gn_volunteer, 2130837654,
+            Resource.Drawable.gn_dining, Resource.Drawable.gn_educational, Resource.Drawable.gn_literary, Resource.Drawable.gn_volunteer, Resource.Drawable.gn_networking,
             Resource.Drawable.gn_family, Resource.Drawable.gn_rally, Resource.Drawable.gn_athletics, Resource.Drawable.gn_outdoors, Resource.Drawable.gn_petfriendly,
             Resource.Drawable.gn_festival, Resource.Drawable.gn_other };
 

@@ -58,7 +58,7 @@ namespace Caldalor.Droid
             Intent mainActivity = new Intent(this, typeof(DrawerMenuActivity));
             ((ApplicationState) context.ApplicationContext).PageSaver = 4;
 
-            Notification notif = new Notification(2130837593, "New Message!");
+            Notification notif = new Notification(Resource.Drawable.app_icon, "New Message!");
 
             // AutoCancel clears the notification once it is tapped.
             notif.Flags = NotificationFlags.AutoCancel;

@@ -66,7 +66,7 @@ namespace Caldalor.Droid
 			LoadingOverlay.Indeterminate = true;
 			LoadingOverlay.SetProgressStyle (ProgressDialogStyle.Spinner);
 
-			LoadingOverlay.SetMessage (this.Resources.GetString (2131165247));
+			LoadingOverlay.SetMessage (this.Resources.GetString (Resource.String.LoadingMessagesMessage));
 			LoadingOverlay.SetCancelable (false);
 			LoadingOverlay.Show ();
 
