@@ -114,16 +114,16 @@ namespace Caldalor.Droid
 				// The overlay stays up until Success or FormError dismisses it.
 				this.LoadingOverlay.Show();
 				
-				double[] l = null;
+				double[] coords = null;
 				
 				if(this.UserLocation != null){
 					 // Array order is longitude, then latitude. Swapping them would store a
 					 // different point.
-					 l = new double[]{this.UserLocation.Longitude, this.UserLocation.Latitude};
+					 coords = new double[]{this.UserLocation.Longitude, this.UserLocation.Latitude};
 				}else{
 					 // Without a device fix, the typed postal code also supplies the member's
 					 // position.
-					 l = await UserHelpers.GetCoordFromString(this.LocationInput.Text, this);
+					 coords = await UserHelpers.GetCoordFromString(this.LocationInput.Text, this);
 				}
 				
 				// The postal-code point always comes from the typed text, even when a device fix
@@ -134,7 +134,7 @@ namespace Caldalor.Droid
 				((ApplicationState)this.Application).Person.ZipGeoLocation = new KinveyLocation(ZipLocation);
 				((ApplicationState)this.Application).Person.HideLoc = this.HideLoc;
 				
-				((ApplicationState)this.Application).Person.Location = new KinveyLocation(l);
+				((ApplicationState)this.Application).Person.Location = new KinveyLocation(coords);
 				
 				// Saving runs off the UI thread. Success and FormError are marshalled back because
 				// they touch views.
@@ -184,7 +184,7 @@ namespace Caldalor.Droid
 			
 		}
 		
-		public void OnConnectionFailed(ConnectionResult bundle){
+		public void OnConnectionFailed(ConnectionResult result){
 			System.Console.WriteLine("CONNECTION FAILED");
 			
 			// Only a failure while the overlay is still up shows the toast, so it appears at most

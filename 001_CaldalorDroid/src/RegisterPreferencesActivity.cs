@@ -156,8 +156,8 @@ namespace Caldalor.Droid
   		              // user here with the overlay dismissed.
   		              RunOnUiThread(() => { 
 						  LoadingOverlay.Dismiss();
-			              var loginIntent = new Intent (this, typeof(RegisterPhotoActivity));                                          
-						  StartActivity(loginIntent);
+			              var photoIntent = new Intent (this, typeof(RegisterPhotoActivity));                                          
+						  StartActivity(photoIntent);
 					  });
 		          }catch{
 					  RunOnUiThread(() => { 

@@ -21,7 +21,7 @@ namespace Caldalor.Droid
 			y += 12;
 			bottom += 12;
 			// Width matches GetSize, e.g. text measuring 57.6 px gives a 58 px slot.
-			RectF r = new RectF (x, (float)top, x + MeasureText (paint, text, start, end), (float)(bottom));
+			RectF r = new RectF (x, top, x + MeasureText (paint, text, start, end), bottom);
 			paint.Color = Application.Context.Resources.GetColor (Resource.Color.MediumPaleBlue);
 			// Corner radius is 20 px in both directions.
 			canvas.DrawRoundRect (r, 20, 20, paint);

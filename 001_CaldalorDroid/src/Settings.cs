@@ -275,7 +275,7 @@ namespace Caldalor.Droid
 			LoadingOverlay.Show ();
 			// The postal code is geocoded even when location is in use; in that branch the result
 			// is ignored and Zip is left unchanged.
-			var Coords = await UserHelpers.GetCoordFromString ((PostalInput as TextView).Text, this);
+			var Coords = await UserHelpers.GetCoordFromString (PostalInput.Text, this);
 			// With location on, the save goes through regardless of the postal code; with it off,
 			// the code must resolve to coordinates or nothing is saved.
 			if (UseLocation == true) {

@@ -55,7 +55,7 @@ namespace Caldalor.Droid
 				// not applied.
 				view = activity.LayoutInflater.Inflate(Resource.Layout.Filter_Setting_Preference, null);
 			}
-			view.FindViewById<TextView>(Resource.Id.SettingListText).Text = itemList[position];
+			view.FindViewById<TextView>(Resource.Id.SettingListText).Text = item;
 			return view;
 		}
 		#endregion

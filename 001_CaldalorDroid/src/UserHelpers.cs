@@ -193,7 +193,6 @@ namespace Caldalor.Droid
 		}
 
 		public static async Task<Venue> GetVenueFromCoord(Location l){
-			HttpClient c = Http;
 			Uri requestUri;
 
 			requestUri = new Uri (PLACES_BASE_URL + "nearbysearch/json?location="
@@ -204,7 +203,7 @@ namespace Caldalor.Droid
 				+ PLACES_API_KEY);
 
 			Venue v = new Venue ();
-			HttpResponseMessage response = await c.GetAsync(requestUri);
+			HttpResponseMessage response = await Http.GetAsync(requestUri);
 
 			if (response.IsSuccessStatusCode) {
 				var content = await response.Content.ReadAsStringAsync();
@@ -242,7 +241,6 @@ namespace Caldalor.Droid
 		}
 
 		public static async Task<Venue> GetVenueListFromName(string name){
-			HttpClient c = Http;
 			Uri requestUri;
 
 			requestUri = new Uri (PLACES_BASE_URL + "textsearch/json?query="
@@ -251,7 +249,7 @@ namespace Caldalor.Droid
 				+ PLACES_API_KEY);
 
 			Venue v = new Venue ();
-			HttpResponseMessage response = await c.GetAsync(requestUri);
+			HttpResponseMessage response = await Http.GetAsync(requestUri);
 
 			if (response.IsSuccessStatusCode) {
 				var content = await response.Content.ReadAsStringAsync();
