@@ -225,8 +225,8 @@ namespace Caldalor.Droid
 			for (int i = 0; i < EventCostContainer.ChildCount; i++)
 			{
 				View child = EventCostContainer.GetChildAt (i);
-				ImageView s = child.FindViewById<ImageView> (Resource.Id.costSelected);
-				s.SetImageResource(Resource.Drawable.ColorWhite);
+				ImageView marker = child.FindViewById<ImageView> (Resource.Id.costSelected);
+				marker.SetImageResource(Resource.Drawable.ColorWhite);
 			}
 		}
 

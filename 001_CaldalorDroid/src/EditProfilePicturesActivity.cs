@@ -43,7 +43,7 @@ namespace Caldalor.Droid
 			base.OnCreate (bundle);
 
 			SetContentView (Resource.Layout.EditProfilePictures);
-			this.ActionBar.SetBackgroundDrawable ((Drawable)((ApplicationState)this.Application).ActionBarBackground);
+			this.ActionBar.SetBackgroundDrawable (((ApplicationState)this.Application).ActionBarBackground);
 			this.ActionBar.SetDisplayHomeAsUpEnabled(true);
 			this.ActionBar.SetHomeButtonEnabled(true);
 
@@ -101,9 +101,7 @@ namespace Caldalor.Droid
 				var fs = KinveyFactory.GetFileService ();
 				var c = 0;
 
-				var imgs = ImagesArray;
-
-				foreach(ImageView img in imgs){
+				foreach(ImageView img in ImagesArray){
 
 					// An empty slot clears its entry. Every other slot is re-encoded as PNG from
 					// its drawing cache, so pictures loaded from URLs are uploaded again as well.
@@ -188,7 +186,7 @@ namespace Caldalor.Droid
 		void LayoutImages ()
 		{
 
-			RelativeLayout.LayoutParams bigParams = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters as ViewGroup.LayoutParams);
+			RelativeLayout.LayoutParams bigParams = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters);
 			bigParams.Width = RelativeLayoutContainer.Width;
 			bigParams.Height = RelativeLayoutContainer.Width - RelativeLayoutContainer.PaddingLeft * 2;
 			bigParams.TopMargin = 15;
@@ -197,14 +195,14 @@ namespace Caldalor.Droid
 			// of 900 that gives 900 / 3 - 15 = 285, so the margin of 10 fits each tile into a row
 			// of three.
 			var widthheight = Pic0.Width / 3 - 15;
-			RelativeLayout.LayoutParams half1Params = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters as ViewGroup.LayoutParams);
+			RelativeLayout.LayoutParams half1Params = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters);
 			half1Params.Width = widthheight;
 			half1Params.Height = widthheight;
 			half1Params.LeftMargin = 10;
 			half1Params.TopMargin = 15;
 			half1Params.AddRule( LayoutRules.Below, Resource.Id.profile_pic_0);
 
-			RelativeLayout.LayoutParams half2Params = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters as ViewGroup.LayoutParams);
+			RelativeLayout.LayoutParams half2Params = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters);
 			half2Params.Width = widthheight;
 			half2Params.Height = widthheight;
 			half2Params.LeftMargin = 10;
@@ -212,7 +210,7 @@ namespace Caldalor.Droid
 			half2Params.AddRule (LayoutRules.Below,Resource.Id.profile_pic_0);
 			half2Params.AddRule (LayoutRules.RightOf, Resource.Id.profile_pic_1);
 
-			RelativeLayout.LayoutParams half3Params = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters as ViewGroup.LayoutParams);
+			RelativeLayout.LayoutParams half3Params = new RelativeLayout.LayoutParams (RelativeLayoutContainer.LayoutParameters);
 			half3Params.Width = widthheight;
 			half3Params.Height = widthheight;
 			half3Params.LeftMargin = 10;
@@ -236,7 +234,7 @@ namespace Caldalor.Droid
 
 			var i = 0;
 
-			foreach (var x in ((ApplicationState)this.Application).Person.ProfilePictures) {
+			foreach (var picture in ((ApplicationState)this.Application).Person.ProfilePictures) {
 
 				// Slot 0 is filled from the person's default picture when one exists. In that case
 				// the first ProfilePictures entry fills no slot of its own.
@@ -250,14 +248,14 @@ namespace Caldalor.Droid
 
 				} else {
 
-					if (x == null || x.DownloadUrl == null) {
+					if (picture == null || picture.DownloadUrl == null) {
 						ImagesArray [i].SetImageResource (Resource.Drawable.system_default_avatar);
 						ImagesArray[i].Tag = "null";
 					} else {
 						// StopSpinnerForImage runs right here, before the load starts. It hides
 						// the spinner and passes a null callback to Into.
-						Picasso.With (this).Load (x.DownloadUrl).Into (ImagesArray [i], StopSpinnerForImage (i));
-						ImagesArray[i].Tag = x.DownloadUrl;
+						Picasso.With (this).Load (picture.DownloadUrl).Into (ImagesArray [i], StopSpinnerForImage (i));
+						ImagesArray[i].Tag = picture.DownloadUrl;
 					}
 
 					// The index stops at 3, so entries beyond the fourth keep writing into the
@@ -293,9 +291,7 @@ namespace Caldalor.Droid
 		void DragHandler (object sender, View.DragEventArgs e)
 		{
 
-			var evt = e.Event;
-
-			switch (evt.Action)
+			switch (e.Event.Action)
 			{
 
 			case DragAction.Started:

@@ -419,7 +419,7 @@ namespace Caldalor.Droid
             {
                 // The count is saved only after every attendee has been counted. A failed save
                 // shows a connection toast, and the local count keeps the recounted value.
-                await ((WmObject<Event>)((ApplicationState)Application).EventChosen).Update();
+                await ((ApplicationState)Application).EventChosen.Update();
             }
             catch 
             {                

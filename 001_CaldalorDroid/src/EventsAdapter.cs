@@ -80,10 +80,10 @@ namespace Caldalor.Droid {
 			if (EventsDict [position].Duration != 0) {
 				// Duration is in minutes; an end on the hour drops its minutes, for
 				// example 7pm plus 120 shows "9pm".
-				if (EventsDict [position].When.AddMinutes ((double) EventsDict [position].Duration).Minute == 0) {
-					timeTextView.Text += EventsDict [position].When.AddMinutes ((double) EventsDict [position].Duration).ToString ("htt").ToLower ();
+				if (EventsDict [position].When.AddMinutes (EventsDict [position].Duration).Minute == 0) {
+					timeTextView.Text += EventsDict [position].When.AddMinutes (EventsDict [position].Duration).ToString ("htt").ToLower ();
 				} else {
-					timeTextView.Text += EventsDict [position].When.AddMinutes ((double) EventsDict [position].Duration).ToString ("h:mmtt").ToLower ();
+					timeTextView.Text += EventsDict [position].When.AddMinutes (EventsDict [position].Duration).ToString ("h:mmtt").ToLower ();
 				}
 			} else {
 				timeTextView.Text += "?";

@@ -52,10 +52,10 @@ namespace Caldalor.Droid
                     (people) => {
                     People = new Dictionary<int, Person>();
                     int i = 0;
-                    foreach (Favorite person in people.Result) {
+                    foreach (Favorite favorite in people.Result) {
                         try
                         {
-                            People.Add(i++, person.To.Value);
+                            People.Add(i++, favorite.To.Value);
                         }
                         catch
                         {
