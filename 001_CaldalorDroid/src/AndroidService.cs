@@ -36,7 +36,7 @@ namespace Caldalor.Droid
 				if(((ApplicationState)c.ApplicationContext).ParentActivityStack.Count > 0){
 					
 					//Get the last activity
-					Activity pActivity = (Activity) ((ApplicationState)c.ApplicationContext).ParentActivityStack.Pop();
+					Activity pActivity = ((ApplicationState)c.ApplicationContext).ParentActivityStack.Pop();
 					
 					//If the last activity is the same as the activity, then clear that one too.
 					if(pActivity.Class != c.Class){

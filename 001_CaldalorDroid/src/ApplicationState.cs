@@ -323,9 +323,7 @@ namespace Caldalor.Droid
           
             // InitSession trims both values, so a password registered with surrounding spaces will
             // not match at login.
-            bool success = await InitSession(p.Username, p.Password);
-			
-			return success;
+            return await InitSession(p.Username, p.Password);
 		}
 
         /// <summary>

@@ -81,8 +81,7 @@ namespace Caldalor.Droid
             _drawerList.Adapter = new ArrayAdapter<string>(this, Resource.Layout.DrawerItemLayout, Resource.Id.text_item_name, _menuItems);
             _drawerList.ItemClick += (sender, args) => SelectItem(args.Position);
 
-            Action action = DrawDrawerIcons;
-            _drawerList.Post(action);
+            _drawerList.Post(DrawDrawerIcons);
 
             //enable ActionBar app icon to behave as action to toggle nav drawer
             ActionBar.SetDisplayHomeAsUpEnabled(true);
@@ -234,8 +233,7 @@ namespace Caldalor.Droid
                 ActionBar.SetLogo(Resource.Drawable.dot_enabled);
             if (((ApplicationState)Application).Person != null)
             {
-                Action action = UpdateMessageCount;
-                _drawerList.Post(action);
+                _drawerList.Post(UpdateMessageCount);
             }
             
         }
@@ -279,7 +277,7 @@ namespace Caldalor.Droid
                 //It crashed at one point, apparently because it didn't have internet ---> try/catch
                 try
                 {
-                    int unreadMessages = await ((ApplicationState)((Activity)this).Application).Person.GetUnreadMessages();
+                    int unreadMessages = await ((ApplicationState)Application).Person.GetUnreadMessages();
                     RunOnUiThread(() =>
                         msg_text.Text = Resources.GetStringArray(Resource.Array.menuItems)[4] + (unreadMessages != 0 ? " (" + unreadMessages + ")" : ""));
                 } catch { }

@@ -109,9 +109,9 @@ namespace Caldalor.Droid
 		void OpenMessage (object sender, EventArgs e)
 		{
 			((ApplicationState)Application).ParentActivityStack.Push(this);
-			var Intent = new Intent(this, typeof(ComposeMessageActivity));
-			Intent.PutExtra ("MESSAGE_TO", "EVENT_ATTENDEES");
-			StartActivity(Intent);
+			var intent = new Intent(this, typeof(ComposeMessageActivity));
+			intent.PutExtra ("MESSAGE_TO", "EVENT_ATTENDEES");
+			StartActivity(intent);
 		}
 
 		private void PromptDelete(object sender, EventArgs e)
@@ -330,32 +330,32 @@ namespace Caldalor.Droid
 
 		private void EditGoodies (object sender, EventArgs e)
 		{
-			var Intent = new Intent(this, typeof(EditEventGoodiesActivity));
-			StartActivity(Intent);
+			var intent = new Intent(this, typeof(EditEventGoodiesActivity));
+			StartActivity(intent);
 		}
 
 		private void EditType(object sender, EventArgs e) 
 		{
-			var Intent = new Intent(this, typeof(EditEventTypeActivity));
-			StartActivity(Intent);
+			var intent = new Intent(this, typeof(EditEventTypeActivity));
+			StartActivity(intent);
 		}
 
 		private void EditLocation (object sender, EventArgs e)
 		{
-			var Intent = new Intent(this, typeof(EditEventWhereActivity));
-			StartActivity(Intent);
+			var intent = new Intent(this, typeof(EditEventWhereActivity));
+			StartActivity(intent);
 		}
 
 		private void EditName(object sender, EventArgs e) 
 		{
-			var Intent = new Intent(this, typeof(EditEventNameActivity));
-			StartActivity(Intent);
+			var intent = new Intent(this, typeof(EditEventNameActivity));
+			StartActivity(intent);
 		}
 
 		private void EditTime(object sender, EventArgs e) 
 		{
-			var Intent = new Intent(this, typeof(EditEventWhenActivity));
-			StartActivity(Intent);
+			var intent = new Intent(this, typeof(EditEventWhenActivity));
+			StartActivity(intent);
 		}
 			
 		
@@ -403,7 +403,7 @@ namespace Caldalor.Droid
 			{
 				
 				var item = LayoutInflater.Inflate (Resource.Layout.EventProfile_Attendee_Item, AttendingContainer, false);
-				var ImageView = item.FindViewById<ImageView>(Resource.Id.ItemPlaceholder);
+				var attendeeImage = item.FindViewById<ImageView>(Resource.Id.ItemPlaceholder);
 				var Name = item.FindViewById<TextView>(Resource.Id.NameLabel);
 				try
 				{
@@ -413,11 +413,11 @@ namespace Caldalor.Droid
 
 						if(att.Person.Value.PictureThumb != null && att.Person.Value.PictureThumb.DownloadUrl != null)
 						{
-							Picasso.With(this).Load(att.Person.Value.PictureThumb.DownloadUrl).Into(ImageView);
+							Picasso.With(this).Load(att.Person.Value.PictureThumb.DownloadUrl).Into(attendeeImage);
 						} 
 						else 
 						{
-							ImageView.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.avatar_male_placeholder));
+							attendeeImage.SetImageDrawable(Resources.GetDrawable(Resource.Drawable.avatar_male_placeholder));
 						}
 
 						Name.Text = att.Person.Value.GetNameAgeString();
@@ -598,16 +598,15 @@ namespace Caldalor.Droid
 						
 						case PICK_IMAGE: // the picture was picked from the gallery
 						
-						Android.Net.Uri u = data.Data;
-						string tp = GetPathToImage(u);
+						string path = GetPathToImage(data.Data);
 						// When the path cannot be found a toast is shown and no crop opens.
-						if (tp == null) 
+						if (path == null) 
 						{
 							Toast.MakeText (this, Resources.GetString(Resource.String.pickImage_error), ToastLength.Long).Show ();
 						}
 						else 
 						{
-							PicturePath = tp;
+							PicturePath = path;
 							// show the image crop proced
 							OpenImageCrop();
 						}
@@ -658,9 +657,9 @@ namespace Caldalor.Droid
 				string Id = await fileService.Upload ("png", KinveyFileAccess.PUBLIC, bitMapData);
 				if (((ApplicationState)Application).EventChosen.Pictures == null)
 				{
-					var x = new List<KinveyFileReference>();
-					x.Add(new KinveyFileReference { Id = Id });
-					((ApplicationState)Application).EventChosen.Pictures = x;
+					var pictures = new List<KinveyFileReference>();
+					pictures.Add(new KinveyFileReference { Id = Id });
+					((ApplicationState)Application).EventChosen.Pictures = pictures;
 				}
 				else 
 				{
