@@ -25,15 +25,11 @@ namespace Caldalor.Droid
 		/// </summary>
 		public async static Task<Bitmap> DownloadBitmapAsync (string url)
 		{
-			Bitmap bitmap;
-
-			HttpClient httpClient = Http;
 			try{
-				var imageBytes = await httpClient.GetByteArrayAsync (url);
+				var imageBytes = await Http.GetByteArrayAsync (url);
 				// A body that does not decode as an image also yields null from the decode call.
 				if (imageBytes != null && imageBytes.Length > 0) {
-					bitmap = await BitmapFactory.DecodeByteArrayAsync (imageBytes, 0, imageBytes.Length);
-					return bitmap;
+					return await BitmapFactory.DecodeByteArrayAsync (imageBytes, 0, imageBytes.Length);
 				}
 			}catch(Exception ex){
 				return null;
@@ -62,8 +58,7 @@ namespace Caldalor.Droid
 			//Calculate sample size/ scale value of the image dimensions
 			var sample = 1;
 			if (imgHeight > height || imgWidth > width) {
-				var prove = imgWidth <= imgHeight ? imgWidth / width: imgHeight / height;
-				sample = prove;
+				sample = imgWidth <= imgHeight ? imgWidth / width: imgHeight / height;
 			}
 
 			options.InSampleSize = sample;

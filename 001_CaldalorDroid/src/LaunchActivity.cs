@@ -37,7 +37,7 @@ namespace Caldalor.Droid
                 try {
                     // User had signed in so automatically sign them in
                     var credentials = KeychainService.GetCredentials (Android.App.Application.Context);
-                    bool isSessionInit = await ((ApplicationState)Application).InitSession (credentials [0], credentials [1]);
+                    await ((ApplicationState)Application).InitSession (credentials [0], credentials [1]);
                 } catch {
                 }
             }

@@ -57,7 +57,7 @@ namespace Caldalor.Droid
 			// Half the screen width; bubbles get this plus 30 pixels, so on a 1080-pixel screen a
 			// bubble is 570 pixels wide.
 			cellWidth = this.Resources.DisplayMetrics.WidthPixels / 2;
-			ActionBar.SetBackgroundDrawable ((Android.Graphics.Drawables.Drawable)((ApplicationState)Application).ActionBarBackground);
+			ActionBar.SetBackgroundDrawable (((ApplicationState)Application).ActionBarBackground);
 
 			ActionBar.SetDisplayHomeAsUpEnabled (true);
 			ActionBar.SetHomeButtonEnabled (true);

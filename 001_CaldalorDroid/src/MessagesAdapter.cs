@@ -88,7 +88,7 @@ namespace Caldalor.Droid
 				view.SetBackgroundColor(Android.Graphics.Color.White);
 				EmailIcon.Visibility = ViewStates.Invisible;
 			}
-			Color.SetBackgroundColor (GetRandomColor ());
+			Color.SetBackgroundColor (GetNextColor ());
 			// Shows the other party's first name: the sender for incoming messages, the recipient
 			// for outgoing ones.
 			if (MessagesDict [position].To.Value.Username == ((ApplicationState)context.ApplicationContext).Person.Username) {
@@ -139,7 +139,7 @@ namespace Caldalor.Droid
 
 				// Deletes the message; the list is not refreshed here. A failed delete is told.
 				try {
-					var result = await message.Delete(((ApplicationState)context.ApplicationContext).Person.Id);
+					await message.Delete(((ApplicationState)context.ApplicationContext).Person.Id);
 				} catch {
 					((Activity)context).RunOnUiThread (() => Toast.MakeText (context, context.Resources.GetString (Resource.String.error_message), ToastLength.Long).Show ());
 				}
@@ -193,10 +193,10 @@ namespace Caldalor.Droid
 		}
 		#endregion
 		/// <summary>
-		/// Despite the name, the colour comes from a fixed three-step rotation; the default branch
+		/// The colour comes from a fixed three-step rotation; the default branch
 		/// is reached only if ColorIndex leaves 0 to 2.
 		/// </summary>
-		private Android.Graphics.Color GetRandomColor(){
+		private Android.Graphics.Color GetNextColor(){
 
 			switch (ColorIndex) {
 			case 0:

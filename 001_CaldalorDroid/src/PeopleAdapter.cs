@@ -55,7 +55,7 @@ namespace Caldalor.Droid {
 			ImageView ifOnlineGlyph = view.FindViewById<ImageView> (Resource.Id.if_online_glyph);
 
 			textView.Text = PeopleDict [position].GetNameAgeString ();
-			if (((ApplicationState)context.ApplicationContext).FavoritesIDRolodex.Contains (((Kinvey.Core.KinveyObject)PeopleDict [position]).Id)) {
+			if (((ApplicationState)context.ApplicationContext).FavoritesIDRolodex.Contains (PeopleDict [position].Id)) {
 				ifFavoriteGlyph.Visibility = ViewStates.Visible;
 			} else {
 				ifFavoriteGlyph.Visibility = ViewStates.Invisible;
@@ -76,9 +76,9 @@ namespace Caldalor.Droid {
 			}
 
 			//for fixing status bar
-			float px = context.Resources.DisplayMetrics.Density;
+			float density = context.Resources.DisplayMetrics.Density;
 			// A height of 25 dp is converted to pixels and rounded; at density 2 this is 50 px.
-			int statusHeight = (int)(25 * px + 0.5f);
+			int statusHeight = (int)(25 * density + 0.5f);
 
 			RelativeLayout.LayoutParams layoutParams = new RelativeLayout.LayoutParams (view.LayoutParameters);
 			layoutParams.Height = statusHeight;

@@ -421,11 +421,8 @@ namespace Caldalor.Droid
 					llp.LeftMargin =i*40;
 					llp.Height = 30;
 					llp.Width = 30;
-					View v;
-
-					View view = new View (context);
-					view.LayoutParameters = llp;
-					v = view;
+					View v = new View (context);
+					v.LayoutParameters = llp;
 					// The first dot is active because the first picture is the one shown.
 					if (i != 0) {
 						v.Background = Resources.GetDrawable (Resource.Drawable.DotInactive);
